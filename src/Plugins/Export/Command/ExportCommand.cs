@@ -1,0 +1,33 @@
+using System;
+using TT.Util;
+using TT.Protocol;
+
+namespace TT.Plugins.Export.Command
+{
+	public abstract class ExportCommand
+	{
+		public const short DATA_MASK_TIME = 0x01;
+		public const short DATA_MASK_DEPTH = 0x02;
+
+		public static int ExportVersion;
+
+		public abstract void Invoke(DataReader reader, DataWriter writer, UCProgress progress);
+
+		/// <summary>
+		/// "OK" passes, an "ERR-W:" reply throws ServerException, and any other reply is logged at
+		/// level 0 with a trailing newline added if missing.
+		/// </summary>
+		protected void checkAndThrow(string ackMsg)
+		{
+			if(ackMsg != "OK")
+			{
+				if(ackMsg.StartsWith("ERR-W:"))
+					throw new ServerException(ackMsg);
+				else
+					Diag.Msg(0, ackMsg + (ackMsg.EndsWith("\n") ? "" : "\n"));
+			}
+		}
+
+	}
+
+}
