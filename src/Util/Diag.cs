@@ -15,6 +15,23 @@ namespace TT.Util {
 		private static int formLevel = 0;
 		private static int fileLevel = 1;
 
+		/// <summary>
+		/// Levels: L_0 and LEVEL_PROCESS are always written; MSG_CE_DEBUG traces what is sent and
+		/// received.
+		/// </summary>
+		public const int L_0 = 0;
+		public const int LEVEL_PROCESS = 0;
+		public const int MSG_CE_DEBUG = 1;
+
+		/// <summary>
+		/// Message kinds: Receive traces at MSG_CE_DEBUG, Warn and Error are written at L_0.
+		/// </summary>
+		public enum MsgType { Receive, Warn, Error }
+
+		public static void Msg( MsgType type, string format, params object[] items ) {
+			Msg( type == MsgType.Receive ? MSG_CE_DEBUG : L_0, format, items );
+		}
+
         /// <summary>
 		/// direct debug output to specified file
 		/// </summary>

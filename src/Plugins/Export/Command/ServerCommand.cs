@@ -325,11 +325,4 @@ namespace TT.Plugins.Export.Command
             return Bearing;
         }
     }
-
-    public class ServerException : Exception
-    {
-        public ServerException(String mess) : base(mess)
-        {
-        }
-    }
 }

@@ -1,0 +1,11 @@
+using System;
+
+namespace TT.Protocol
+{
+    public class ServerException : Exception
+    {
+        public ServerException(String mess) : base(mess)
+        {
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using Slb.Ocean.Core;
+using Slb.Ocean.Petrel;
+using Slb.Ocean.Petrel.DomainObject;
+using Slb.Ocean.Units;
+
+namespace TT.Util
+{
+    /// <summary>
+    /// The peer's units and domain codes against the project's. The peer measures lengths in
+    /// metres and times in milliseconds; the project stores what the host's unit catalog holds as
+    /// the invariant unit of each measurement. A direction of 0 converts project values for the
+    /// peer, and 1 converts the peer's values for the project.
+    /// </summary>
+    public static class TTUnits
+    {
+        private const short TTZ_DOMAIN_TIME = 1;
+        private const short TTZ_DOMAIN_DEPTH = 2;
+
+        private static IUnitCatalog Catalog
+        {
+            get { return CoreSystem.GetService<IUnitService>().GetCatalog("OSDD"); }
+        }
+
+        /// <summary>
+        /// The peer's unit for a measurement: milliseconds for time, metres for length, otherwise
+        /// the project's own unit.
+        /// </summary>
+        private static IUnit GetPeerUnit(IUnitMeasurement measurement)
+        {
+            IUnit unit = Catalog.GetInvariantUnit(measurement);
+            if (unit.Symbol == "s")
+                return Catalog.GetUnit("ms");
+            return unit;
+        }
+
+        /// <summary>
+        /// Null when the peer's unit is the project's, so no conversion is needed.
+        /// </summary>
+        public static IUnitConverter GetConverter(IUnitMeasurement measurement, int direction)
+        {
+            IUnit project = Catalog.GetInvariantUnit(measurement);
+            IUnit peer = GetPeerUnit(measurement);
+            if (peer == project)
+                return null;
+            return direction == 0 ? PetrelUnitSystem.GetConverter(project, peer) : PetrelUnitSystem.GetConverter(peer, project);
+        }
+
+        public static IUnitConverter GetConverterToUI(Template template)
+        {
+            return PetrelUnitSystem.GetConverterToUI(template);
+        }
+
+        public static Domain GetDomainForTTZDomain(short ttzDomain)
+        {
+            switch (ttzDomain)
+            {
+                case TTZ_DOMAIN_TIME: return Domain.ELEVATION_TIME;
+                case TTZ_DOMAIN_DEPTH: return Domain.ELEVATION_DEPTH;
+                default: return null;
+            }
+        }
+
+        public static short GetTTZDomainForDomain(Domain domain)
+        {
+            return (domain == Domain.ELEVATION_TIME || domain == Domain.TWT) ? TTZ_DOMAIN_TIME : TTZ_DOMAIN_DEPTH;
+        }
+    }
+}

@@ -1,0 +1,105 @@
+// A plain stand-in for the host's API (Slb.Ocean.Geometry): the value types the plug-in calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Slb.Ocean.Geometry
+{
+    public struct Point2
+    {
+        public double X, Y;
+        public Point2(double x, double y) { X = x; Y = y; }
+        public static readonly Point2 Null = new Point2(double.NaN, double.NaN);
+        public static bool operator ==(Point2 a, Point2 b) { return Same(a.X, b.X) && Same(a.Y, b.Y); }
+        public static bool operator !=(Point2 a, Point2 b) { return !(a == b); }
+        internal static bool Same(double a, double b) { return a == b || (double.IsNaN(a) && double.IsNaN(b)); }
+        public override bool Equals(object o) { return o is Point2 && this == (Point2)o; }
+        public override int GetHashCode() { return X.GetHashCode() ^ Y.GetHashCode(); }
+        public override string ToString() { return "(" + X + ", " + Y + ")"; }
+    }
+
+    public struct Point3
+    {
+        public double X, Y, Z;
+        public Point3(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public static readonly Point3 Null = new Point3(double.NaN, double.NaN, double.NaN);
+        public static bool operator ==(Point3 a, Point3 b) { return Point2.Same(a.X, b.X) && Point2.Same(a.Y, b.Y) && Point2.Same(a.Z, b.Z); }
+        public static bool operator !=(Point3 a, Point3 b) { return !(a == b); }
+        public static Point3 operator +(Point3 p, Vector3 v) { return new Point3(p.X + v.X, p.Y + v.Y, p.Z + v.Z); }
+        public static Vector3 operator -(Point3 a, Point3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
+        public override bool Equals(object o) { return o is Point3 && this == (Point3)o; }
+        public override int GetHashCode() { return X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode(); }
+        public override string ToString() { return "(" + X + ", " + Y + ", " + Z + ")"; }
+    }
+
+    public class Vector3
+    {
+        public double X, Y, Z;
+        public Vector3(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public double Magnitude { get { return Math.Sqrt(X * X + Y * Y + Z * Z); } }
+        public Vector3 ToNormalized() { double m = Magnitude; return m == 0 ? new Vector3(0, 0, 0) : new Vector3(X / m, Y / m, Z / m); }
+        public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X); }
+        public static Vector3 operator *(Vector3 v, double f) { return new Vector3(v.X * f, v.Y * f, v.Z * f); }
+        public override string ToString() { return "(" + X + ", " + Y + ", " + Z + ")"; }
+    }
+
+    public struct Direction3
+    {
+        public double X, Y, Z;
+        public Direction3(double x, double y, double z) { X = x; Y = y; Z = z; }
+    }
+
+    public struct Index2
+    {
+        public int I, J;
+        public Index2(int i, int j) { I = i; J = j; }
+        public override string ToString() { return "(" + I + ", " + J + ")"; }
+    }
+
+    public struct Index3
+    {
+        public int I, J, K;
+        public Index3(int i, int j, int k) { I = i; J = j; K = k; }
+        public override string ToString() { return "(" + I + ", " + J + ", " + K + ")"; }
+    }
+
+    public struct IndexDouble3
+    {
+        public double I, J, K;
+        public IndexDouble3(double i, double j, double k) { I = i; J = j; K = k; }
+    }
+
+    public struct IndexDouble2
+    {
+        public double I, J;
+        public IndexDouble2(double i, double j) { I = i; J = j; }
+    }
+
+    public struct IndexRange3
+    {
+        public Index3 Min, Max;
+        public IndexRange3(Index3 min, Index3 max) { Min = min; Max = max; }
+    }
+
+    public struct IndexedTriangle
+    {
+        public int Vertex1, Vertex2, Vertex3;
+        public IndexedTriangle(int v1, int v2, int v3) { Vertex1 = v1; Vertex2 = v2; Vertex3 = v3; }
+    }
+
+    public class Polyline2 : IEnumerable<Point2>
+    {
+        private readonly List<Point2> points;
+        public Polyline2(IEnumerable<Point2> points) { this.points = new List<Point2>(points); }
+        public IEnumerator<Point2> GetEnumerator() { return points.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class Polyline3 : IEnumerable<Point3>
+    {
+        private readonly List<Point3> points;
+        public Polyline3(IEnumerable<Point3> points) { this.points = new List<Point3>(points); }
+        public IEnumerator<Point3> GetEnumerator() { return points.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
