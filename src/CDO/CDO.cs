@@ -15,6 +15,7 @@ using Slb.Ocean.Petrel.DomainObject;
 using Slb.Ocean.Petrel.UI;
 using TT.Plugins.Properties;
 using TT.Util;
+using ColorTables = Slb.Ocean.Petrel.DomainObject.ColorTables;
 
 namespace TT.CDO
 {

@@ -29,7 +29,7 @@ namespace TT.CDO {
     /// plus the scale mode and the unit domain used to pick the template.
     /// </summary>
     [Archivable(Version = 1, FromRelease = "2015.1")]
-    public class ContinuousDMDomainObject : AbstractDMDomainObject, IColorTableSource, ITemplateInfoSource, ISyncable, ICopyable, IPropertyComparable {
+    public class ContinuousDMDomainObject : AbstractDMDomainObject, IColorTableSource, IColorTableInfoSource, ITemplateInfoSource, ISyncable, ICopyable, IPropertyComparable {
         /// <summary>
         /// Values allowed for cmapScale.
         /// </summary>

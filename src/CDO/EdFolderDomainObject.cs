@@ -18,6 +18,15 @@ namespace TT.CDO
   [ArchivableAttribute(Version = 1, FromRelease = "2015.1")]
   public class EdFolderDomainObject : AbstractFolderObject, IElementBehavior, ISyncable, ICopyable
   {
+    /// <summary>Model-run folder subtypes, as GetFolderName names them (TT.Util.CDAType codes).</summary>
+    public static class SubtypeId
+    {
+      public const short EdGridDefinition = TT.Util.CDAType.GDEF;
+      public const short EdHorizon = TT.Util.CDAType.HRZN;
+      public const short EdFaultPlaneRepresentation = TT.Util.CDAType.FPLN;
+      public const short EdWellboreDefinition = TT.Util.CDAType.WELL;
+    }
+
     [ArchivedAttribute]
     AbstractFolderObject parent;
     [ArchivedAttribute]

@@ -14,6 +14,9 @@ namespace TT.CDO
   [ArchivableAttribute(Version = 1, FromRelease = "2015.1")]
   public class EdRunDomainObject : AbstractFolderObject, ISyncable, ICopyable
   {
+    /// <summary>The run kinds: element run and model run (TT.Util.CDAType's EDPR and EDMR).</summary>
+    public enum CDAType : short { PR = TT.Util.CDAType.EDPR, MR = TT.Util.CDAType.EDMR }
+
     [ArchivedAttribute]
     private EdFolderDomainObject parent;
     public event EventHandler ElementBehaviorChanged;

@@ -1,7 +1,6 @@
 using Slb.Ocean.Petrel.DomainObject.ColorTables;
 using Slb.Ocean.Petrel.UI;
 
-using TT.Domain.Color;
 
 namespace TT.CDO
 {

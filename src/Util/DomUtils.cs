@@ -13,7 +13,7 @@ using Slb.Ocean.Petrel.DomainObject.Seismic;
 using Slb.Ocean.Petrel.DomainObject.Shapes;
 using Slb.Ocean.Petrel.DomainObject.PillarGrid;
 using Slb.Ocean.Petrel.DomainObject.Well;
-using Slb.Ocean.Petrel.PetrelProject;
+using static Slb.Ocean.Petrel.PetrelProject;
 using Slb.Ocean.Petrel.UI;
 using Slb.Ocean.Petrel.UI.Controls;
 using Slb.Ocean.Petrel.UI.Visualization3D;
@@ -31,6 +31,10 @@ namespace TT.Util
 {
   public class DomUtils
   {   
+    /// <summary>The project domains the peer names at login.</summary>
+    public const string DOM_DEPTH = "DEPTH";
+    public const string DOM_TIME = "TIME";
+
     /// <summary>
     ///  Special domain object names
     /// </summary>

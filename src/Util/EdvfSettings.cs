@@ -11,6 +11,20 @@ namespace TT.Util
 	[Serializable]
 	public class EdvfAttrStyle : ICloneable
 	{
+		public const int MAX_ATTRS = EdvfStyleSettings.FED_MAX_ATTR;
+
+		/// <summary>
+		/// Attribute indices the peer sends; 2 to 4 are the principal strains.
+		/// </summary>
+		public enum AttrTypes
+		{
+			a1Magnitude = 2, a2Magnitude = 3, a3Ratio = 4,
+			sr1Magnitude = 5, sr3Ratio = 7,
+			s1Magnitude = 8, s3Ratio = 10,
+			p1Magnitude = 11, p3Direction = 13,
+			bsMagnitude = 14, bePerp = 15
+		}
+
 		public int Symbol { get; set; }
 		public int ScaleMode { get; set; }
 		public float ScaleValue { get; set; }

@@ -14,6 +14,9 @@ namespace TT.Util
     /// </summary>
     public static class TTUnits
     {
+        private const short UDOMAIN_Z = 2;
+        private const short UDOMAIN_TIME = 3;
+        private const short UDOMAIN_DEPTH = 4;
         private const short TTZ_DOMAIN_TIME = 1;
         private const short TTZ_DOMAIN_DEPTH = 2;
 
@@ -35,6 +38,14 @@ namespace TT.Util
         }
 
         /// <summary>
+        /// For the peer: null when the peer's unit is the project's.
+        /// </summary>
+        public static IUnitConverter GetConverter(IUnitMeasurement measurement)
+        {
+            return GetConverter(measurement, 0);
+        }
+
+        /// <summary>
         /// Null when the peer's unit is the project's, so no conversion is needed.
         /// </summary>
         public static IUnitConverter GetConverter(IUnitMeasurement measurement, int direction)
@@ -49,6 +60,29 @@ namespace TT.Util
         public static IUnitConverter GetConverterToUI(Template template)
         {
             return PetrelUnitSystem.GetConverterToUI(template);
+        }
+
+        /// <summary>
+        /// The template of a peer unit domain: Z in the given domain, time or depth; otherwise the
+        /// template named after the attribute, if there is one.
+        /// </summary>
+        public static Template GetTemplateForUDomain(short udomain, bool isTime, string attribName)
+        {
+            Template template = GetTemplateForUDomain(udomain, isTime);
+            if (template == null && attribName != null)
+                template = PetrelSystem.TemplateService.FindTemplateByName(attribName);
+            return template;
+        }
+
+        public static Template GetTemplateForUDomain(short udomain, bool isTime)
+        {
+            switch (udomain)
+            {
+                case UDOMAIN_Z: return isTime ? Domain.ELEVATION_TIME.Template : Domain.ELEVATION_DEPTH.Template;
+                case UDOMAIN_TIME: return Domain.ELEVATION_TIME.Template;
+                case UDOMAIN_DEPTH: return Domain.ELEVATION_DEPTH.Template;
+                default: return null;
+            }
         }
 
         public static Domain GetDomainForTTZDomain(short ttzDomain)

@@ -44,7 +44,7 @@ namespace Slb.Ocean.Core
     }
 
     /// <summary>The registry of data sources; it resolves droids through them.</summary>
-    public class DataSourceManager : IDroidResolver
+    internal class DataSourceRegistry : IDataSourceManager
     {
         private readonly List<IDataSource> sources = new List<IDataSource>();
 
@@ -58,8 +58,6 @@ namespace Slb.Ocean.Core
 
         public IDataSource GetSource(string id) { return sources.Find(s => s.DataSourceId == id); }
 
-        internal List<IDataSource> Sources { get { return sources; } }
-
         public bool CanResolve(Droid droid) { return droid != null && sources.Exists(s => s.CanResolve(droid)); }
 
         public object Resolve(Droid droid)
@@ -71,7 +69,7 @@ namespace Slb.Ocean.Core
 
     public static class DataManager
     {
-        private static readonly DataSourceManager manager = new DataSourceManager();
+        private static readonly DataSourceRegistry manager = new DataSourceRegistry();
         private static readonly WorkspaceEventSet workspaceEvents = new WorkspaceEventSet();
 
         public static WorkspaceEventSet WorkspaceEvents { get { return workspaceEvents; } }
@@ -89,7 +87,8 @@ namespace Slb.Ocean.Core
             workspaceEvents.RaiseClosing();
         }
 
-        public static DataSourceManager DataSourceManager { get { return manager; } }
+        public static IDataSourceManager DataSourceManager { get { return manager; } }
+        internal static DataSourceRegistry Registry { get { return manager; } }
 
         public static ITransaction NewTransaction() { return new Transaction(); }
 
@@ -105,7 +104,10 @@ namespace Slb.Ocean.Core
         }
     }
 
-    /// <summary>The host's services, found by their interface.</summary>
+    /// <summary>
+    /// The host's services, found by their interface, and the services that plug-ins register for
+    /// the objects of a type (with the host's own for its objects' names, colours and images).
+    /// </summary>
     public static class CoreSystem
     {
         private static readonly Dictionary<Type, object> services = new Dictionary<Type, object>
@@ -114,16 +116,47 @@ namespace Slb.Ocean.Core
             { typeof(Slb.Ocean.Petrel.DomainObject.Seismic.ISeismicIntersectionFactory), new Slb.Ocean.Petrel.DomainObject.Seismic.SeismicIntersectionFactory() },
         };
 
+        private static readonly ServiceRegistry registry = new ServiceRegistry();
+
+        public static ServiceRegistry Services { get { return registry; } }
+
         public static T GetService<T>() where T : class
         {
             object s;
             return services.TryGetValue(typeof(T), out s) ? (T)s : null;
         }
 
-        public static void AddService(Type serviceType, object service) { services[serviceType] = service; }
-
-        public static void RemoveService(Type serviceType) { services.Remove(serviceType); }
+        public static T GetService<T>(object domainObject) where T : class
+        {
+            return domainObject == null ? null : (T)(registry.Find(domainObject.GetType(), typeof(T)) ?? Slb.Ocean.Petrel.HostInfoFactory.For(typeof(T), domainObject));
+        }
     }
+
+    public class ServiceRegistry
+    {
+        private readonly List<KeyValuePair<Type, KeyValuePair<Type, object>>> entries = new List<KeyValuePair<Type, KeyValuePair<Type, object>>>();
+
+        public void AddService(Type objectType, Type serviceType, object service)
+        {
+            entries.Add(new KeyValuePair<Type, KeyValuePair<Type, object>>(objectType, new KeyValuePair<Type, object>(serviceType, service)));
+        }
+
+        public void RemoveService(Type objectType, Type serviceType)
+        {
+            entries.RemoveAll(e => e.Key == objectType && e.Value.Key == serviceType);
+        }
+
+        /// <summary>The service registered for the type or the nearest of its bases.</summary>
+        public object Find(Type objectType, Type serviceType)
+        {
+            for (Type t = objectType; t != null; t = t.BaseType)
+                foreach (KeyValuePair<Type, KeyValuePair<Type, object>> e in entries)
+                    if (e.Key == t && e.Value.Key == serviceType)
+                        return e.Value.Value;
+            return null;
+        }
+    }
+
 }
 
 namespace Slb.Ocean.Core
@@ -140,5 +173,78 @@ namespace Slb.Ocean.Core
         {
             if (Closing != null) Closing(null, new WorkspaceCancelEventArgs());
         }
+    }
+}
+
+namespace Slb.Ocean.Core
+{
+    public interface IDataSourceManager : IDroidResolver
+    {
+        IDataSource GetSource(string id);
+    }
+
+    public interface ISyncable : ICopyable
+    {
+        object CreateSnapshot();
+        void Overwrite(object source, OverwriteContext context);
+    }
+
+    public interface ICopyable
+    {
+        object Copy(CopyContext context);
+    }
+
+    public class OverwriteContext
+    {
+    }
+
+    /// <summary>What a copy goes into, and whether it keeps identities and copies elements.</summary>
+    public class CopyContext
+    {
+        public enum Elements { AllComponents, Ignore, No = Ignore }
+        public enum Identity { Keep, Yes = Keep, WithLinks = Keep, No, NoLinks = No, Overwrite = No }
+
+        public CopyContext(IDataSourceManager sourceDataManager, IDataSourceManager targetDataManager, object sourceProjectInfo, object targetProjectInfo,
+            object sourceCrs, object targetCrs, object operation, Elements elements, Identity identity, object targetCollection, object source)
+        {
+            SourceDataManager = sourceDataManager;
+            TargetDataManager = targetDataManager;
+            SourceProjectInfo = sourceProjectInfo;
+            TargetProjectInfo = targetProjectInfo;
+            SourceCoordinateReferenceSystem = sourceCrs;
+            TargetCoordinateReferenceSystem = targetCrs;
+            CoordinateOperation = operation;
+            IgnoreElements = elements != Elements.AllComponents;
+            KeepIdentity = identity == Identity.Keep;
+            TargetCollection = targetCollection;
+            Source = source;
+        }
+
+        public IDataSourceManager SourceDataManager { get; private set; }
+        public IDataSourceManager TargetDataManager { get; private set; }
+        public object SourceProjectInfo { get; private set; }
+        public object TargetProjectInfo { get; private set; }
+        public object SourceCoordinateReferenceSystem { get; private set; }
+        public object TargetCoordinateReferenceSystem { get; private set; }
+        public object CoordinateOperation { get; private set; }
+        public bool IgnoreElements { get; private set; }
+        public bool KeepIdentity { get; private set; }
+        public object TargetCollection { get; private set; }
+        public object Source { get; private set; }
+    }
+
+    public enum ComparisonResult { Equal, NotEqual, LessAndNotEqual, GreaterAndNotEqual, NotSupported }
+
+    public enum WellKnownComparisons { ByIdentity, ByVersion }
+
+    public class CompareContext
+    {
+        public CompareContext(WellKnownComparisons comparison) { Comparison = comparison; }
+        public WellKnownComparisons Comparison { get; private set; }
+    }
+
+    public interface IPropertyComparable
+    {
+        ComparisonResult CompareTo(object other, CompareContext context);
     }
 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 namespace Slb.Ocean.Geometry
 {
+    [Serializable]
     public struct Point2
     {
         public double X, Y;
@@ -18,10 +19,12 @@ namespace Slb.Ocean.Geometry
         public override string ToString() { return "(" + X + ", " + Y + ")"; }
     }
 
+    [Serializable]
     public struct Point3
     {
         public double X, Y, Z;
         public Point3(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public Point3(Point3 p) : this(p.X, p.Y, p.Z) { }
         public static readonly Point3 Null = new Point3(double.NaN, double.NaN, double.NaN);
         public static bool operator ==(Point3 a, Point3 b) { return Point2.Same(a.X, b.X) && Point2.Same(a.Y, b.Y) && Point2.Same(a.Z, b.Z); }
         public static bool operator !=(Point3 a, Point3 b) { return !(a == b); }
@@ -32,6 +35,7 @@ namespace Slb.Ocean.Geometry
         public override string ToString() { return "(" + X + ", " + Y + ", " + Z + ")"; }
     }
 
+    [Serializable]
     public class Vector3
     {
         public double X, Y, Z;
@@ -39,6 +43,7 @@ namespace Slb.Ocean.Geometry
         public double Magnitude { get { return Math.Sqrt(X * X + Y * Y + Z * Z); } }
         public Vector3 ToNormalized() { double m = Magnitude; return m == 0 ? new Vector3(0, 0, 0) : new Vector3(X / m, Y / m, Z / m); }
         public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X); }
+        public static Vector3 operator -(Vector3 v) { return new Vector3(-v.X, -v.Y, -v.Z); }
         public static Vector3 operator *(Vector3 v, double f) { return new Vector3(v.X * f, v.Y * f, v.Z * f); }
         public override string ToString() { return "(" + X + ", " + Y + ", " + Z + ")"; }
     }
@@ -47,6 +52,7 @@ namespace Slb.Ocean.Geometry
     {
         public double X, Y, Z;
         public Direction3(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public Direction3(Direction3 d) : this(d.X, d.Y, d.Z) { }
     }
 
     public struct Index2
@@ -101,5 +107,23 @@ namespace Slb.Ocean.Geometry
         public Polyline3(IEnumerable<Point3> points) { this.points = new List<Point3>(points); }
         public IEnumerator<Point3> GetEnumerator() { return points.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public interface IIndexedTriangleMesh
+    {
+        IndexedTriangle[] Triangles { get; }
+        Point3[] Vertices { get; }
+        Direction3[] Normals { get; }
+    }
+
+    public class IndexedTriangleMesh : IIndexedTriangleMesh
+    {
+        public IndexedTriangleMesh(IndexedTriangle[] triangles, Point3[] vertices, Direction3[] normals)
+        {
+            Triangles = triangles; Vertices = vertices; Normals = normals;
+        }
+        public IndexedTriangle[] Triangles { get; private set; }
+        public Point3[] Vertices { get; private set; }
+        public Direction3[] Normals { get; private set; }
     }
 }

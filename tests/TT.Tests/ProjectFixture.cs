@@ -14,6 +14,11 @@ namespace TT.Tests
     {
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "tt-tests-" + Guid.NewGuid().ToString("N"));
 
+        static ProjectTest()
+        {
+            PetrelSystem.AddDataSourceFactory(TT.CDO.CustomDataSourceFactory.Instance);
+        }
+
         protected ProjectTest()
         {
             PetrelProject.OpenProject(Folder);

@@ -12,8 +12,6 @@ using TT.Util;
 
 using Triangle = Slb.Ocean.Geometry.IndexedTriangle;
 using Point3 = Slb.Ocean.Geometry.Point3;
-using Surface = Slb.Ocean.Petrel.DomainObject.Surface;
-using Reservoir = Slb.Ocean.Petrel.DomainObject.PillarGridModeling.Reservoir;
 
 namespace TT.CDO.Command
 {

@@ -14,9 +14,6 @@ using OIV.Inventor.Details;
 using OIV.Inventor.Nodes;
 using OIV.Inventor.SbLinear;
 
-using TT.Fields;
-using TT.DomainObjects.Slicing;
-using TT.Domain.Common;
 
 using Slb.Ocean.Petrel.DomainObject.FrameworkModeling;
 using Slb.Ocean.Petrel.DomainObject.Seismic;

@@ -16,9 +16,6 @@ using OIV.Inventor.Nodes;
 using OIV.Inventor.SbLinear;
 
 using Rectangle = System.Drawing.Rectangle;
-using TT.Fields;
-using TT.DomainObjects.Slicing;
-using TT.Domain.Common;
 
 using Slb.Ocean.Petrel.DomainObject.FrameworkModeling;
 using Slb.Ocean.Petrel.DomainObject.Seismic;

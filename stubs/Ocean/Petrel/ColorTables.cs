@@ -85,26 +85,100 @@ namespace Slb.Ocean.Petrel.DomainObject.ColorTables
             return value < points[0].Value ? at.Below : at.Above;
         }
 
-        public IEnumerable<Color> GetColors(IEnumerable<double> values)
+        public IEnumerable<Color> GetColors(IEnumerable<float> values)
         {
             foreach (double v in values)
                 yield return GetColor(v);
         }
     }
 
+    public enum PatternStyle { None = 0 }
+
+    public class DictionaryColorTableEntry
+    {
+        public DictionaryColorTableEntry(int code, string name, Color color, PatternStyle pattern)
+        {
+            Code = code; Name = name; Color = color; Pattern = pattern;
+        }
+        public int Code { get; private set; }
+        public string Name { get; private set; }
+        public Color Color { get; private set; }
+        public PatternStyle Pattern { get; private set; }
+    }
+
+    /// <summary>One object's dictionary colour table: an entry for each code.</summary>
+    public class DictionaryColorTableAccess
+    {
+        private List<DictionaryColorTableEntry> entries = new List<DictionaryColorTableEntry>();
+        public ColorTableScope ColorTableScope { get; set; }
+        public DictionaryColorTableEntry UndefinedEntry { get { return new DictionaryColorTableEntry(-1, "Undefined", Color.Empty, PatternStyle.None); } }
+        public IEnumerable<DictionaryColorTableEntry> Entries { get { return entries.ToArray(); } }
+        public void ReplaceEntries(IEnumerable<DictionaryColorTableEntry> newEntries) { entries = new List<DictionaryColorTableEntry>(newEntries); }
+        public DictionaryColorTableEntry FindEntry(int code) { return entries.Find(e => e.Code == code); }
+    }
+
+    public class ColorTable : ProjectObject
+    {
+        internal ColorTable(string name, ProjectObject parent) : base(name, parent, "ColorTable/" + name) { }
+    }
+
+    public class DictionaryColorTable : ProjectObject
+    {
+        internal DictionaryColorTable(string name, ProjectObject parent) : base(name, parent, "ColorTable/" + name) { }
+    }
+
+    public class ColorTableCollection : ProjectObject
+    {
+        internal ColorTableCollection(string name, ProjectObject parent) : base(name, parent) { }
+        public IEnumerable<ColorTable> ColorTables { get { return Children<ColorTable>(); } }
+        public IEnumerable<ColorTableCollection> ColorTableCollections { get { return Children<ColorTableCollection>(); } }
+    }
+
+    /// <summary>The project's standard tables.</summary>
+    public class WellKnownColorTables
+    {
+        internal WellKnownColorTables(ColorTableCollection root)
+        {
+            Other = new OtherTables { GeneralContinuous = new ColorTable("General", root) };
+            DiscreteColorTables = new DiscreteTables { GeneralDiscrete = new DictionaryColorTable("General discrete", root) };
+        }
+
+        public class OtherTables { public ColorTable GeneralContinuous { get; internal set; } }
+        public class DiscreteTables { public DictionaryColorTable GeneralDiscrete { get; internal set; } }
+
+        public OtherTables Other { get; private set; }
+        public DiscreteTables DiscreteColorTables { get; private set; }
+    }
+
     public class ColorTableRoot
     {
         private static readonly Dictionary<object, ColorTableAccess> accesses = new Dictionary<object, ColorTableAccess>();
+        private static readonly Dictionary<object, DictionaryColorTableAccess> dictionaryAccesses = new Dictionary<object, DictionaryColorTableAccess>();
+        private readonly Project project;
 
-        private ColorTableRoot() { }
+        private ColorTableRoot(Project project) { this.project = project; }
 
-        public static ColorTableRoot Get(Project project) { return new ColorTableRoot(); }
+        public static ColorTableRoot Get(Project project) { return new ColorTableRoot(project); }
+
+        public ColorTableCollection ColorTableCollection { get { return project.ColorTables; } }
+
+        public IEnumerable<ColorTableCollection> ColorTableCollections { get { return ColorTableCollection.ColorTableCollections; } }
+
+        public WellKnownColorTables WellKnownColorTables { get { return project.WellKnownColorTables; } }
 
         public ColorTableAccess GetColorTableAccess(object domainObject)
         {
             ColorTableAccess a;
             if (!accesses.TryGetValue(domainObject, out a))
                 accesses[domainObject] = a = new ColorTableAccess();
+            return a;
+        }
+
+        public DictionaryColorTableAccess GetDictionaryColorTableAccess(object domainObject)
+        {
+            DictionaryColorTableAccess a;
+            if (!dictionaryAccesses.TryGetValue(domainObject, out a))
+                dictionaryAccesses[domainObject] = a = new DictionaryColorTableAccess();
             return a;
         }
     }

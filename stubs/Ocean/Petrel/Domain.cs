@@ -99,20 +99,29 @@ namespace Slb.Ocean.Petrel.DomainObject
     {
         private readonly List<ProjectObject> children = new List<ProjectObject>();
 
-        protected ProjectObject(string name, ProjectObject parent)
+        protected ProjectObject(string name, ProjectObject parent) : this(name, parent, null)
+        {
+        }
+
+        /// <summary>A fixed id gives the object the same identity in every session of the project.</summary>
+        protected ProjectObject(string name, ProjectObject parent, string fixedId)
         {
             Name = name;
-            Droid = PetrelProject.NewDroid(this);
+            Droid = PetrelProject.NewDroid(this, fixedId);
             ParentObject = parent;
             if (parent != null)
                 parent.children.Add(this);
         }
 
         public string Name { get; set; }
+        internal System.Drawing.Color Color { get; set; }
         public Droid Droid { get; private set; }
         public bool IsDeleted { get; private set; }
         internal ProjectObject ParentObject { get; private set; }
         internal IEnumerable<ProjectObject> ChildObjects { get { return children.ToArray(); } }
+
+        /// <summary>What the host's project tree shows under the object: its children, then its extensions.</summary>
+        public virtual IEnumerable<object> TreeChildren { get { return children.ToArray(); } }
 
         protected IEnumerable<T> Children<T>() where T : ProjectObject
         {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using Slb.Ocean.Core;
 using Slb.Ocean.Petrel.DomainObject;
 using Slb.Ocean.Units;
@@ -35,9 +36,11 @@ namespace Slb.Ocean.Petrel
         public static Project PrimaryProject { get { return primary; } }
         public static bool IsPrimaryProjectOpen { get { return primary != null; } }
         public static WellKnownTemplates WellKnownTemplates { get { return WellKnownTemplates.Instance; } }
+        public static UI.ToggleWindows ToggleWindows { get; } = new UI.ToggleWindows();
+        public static TreeOperations TreeOperations { get; } = new TreeOperations();
         public static string ProjectFolder { get { return folder; } }
 
-        public static ProjectInfo GetProjectInfo(DataSourceManager manager) { return new ProjectInfo(folder); }
+        public static ProjectInfo GetProjectInfo(IDataSourceManager manager) { return new ProjectInfo(folder); }
 
         /// <summary>The host opens a project: the folder is made if missing, and the workspace opened.</summary>
         public static void OpenProject(string projectFolder)
@@ -46,7 +49,8 @@ namespace Slb.Ocean.Petrel
                 CloseProject();
             Directory.CreateDirectory(projectFolder);
             folder = projectFolder;
-            DataManager.DataSourceManager.AddSource(source);
+            DataManager.Registry.AddSource(source);
+            PetrelSystem.OpenSources(projectFolder);
             primary = new Project(Path.GetFileName(Path.GetFullPath(projectFolder).TrimEnd(Path.DirectorySeparatorChar)));
             DataManager.RaiseWorkspaceOpened();
         }
@@ -57,15 +61,16 @@ namespace Slb.Ocean.Petrel
             if (primary == null)
                 return;
             DataManager.RaiseWorkspaceClosing();
+            PetrelSystem.CloseSources(folder);
             primary.Delete();
             primary = null;
             source.Objects.Clear();
-            DataManager.DataSourceManager.RemoveSource(source);
+            DataManager.Registry.RemoveSource(source);
         }
 
-        internal static Droid NewDroid(ProjectObject obj)
+        internal static Droid NewDroid(ProjectObject obj, string fixedId)
         {
-            Droid d = new Droid(ProjectSource.ID, (++nextId).ToString());
+            Droid d = new Droid(ProjectSource.ID, fixedId ?? (++nextId).ToString());
             source.Objects[d] = obj;
             return d;
         }
@@ -80,6 +85,115 @@ namespace Slb.Ocean.Petrel
             public bool CanResolve(Droid droid) { return Objects.ContainsKey(droid); }
             public object Resolve(Droid droid) { object o; return Objects.TryGetValue(droid, out o) ? o : null; }
         }
+    }
+
+    /// <summary>
+    /// The host's services to plug-ins. A data source factory's source is opened with each project
+    /// (its saved objects loaded from the project's folder) and saved when the project closes.
+    /// </summary>
+    public static class PetrelSystem
+    {
+        public static TemplateService TemplateService { get; } = new TemplateService();
+
+        private static readonly List<Data.DataSourceFactory> factories = new List<Data.DataSourceFactory>();
+        private static readonly List<Data.StructuredArchiveDataSource> open = new List<Data.StructuredArchiveDataSource>();
+
+        public static void AddDataSourceFactory(Data.DataSourceFactory factory) { factories.Add(factory); }
+
+        public static void RemoveDataSourceFactory(Data.DataSourceFactory factory) { factories.Remove(factory); }
+
+        internal static void OpenSources(string folder)
+        {
+            foreach (Data.DataSourceFactory f in factories)
+            {
+                IDataSource ds = f.GetDataSource();
+                DataManager.Registry.AddSource(ds);
+                Data.StructuredArchiveDataSource sa = ds as Data.StructuredArchiveDataSource;
+                if (sa != null)
+                {
+                    sa.Load(folder);
+                    open.Add(sa);
+                }
+            }
+        }
+
+        internal static void CloseSources(string folder)
+        {
+            foreach (Data.StructuredArchiveDataSource sa in open)
+            {
+                sa.Save(folder);
+                DataManager.Registry.RemoveSource(sa);
+            }
+            open.Clear();
+        }
+    }
+
+    /// <summary>The host's own name, colour and image infos for its objects and for info sources.</summary>
+    internal static class HostInfoFactory
+    {
+        private class Factory : UI.IColorInfoFactory, UI.IImageInfoFactory
+        {
+            public UI.ColorInfo GetColorInfo(object o)
+            {
+                if (o is UI.IColorInfoSource) return ((UI.IColorInfoSource)o).ColorInfo;
+                return o is ProjectObject ? new ObjectColorInfo((ProjectObject)o) : null;
+            }
+
+            public UI.ImageInfo GetImageInfo(object o)
+            {
+                return o is UI.IImageInfoSource ? ((UI.IImageInfoSource)o).ImageInfo : null;
+            }
+        }
+
+        private class ObjectColorInfo : UI.ColorInfo
+        {
+            private readonly ProjectObject obj;
+            public ObjectColorInfo(ProjectObject obj) { this.obj = obj; }
+            public override bool CanChangeColor { get { return true; } }
+            public override System.Drawing.Color Color { get { return obj.Color; } set { obj.Color = value; OnColorChanged(obj); } }
+        }
+
+        private static readonly Factory factory = new Factory();
+
+        public static object For(Type service, object domainObject)
+        {
+            return service.IsInstanceOfType(factory) ? factory : null;
+        }
+    }
+
+    /// <summary>The project's templates: the well-known ones and those made since.</summary>
+    public class TemplateService
+    {
+        private readonly List<Template> made = new List<Template>();
+
+        private IEnumerable<Template> All()
+        {
+            foreach (object g in typeof(WellKnownTemplates).GetFields().Select(f => f.GetValue(WellKnownTemplates.Instance)))
+                foreach (System.Reflection.FieldInfo f in g.GetType().GetFields())
+                    if (f.GetValue(g) is Template)
+                        yield return (Template)f.GetValue(g);
+            foreach (Template t in made)
+                yield return t;
+        }
+
+        public Template FindTemplateByName(string name) { return All().FirstOrDefault(t => t.Name == name); }
+
+        public Template CreateTemplate(string name, IUnitMeasurement measurement)
+        {
+            Template t = new Template(name, measurement);
+            made.Add(t);
+            return t;
+        }
+    }
+
+    public enum TreeElementState { Collapsed, Uncollapsed }
+
+    /// <summary>The project tree's expanded state of each object.</summary>
+    public class TreeOperations
+    {
+        private readonly HashSet<object> expanded = new HashSet<object>();
+        public bool IsCollapsed(object obj) { return !expanded.Contains(obj); }
+        public void SetExpanded(object obj, TreeElementState state) { if (state == TreeElementState.Uncollapsed) expanded.Add(obj); else expanded.Remove(obj); }
     }
 
     public static class PetrelLogger

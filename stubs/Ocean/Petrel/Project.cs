@@ -8,11 +8,32 @@ namespace Slb.Ocean.Petrel.DomainObject
 {
     public class Project : ProjectObject
     {
-        internal Project(string name) : base(name, null) { }
+        internal Project(string name) : base(name, null)
+        {
+            ColorTables = new ColorTables.ColorTableCollection("Colors", this);
+            WellKnownColorTables = new ColorTables.WellKnownColorTables(ColorTables);
+        }
 
         internal Seismic.SeismicProject Seismic;
+        internal ColorTables.ColorTableCollection ColorTables;
+        internal Well.BoreholeCollection Boreholes;
+        internal ColorTables.WellKnownColorTables WellKnownColorTables;
 
         public Shapes.PolylineSet CreatePolylineSet(string name) { return new Shapes.PolylineSet(name, this); }
+
+        public IEnumerable<Collection> Collections { get { return Children<Collection>(); } }
+        public IEnumerable<ModelCollection> ModelCollections { get { return Children<ModelCollection>(); } }
+        public event EventHandler ModelCollectionsChanged;
+
+        public Collection CreateCollection(string name) { return new Collection(name, this); }
+
+        public ModelCollection CreateModelCollection(string name)
+        {
+            ModelCollection c = new ModelCollection(name, this);
+            if (ModelCollectionsChanged != null)
+                ModelCollectionsChanged(this, EventArgs.Empty);
+            return c;
+        }
 
         public ICoordinateReferenceSystem GetCoordinateReferenceSystem() { return CoordinateReferenceSystem.Project; }
     }

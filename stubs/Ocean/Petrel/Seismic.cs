@@ -22,15 +22,22 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
 
         public SeismicProject SeismicProject
         {
-            get { return project.Seismic ?? (project.Seismic = new SeismicProject(project)); }
+            get { return project.Seismic ?? CreateSeismicProject(); }
         }
+
+        public SeismicProject CreateSeismicProject() { return project.Seismic = new SeismicProject(project); }
+
+        public IEnumerable<InterpretationCollection> InterpretationCollections { get { return new InterpretationCollection[0]; } }
     }
 
     public class SeismicProject : ProjectObject
     {
         internal SeismicProject(Project project) : base("Seismic", project) { }
         public IEnumerable<SurveyCollection> SurveyCollections { get { return Children<SurveyCollection>(); } }
+        public IEnumerable<SeismicCollection> SeismicCollections { get { return Children<SeismicCollection>(); } }
+        public IEnumerable<InterpretationCollection> InterpretationCollections { get { return Children<InterpretationCollection>(); } }
         public SurveyCollection CreateSurveyCollection(string name) { return new SurveyCollection(name, this); }
+        public InterpretationCollection CreateInterpretationCollection(string name) { return new InterpretationCollection(name, this); }
     }
 
     public class SurveyCollection : ProjectObject
@@ -48,6 +55,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         internal SeismicCollection(string name, ProjectObject parent) : base(name, parent) { }
 
         public IEnumerable<SeismicCube> SeismicCubes { get { return Children<SeismicCube>(); } }
+        public IEnumerable<SeismicCollection> SeismicCollections { get { return Children<SeismicCollection>(); } }
+        public object ParentCollection { get { return ParentObject; } }
         public int SeismicCubeCount { get { return new List<SeismicCube>(SeismicCubes).Count; } }
         public IEnumerable<SeismicLine2DCollection> SeismicLine2DCollections { get { return Children<SeismicLine2DCollection>(); } }
         public int SeismicLine2DCollectionCount { get { return new List<SeismicLine2DCollection>(SeismicLine2DCollections).Count; } }
@@ -217,6 +226,9 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         }
 
         public Index3 NumSamplesIJK { get; private set; }
+        public bool IsStorageGood { get { return true; } }
+        public SeismicCube ParentSeismicCube { get { return ParentObject as SeismicCube; } }
+        public IEnumerable<SeismicCube> SeismicCubes { get { return Children<SeismicCube>(); } }
         public Type StorageType { get; private set; }
         public Domain Domain { get; private set; }
         public Template Template { get; private set; }
@@ -260,6 +272,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         public Template Template { get; private set; }
         public Range1<double> ActualRange { get; set; }
         public SeismicCollection SeismicCollection { get { return (SeismicCollection)ParentObject; } }
+        public SeismicLine2DCollection ParentSeismicLine2DCollection { get { return ParentObject as SeismicLine2DCollection; } }
+        public IEnumerable<SeismicLine2DCollection> SeismicLine2DCollections { get { return Children<SeismicLine2DCollection>(); } }
         public IEnumerator<SeismicLine2D> GetEnumerator() { return Children<SeismicLine2D>().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

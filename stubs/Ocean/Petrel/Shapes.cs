@@ -10,3 +10,47 @@ namespace Slb.Ocean.Petrel.DomainObject.Shapes
         public IEnumerable<Polyline3> Polylines { get; set; }
     }
 }
+
+namespace Slb.Ocean.Petrel.DomainObject.Shapes
+{
+    public class FractureNetwork : ProjectObject
+    {
+        internal FractureNetwork(string name, ModelCollection parent, Domain domain) : base(name, parent) { Domain = domain; }
+        public Domain Domain { get; private set; }
+        public ModelCollection ParentModelCollection { get { return (ModelCollection)ParentObject; } }
+        public IEnumerable<FracturePatchProperty> Properties { get { return Children<FracturePatchProperty>(); } }
+        public IEnumerable<DictionaryFracturePatchProperty> DictionaryProperties { get { return Children<DictionaryFracturePatchProperty>(); } }
+        public FracturePatchProperty CreateProperty(string name) { return new FracturePatchProperty(name, this); }
+        public DictionaryFracturePatchProperty CreateDictionaryProperty(string name) { return new DictionaryFracturePatchProperty(name, this); }
+    }
+
+    public class FracturePatchProperty : ProjectObject
+    {
+        internal FracturePatchProperty(string name, FractureNetwork parent) : base(name, parent) { }
+        public FractureNetwork FractureNetwork { get { return (FractureNetwork)ParentObject; } }
+    }
+
+    public class DictionaryFracturePatchProperty : ProjectObject
+    {
+        internal DictionaryFracturePatchProperty(string name, FractureNetwork parent) : base(name, parent) { }
+        public FractureNetwork FractureNetwork { get { return (FractureNetwork)ParentObject; } }
+    }
+
+    public class TriangleMesh : ProjectObject
+    {
+        internal TriangleMesh(string name, ProjectObject parent, Domain domain) : base(name, parent) { Domain = domain; IndexedTriangleMeshes = new IIndexedTriangleMesh[0]; }
+        public Domain Domain { get; private set; }
+        public IIndexedTriangleMesh[] IndexedTriangleMeshes { get; set; }
+    }
+
+    public class DomainObjectExtensionRoot
+    {
+        private static readonly DomainObjectExtensionRoot instance = new DomainObjectExtensionRoot();
+        public static DomainObjectExtensionRoot GetInstance() { return instance; }
+
+        public TriangleMesh CreateTriangleMesh(string name, Domain domain, Collection parent, string kind, string description)
+        {
+            return new TriangleMesh(name, parent, domain);
+        }
+    }
+}

@@ -1,0 +1,61 @@
+// A plain stand-in for the host's API (Slb.Ocean.Petrel.DomainObject): the project's folders, which
+// also hold a plug-in's custom objects as extensions.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Slb.Ocean.Petrel.DomainObject.Shapes;
+
+namespace Slb.Ocean.Petrel.DomainObject
+{
+    /// <summary>Custom objects attached to a project object.</summary>
+    public class ExtensionList : IEnumerable<object>
+    {
+        private readonly List<object> items = new List<object>();
+        public void Add(object item) { if (!items.Contains(item)) items.Add(item); }
+        public bool Remove(object item) { return items.Remove(item); }
+        public bool Contains(object item) { return items.Contains(item); }
+        public int Count { get { return items.Count; } }
+        public IEnumerator<object> GetEnumerator() { return items.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class Collection : ProjectObject
+    {
+        internal Collection(string name, ProjectObject parent) : base(name, parent) { Extensions = new ExtensionList(); }
+        public ExtensionList Extensions { get; private set; }
+        public override IEnumerable<object> TreeChildren { get { return base.TreeChildren.Concat(Extensions); } }
+        public IEnumerable<Collection> Collections { get { return Children<Collection>(); } }
+        public Collection CreateCollection(string name) { return new Collection(name, this); }
+    }
+
+    public class ModelCollection : ProjectObject
+    {
+        internal ModelCollection(string name, ProjectObject parent) : base(name, parent) { Extensions = new ExtensionList(); }
+        public static readonly ModelCollection NullObject = new ModelCollection("", null);
+        public ExtensionList Extensions { get; private set; }
+        public override IEnumerable<object> TreeChildren { get { return base.TreeChildren.Concat(Extensions); } }
+        public IEnumerable<ModelCollection> ModelCollections { get { return Children<ModelCollection>(); } }
+        public FractureNetwork CreateFractureNetwork(string name, Domain domain) { return new FractureNetwork(name, this, domain); }
+        public FractureNetworkAccess GetFractureNetworkAccess() { return new FractureNetworkAccess(this); }
+    }
+
+    public class FractureNetworkAccess
+    {
+        private readonly ModelCollection coll;
+        internal FractureNetworkAccess(ModelCollection coll) { this.coll = coll; }
+        public IEnumerable<FractureNetwork> FractureNetworks { get { foreach (ProjectObject o in coll.ChildObjects) if (o is FractureNetwork) yield return (FractureNetwork)o; } }
+    }
+
+    public static class DomainSystem
+    {
+        public static Domain GetDomain(string name)
+        {
+            foreach (Domain d in new[] { Domain.ELEVATION_DEPTH, Domain.ELEVATION_TIME, Domain.TWT, Domain.MD, Domain.TVD, Domain.X, Domain.Y })
+                if (d.ToString() == name)
+                    return d;
+            return Domain.UNKNOWN;
+        }
+    }
+}
