@@ -33,9 +33,9 @@ namespace TT.Util
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(360, 90);
-            text = new Label { Location = new Point(10, 8), Size = new Size(340, 18) };
-            bar = new ProgressBar { Location = new Point(10, 30), Size = new Size(340, 20), Maximum = 1000 };
-            cancel = new Button { Text = "Cancel", Location = new Point(275, 58), Size = new Size(75, 24) };
+            text = new Label { Name = "text", Location = new Point(10, 8), Size = new Size(340, 18) };
+            bar = new ProgressBar { Name = "bar", Location = new Point(10, 30), Size = new Size(340, 20), Maximum = 1000 };
+            cancel = new Button { Name = "cancel", Text = "Cancel", Location = new Point(275, 58), Size = new Size(75, 24) };
             cancel.Click += delegate { aborted = true; };
             Controls.AddRange(new Control[] { text, bar, cancel });
             levels.Push(new Level { Name = title, Steps = 1 });

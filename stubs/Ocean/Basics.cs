@@ -10,4 +10,36 @@ namespace Slb.Ocean.Basics
         public Range1(T min, T max) { Min = min; Max = max; }
         public override string ToString() { return "[" + Min + ", " + Max + "]"; }
     }
+
+    public struct Index2
+    {
+        public int I, J;
+        public Index2(int i, int j) { I = i; J = j; }
+        public override string ToString() { return "(" + I + ", " + J + ")"; }
+    }
+
+    public struct Index3
+    {
+        public int I, J, K;
+        public Index3(int i, int j, int k) { I = i; J = j; K = k; }
+        public override string ToString() { return "(" + I + ", " + J + ", " + K + ")"; }
+    }
+
+    public struct IndexDouble2
+    {
+        public double I, J;
+        public IndexDouble2(double i, double j) { I = i; J = j; }
+    }
+
+    public struct IndexDouble3
+    {
+        public double I, J, K;
+        public IndexDouble3(double i, double j, double k) { I = i; J = j; K = k; }
+    }
+
+    public struct IndexRange3
+    {
+        public Index3 Min, Max;
+        public IndexRange3(Index3 min, Index3 max) { Min = min; Max = max; }
+    }
 }

@@ -30,6 +30,12 @@ namespace Slb.Ocean.Core
         object Resolve(Droid droid);
     }
 
+    /// <summary>Raised when an object cannot be locked for a change.</summary>
+    public class TransactionLockException : Exception
+    {
+        public TransactionLockException(string message) : base(message) { }
+    }
+
     public interface ITransaction : IDisposable
     {
         void Lock(object obj);

@@ -3,6 +3,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
+using Slb.Ocean.Basics;
+
 namespace Slb.Ocean.Geometry
 {
     [Serializable]
@@ -55,37 +57,8 @@ namespace Slb.Ocean.Geometry
         public Direction3(Direction3 d) : this(d.X, d.Y, d.Z) { }
     }
 
-    public struct Index2
-    {
-        public int I, J;
-        public Index2(int i, int j) { I = i; J = j; }
-        public override string ToString() { return "(" + I + ", " + J + ")"; }
-    }
 
-    public struct Index3
-    {
-        public int I, J, K;
-        public Index3(int i, int j, int k) { I = i; J = j; K = k; }
-        public override string ToString() { return "(" + I + ", " + J + ", " + K + ")"; }
-    }
 
-    public struct IndexDouble3
-    {
-        public double I, J, K;
-        public IndexDouble3(double i, double j, double k) { I = i; J = j; K = k; }
-    }
-
-    public struct IndexDouble2
-    {
-        public double I, J;
-        public IndexDouble2(double i, double j) { I = i; J = j; }
-    }
-
-    public struct IndexRange3
-    {
-        public Index3 Min, Max;
-        public IndexRange3(Index3 min, Index3 max) { Min = min; Max = max; }
-    }
 
     public struct IndexedTriangle
     {

@@ -6,7 +6,6 @@ namespace OIV.Util { internal class NamespaceMarker { } }
 namespace Petrel.EarthModel { internal class NamespaceMarker { } }
 namespace Slb.Ocean { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Data { internal class NamespaceMarker { } }
-namespace Slb.Ocean.Data.Hosting { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Data.Persistence { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Configuration { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Data.FilterSupport { internal class NamespaceMarker { } }

@@ -77,7 +77,7 @@ namespace TT.Tests
                 DataWriter writer = new DataWriter(stream);
                 writer.Progress = progress;
                 writer.Write(1);
-                ((System.Windows.Forms.Button)FindCancel(progress)).PerformClick();
+                UiHelpers.Find<System.Windows.Forms.Button>(progress, "cancel").PerformClick();
                 Assert.Throws<UserAbortException>(() => writer.Write(2));
 
                 stream.Position = 0;
@@ -85,14 +85,6 @@ namespace TT.Tests
                 reader.Progress = progress;
                 Assert.Throws<UserAbortException>(() => reader.ReadInt());
             }
-        }
-
-        private static System.Windows.Forms.Control FindCancel(System.Windows.Forms.Control parent)
-        {
-            foreach (System.Windows.Forms.Control c in parent.Controls)
-                if (c.Text == "Cancel")
-                    return c;
-            return null;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 
 namespace TT.Tests
@@ -16,6 +17,28 @@ namespace TT.Tests
                     return found;
             }
             return null;
+        }
+    
+        /// <summary>
+        /// Answers the next dialog of that title as a user would; the returned check tells whether
+        /// it was shown.
+        /// </summary>
+        public static System.Func<bool> Answer(string title, DialogResult result)
+        {
+            bool asked = false;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += delegate
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title);
+                if (dialog != null)
+                {
+                    answer.Dispose();
+                    asked = true;
+                    dialog.DialogResult = result;
+                }
+            };
+            answer.Start();
+            return () => asked;
         }
     }
 }

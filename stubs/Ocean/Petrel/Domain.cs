@@ -87,15 +87,11 @@ namespace Slb.Ocean.Petrel.DomainObject
         public readonly Facies FaciesGroup = new Facies();
     }
 
-    public interface IDomainObject : IIdentifiable
-    {
-    }
-
     /// <summary>
     /// The stand-in's project objects: a name, an identity the project resolves, a parent and
     /// children. Delete takes the object and what it holds out of the project.
     /// </summary>
-    public abstract class ProjectObject : IDomainObject
+    public abstract class ProjectObject : Slb.Ocean.Data.Hosting.IDomainObject
     {
         private readonly List<ProjectObject> children = new List<ProjectObject>();
 
@@ -141,5 +137,12 @@ namespace Slb.Ocean.Petrel.DomainObject
         }
 
         public override string ToString() { return Name; }
+    }
+}
+
+namespace Slb.Ocean.Data.Hosting
+{
+    public interface IDomainObject : Slb.Ocean.Core.IIdentifiable
+    {
     }
 }

@@ -8,6 +8,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
     {
         internal InterpretationCollection(string name, ProjectObject parent) : base(name, parent) { }
         public IEnumerable<InterpretationCollection> InterpretationCollections { get { return Children<InterpretationCollection>(); } }
+        public InterpretationCollection ParentCollection { get { return ParentObject as InterpretationCollection; } }
         public IEnumerable<HorizonInterpretation> HorizonInterpretations { get { return Children<HorizonInterpretation>(); } }
         public IEnumerable<FaultInterpretation> FaultInterpretations { get { return Children<FaultInterpretation>(); } }
         public InterpretationCollection CreateInterpretationCollection(string name) { return new InterpretationCollection(name, this); }
