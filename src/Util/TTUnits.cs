@@ -17,6 +17,7 @@ namespace TT.Util
         private const short UDOMAIN_Z = 2;
         private const short UDOMAIN_TIME = 3;
         private const short UDOMAIN_DEPTH = 4;
+        private const short UDOMAIN_PERMEABILITY = 30;
         private const short TTZ_DOMAIN_TIME = 1;
         private const short TTZ_DOMAIN_DEPTH = 2;
 
@@ -81,8 +82,25 @@ namespace TT.Util
                 case UDOMAIN_Z: return isTime ? Domain.ELEVATION_TIME.Template : Domain.ELEVATION_DEPTH.Template;
                 case UDOMAIN_TIME: return Domain.ELEVATION_TIME.Template;
                 case UDOMAIN_DEPTH: return Domain.ELEVATION_DEPTH.Template;
-                default: return null;
+                default: return PetrelSystem.TemplateService.FindTemplateByName(TTTemplateName(udomain));
             }
+        }
+
+        /// <summary>
+        /// Makes the template of a peer unit domain that has none yet; GetTemplateForUDomain finds
+        /// it from then on. Permeability (30) is an area; the rest carry no unit.
+        /// </summary>
+        public static Template CreateTTTemplateForUDomain(ITransaction trans, short udomain, bool isTime)
+        {
+            IUnitMeasurement measurement = Catalog.GetInvariantUnit(null).UnitMeasurement;
+            if (udomain == UDOMAIN_PERMEABILITY)
+                measurement = Catalog.GetUnit("m2").UnitMeasurement;
+            return PetrelSystem.TemplateService.CreateTemplate(TTTemplateName(udomain), measurement);
+        }
+
+        private static string TTTemplateName(short udomain)
+        {
+            return "T7 unit domain " + udomain;
         }
 
         public static Domain GetDomainForTTZDomain(short ttzDomain)

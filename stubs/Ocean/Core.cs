@@ -42,11 +42,9 @@ namespace Slb.Ocean.Core
         void Commit();
     }
 
-    public interface IDataSource
+    public interface IDataSource : IDroidResolver
     {
         string DataSourceId { get; }
-        bool CanResolve(Droid droid);
-        object Resolve(Droid droid);
     }
 
     /// <summary>The registry of data sources; it resolves droids through them.</summary>

@@ -43,10 +43,13 @@ namespace Slb.Ocean.Geometry
         public double X, Y, Z;
         public Vector3(double x, double y, double z) { X = x; Y = y; Z = z; }
         public double Magnitude { get { return Math.Sqrt(X * X + Y * Y + Z * Z); } }
+        public double Norm { get { return Magnitude; } }
         public Vector3 ToNormalized() { double m = Magnitude; return m == 0 ? new Vector3(0, 0, 0) : new Vector3(X / m, Y / m, Z / m); }
         public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X); }
         public static Vector3 operator -(Vector3 v) { return new Vector3(-v.X, -v.Y, -v.Z); }
         public static Vector3 operator *(Vector3 v, double f) { return new Vector3(v.X * f, v.Y * f, v.Z * f); }
+        public static Vector3 operator *(double f, Vector3 v) { return v * f; }
+        public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public override string ToString() { return "(" + X + ", " + Y + ", " + Z + ")"; }
     }
 
@@ -74,10 +77,18 @@ namespace Slb.Ocean.Geometry
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class Polyline3 : IEnumerable<Point3>
+    public interface IPolyline3 : IEnumerable<Point3>
+    {
+        bool IsClosed { get; }
+    }
+
+    public class Polyline3 : IPolyline3
     {
         private readonly List<Point3> points;
-        public Polyline3(IEnumerable<Point3> points) { this.points = new List<Point3>(points); }
+        public Polyline3(IEnumerable<Point3> points) : this(points, false) { }
+        public Polyline3(IEnumerable<Point3> points, bool closed) { this.points = new List<Point3>(points); IsClosed = closed; }
+        public bool IsClosed { get; private set; }
+        public int Count { get { return points.Count; } }
         public IEnumerator<Point3> GetEnumerator() { return points.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

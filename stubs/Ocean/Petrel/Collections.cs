@@ -28,6 +28,9 @@ namespace Slb.Ocean.Petrel.DomainObject
         public override IEnumerable<object> TreeChildren { get { return base.TreeChildren.Concat(Extensions); } }
         public IEnumerable<Collection> Collections { get { return Children<Collection>(); } }
         public Collection CreateCollection(string name) { return new Collection(name, this); }
+        public PolylineSet CreatePolylineSet(string name) { return new PolylineSet(name, this); }
+        public PointSet CreatePointSet(string name) { return new PointSet(name, this); }
+        public IEnumerable<TriangleMesh> GetTriangleMeshes() { return Children<TriangleMesh>(); }
     }
 
     public class ModelCollection : ProjectObject

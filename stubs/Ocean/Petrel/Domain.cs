@@ -30,8 +30,8 @@ namespace Slb.Ocean.Petrel.DomainObject
         public IUnitMeasurement UnitMeasurement { get { return Template.UnitMeasurement; } }
         public override string ToString() { return Name; }
 
-        public static readonly Domain ELEVATION_DEPTH = new Domain("ELEVATION_DEPTH", WellKnownTemplates.Instance.SpatialGroup.ElevationDepth);
-        public static readonly Domain ELEVATION_TIME = new Domain("ELEVATION_TIME", WellKnownTemplates.Instance.SpatialGroup.ElevationTime);
+        public static readonly Domain ELEVATION_DEPTH = new Domain("ELEVATION_DEPTH", WellKnownTemplateGroups.Instance.SpatialGroup.ElevationDepth);
+        public static readonly Domain ELEVATION_TIME = new Domain("ELEVATION_TIME", WellKnownTemplateGroups.Instance.SpatialGroup.ElevationTime);
         public static readonly Domain TWT = new Domain("TWT", new Template("Two-way time", UnitCatalog.Time));
         public static readonly Domain MD = new Domain("MD", new Template("Measured depth", UnitCatalog.Length));
         public static readonly Domain TVD = new Domain("TVD", new Template("True vertical depth", UnitCatalog.Length));
@@ -41,9 +41,9 @@ namespace Slb.Ocean.Petrel.DomainObject
     }
 
     /// <summary>The project's standard templates, in their groups.</summary>
-    public class WellKnownTemplates
+    public class WellKnownTemplateGroups
     {
-        internal static readonly WellKnownTemplates Instance = new WellKnownTemplates();
+        internal static readonly WellKnownTemplateGroups Instance = new WellKnownTemplateGroups();
 
         public class Spatial
         {

@@ -35,7 +35,7 @@ namespace Slb.Ocean.Petrel
 
         public static Project PrimaryProject { get { return primary; } }
         public static bool IsPrimaryProjectOpen { get { return primary != null; } }
-        public static WellKnownTemplates WellKnownTemplates { get { return WellKnownTemplates.Instance; } }
+        public static WellKnownTemplateGroups WellKnownTemplates { get { return WellKnownTemplateGroups.Instance; } }
         public static UI.ToggleWindows ToggleWindows { get; } = new UI.ToggleWindows();
         public static TreeOperations TreeOperations { get; } = new TreeOperations();
         public static string ProjectFolder { get { return folder; } }
@@ -168,7 +168,7 @@ namespace Slb.Ocean.Petrel
 
         private IEnumerable<Template> All()
         {
-            foreach (object g in typeof(WellKnownTemplates).GetFields().Select(f => f.GetValue(WellKnownTemplates.Instance)))
+            foreach (object g in typeof(WellKnownTemplateGroups).GetFields().Select(f => f.GetValue(WellKnownTemplateGroups.Instance)))
                 foreach (System.Reflection.FieldInfo f in g.GetType().GetFields())
                     if (f.GetValue(g) is Template)
                         yield return (Template)f.GetValue(g);

@@ -299,6 +299,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         }
 
         public Type StorageType { get; private set; }
+        public LineGeometry LineGeometry { get { return geometry ?? (geometry = new LineGeometry(this)); } }
+        private LineGeometry geometry;
         public SeismicLine2DCollection SeismicLine2DCollection { get { return (SeismicLine2DCollection)ParentObject; } }
         public int TraceCount { get { return positions.Length; } }
 

@@ -4,10 +4,31 @@ using Slb.Ocean.Geometry;
 
 namespace Slb.Ocean.Petrel.DomainObject.Shapes
 {
+    public enum PolylineType { Other, FaultSticks, Contours }
+
     public class PolylineSet : ProjectObject
     {
-        internal PolylineSet(string name, ProjectObject parent) : base(name, parent) { Polylines = new List<Polyline3>(); }
-        public IEnumerable<Polyline3> Polylines { get; set; }
+        internal PolylineSet(string name, ProjectObject parent) : base(name, parent) { Polylines = new List<IPolyline3>(); Domain = Domain.ELEVATION_DEPTH; }
+        public IEnumerable<IPolyline3> Polylines { get; set; }
+        public Domain Domain { get; set; }
+        public PolylineType Type { get; set; }
+    }
+
+    /// <summary>The points of a point set.</summary>
+    public class Point3Set : IEnumerable<Point3>
+    {
+        private readonly List<Point3> points;
+        public Point3Set(IEnumerable<Point3> points) { this.points = new List<Point3>(points); }
+        public int Count { get { return points.Count; } }
+        public IEnumerator<Point3> GetEnumerator() { return points.GetEnumerator(); }
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class PointSet : ProjectObject
+    {
+        internal PointSet(string name, ProjectObject parent) : base(name, parent) { Points = new Point3Set(new Point3[0]); Domain = Domain.ELEVATION_DEPTH; }
+        public Point3Set Points { get; set; }
+        public Domain Domain { get; set; }
     }
 }
 

@@ -1,7 +1,7 @@
 using Slb.Ocean.Core;
 using Slb.Ocean.Petrel;
 using Slb.Ocean.Petrel.DomainObject;
-using Slb.Ocean.Petrel.PetrelProject;
+using static Slb.Ocean.Petrel.PetrelProject;
 using Slb.Ocean.Units;
 using System;
 using System.Drawing;
@@ -308,7 +308,7 @@ namespace TT.Plugins.Import.Command
         private int[] ConvertRGBABytesToARGBInts(byte[] rgbaBytes)
         { 
             int[] iCols = new int[rgbaBytes.Length / 4];
-            for (int i = 0; i < rgbaBytes.Length; i += 4)
+            for (int i = 0; i + 3 < rgbaBytes.Length; i += 4)
                 iCols[i / 4] = rgbaBytes[i+3] << 24 | rgbaBytes[i] << 16 | rgbaBytes[i+1] << 8 | rgbaBytes[i+2];
             return iCols;
         }

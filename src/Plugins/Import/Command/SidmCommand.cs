@@ -220,7 +220,7 @@ namespace TT.Plugins.Import.Command
         private int[] ConvertRGBABytesToARGBInts(byte[] rgbaBytes)
         {
             int[] argbInts = new int[rgbaBytes.Length / 4];
-            for (int i = 0; i < rgbaBytes.Length; i += 4)
+            for (int i = 0; i + 3 < rgbaBytes.Length; i += 4)
                 argbInts[i / 4] = (rgbaBytes[i + 3] << 24) | (rgbaBytes[i] << 16) | (rgbaBytes[i + 1] << 8) | rgbaBytes[i + 2];
             return argbInts;
         }

@@ -18,7 +18,6 @@ using Slb.Ocean.Petrel.UI.Visualization3D;
 using TT.Util;
 using TT.Protocol;
 using TT.CDO;
-using TT.Vis;
 
 namespace TT.Plugins.Import.Command {
     // ---------------------------------------------------------------
