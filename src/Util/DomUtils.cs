@@ -26,6 +26,7 @@ using Slb.Ocean.Units;
 using OIV.Inventor;
 using OIV.Inventor.Nodes;
 using OIV.Util;
+using Horizon = Slb.Ocean.Petrel.DomainObject.Well.Horizon;
 
 namespace TT.Util
 {

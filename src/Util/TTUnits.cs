@@ -58,6 +58,15 @@ namespace TT.Util
             return direction == 0 ? PetrelUnitSystem.GetConverter(project, peer) : PetrelUnitSystem.GetConverter(peer, project);
         }
 
+        /// <summary>
+        /// From values in the given unit to the project's: null when they are the same.
+        /// </summary>
+        public static IUnitConverter GetConverter(IUnit from, IUnitMeasurement measurement)
+        {
+            IUnit project = Catalog.GetInvariantUnit(measurement);
+            return from == project ? null : PetrelUnitSystem.GetConverter(from, project);
+        }
+
         public static IUnitConverter GetConverterToUI(Template template)
         {
             return PetrelUnitSystem.GetConverterToUI(template);

@@ -17,6 +17,15 @@ namespace TT.Util
             YConverter = TTUnits.GetConverter(Domain.Y.UnitMeasurement, direction);
         }
 
+        /// <summary>
+        /// From the peer's values in the given unit.
+        /// </summary>
+        public TTXYConverter(IUnit unit)
+        {
+            XConverter = TTUnits.GetConverter(unit, Domain.X.UnitMeasurement);
+            YConverter = TTUnits.GetConverter(unit, Domain.Y.UnitMeasurement);
+        }
+
         public IUnitConverter XConverter { get; private set; }
 
         public IUnitConverter YConverter { get; private set; }

@@ -20,11 +20,22 @@ namespace TT.Util
         {
         }
 
-        public TTZConverter(Domain domain, int direction)
+        public TTZConverter(Domain domain, int direction) : this(domain, TTUnits.GetConverter(domain.UnitMeasurement, direction))
+        {
+        }
+
+        /// <summary>
+        /// From the peer's values in the given unit.
+        /// </summary>
+        public TTZConverter(Domain domain, IUnit unit) : this(domain, TTUnits.GetConverter(unit, domain.UnitMeasurement))
+        {
+        }
+
+        private TTZConverter(Domain domain, IUnitConverter unitConv)
         {
             this.domain = domain;
             zFact = (domain == Domain.ELEVATION_DEPTH || domain == Domain.ELEVATION_TIME) ? -1 : 1;
-            unitConv = TTUnits.GetConverter(domain.UnitMeasurement, direction);
+            this.unitConv = unitConv;
         }
 
         public double Convert(double z)

@@ -11,17 +11,23 @@ namespace Slb.Ocean.Basics
         public override string ToString() { return "[" + Min + ", " + Max + "]"; }
     }
 
-    public struct Index2
+    public class Index2
     {
         public int I, J;
         public Index2(int i, int j) { I = i; J = j; }
+        public static bool operator ==(Index2 a, Index2 b) { return ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b)); }
+        public static bool operator !=(Index2 a, Index2 b) { return !(a == b); }
+        public override bool Equals(object o) { Index2 b = o as Index2; return b != null && b.I == I && b.J == J; }
+        public override int GetHashCode() { return I * 397 ^ J; }
         public override string ToString() { return "(" + I + ", " + J + ")"; }
     }
 
-    public struct Index3
+    public class Index3
     {
         public int I, J, K;
         public Index3(int i, int j, int k) { I = i; J = j; K = k; }
+        public override bool Equals(object o) { Index3 b = o as Index3; return b != null && b.I == I && b.J == J && b.K == K; }
+        public override int GetHashCode() { return (I * 397 ^ J) * 397 ^ K; }
         public override string ToString() { return "(" + I + ", " + J + ", " + K + ")"; }
     }
 

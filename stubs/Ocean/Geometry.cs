@@ -110,4 +110,19 @@ namespace Slb.Ocean.Geometry
         public Point3[] Vertices { get; private set; }
         public Direction3[] Normals { get; private set; }
     }
+
+    public class Box3
+    {
+        public Box3(double x1, double y1, double z1, double x2, double y2, double z2) { Min = new Point3(x1, y1, z1); Max = new Point3(x2, y2, z2); }
+        public Point3 Min { get; private set; }
+        public Point3 Max { get; private set; }
+        public Point3 Center { get { return new Point3((Min.X + Max.X) / 2, (Min.Y + Max.Y) / 2, (Min.Z + Max.Z) / 2); } }
+    }
+
+    /// <summary>An angle in radians.</summary>
+    public struct Angle
+    {
+        public Angle(double radians) { Radians = radians; }
+        public double Radians { get; private set; }
+    }
 }

@@ -102,8 +102,9 @@ namespace TT.Tests
             Assert.False(window.IsVisible(s.Continuous) || window.IsVisible(otherDm));
 
             ModelCollection models = PetrelProject.PrimaryProject.CreateModelCollection("Fractures");
-            FracturePatchProperty first = models.CreateFractureNetwork("N1", Domain.ELEVATION_DEPTH).CreateProperty("Aperture");
-            FracturePatchProperty second = models.CreateFractureNetwork("N2", Domain.ELEVATION_DEPTH).CreateProperty("Aperture");
+            Template aperture = PetrelSystem.TemplateService.CreateTemplate("Aperture", Domain.MD.UnitMeasurement);
+            FracturePatchProperty first = models.CreateFractureNetwork("N1", Domain.ELEVATION_DEPTH).CreateProperty(aperture);
+            FracturePatchProperty second = models.CreateFractureNetwork("N2", Domain.ELEVATION_DEPTH).CreateProperty(aperture);
             Context propSelected = new Context(new object[] { first }, window);
             Assert.True(new PropertySetAllCommand().CanExecute(propSelected));
             new PropertySetAllCommand().Execute(propSelected);

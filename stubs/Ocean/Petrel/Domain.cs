@@ -16,10 +16,9 @@ namespace Slb.Ocean.Petrel.DomainObject
         public override string ToString() { return Name; }
     }
 
-    public class DictionaryTemplate
+    public class DictionaryTemplate : Template
     {
-        public DictionaryTemplate(string name) { Name = name; }
-        public string Name { get; set; }
+        public DictionaryTemplate(string name) : base(name, UnitCatalog.Dimensionless) { }
     }
 
     public class Domain
@@ -77,6 +76,7 @@ namespace Slb.Ocean.Petrel.DomainObject
         public class Facies
         {
             public readonly DictionaryTemplate Strings = new DictionaryTemplate("Strings");
+            public readonly DictionaryTemplate GeneralDiscrete = new DictionaryTemplate("General discrete");
         }
 
         public readonly Spatial SpatialGroup = new Spatial();

@@ -176,7 +176,9 @@ namespace Slb.Ocean.Petrel
                 yield return t;
         }
 
-        public Template FindTemplateByName(string name) { return All().FirstOrDefault(t => t.Name == name); }
+        public Template FindTemplateByName(string name) { return All().FirstOrDefault(t => t.Name == name && !(t is DictionaryTemplate)); }
+
+        public DictionaryTemplate FindDictionaryTemplateByName(string name) { return All().OfType<DictionaryTemplate>().FirstOrDefault(t => t.Name == name); }
 
         public Template CreateTemplate(string name, IUnitMeasurement measurement)
         {

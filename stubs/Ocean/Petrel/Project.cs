@@ -17,6 +17,7 @@ namespace Slb.Ocean.Petrel.DomainObject
         internal Seismic.SeismicProject Seismic;
         internal ColorTables.ColorTableCollection ColorTables;
         internal Well.BoreholeCollection Boreholes;
+        internal Well.LogVersionCollection LogVersions;
         internal ColorTables.WellKnownColorTables WellKnownColorTables;
 
         public Shapes.PolylineSet CreatePolylineSet(string name) { return new Shapes.PolylineSet(name, this); }

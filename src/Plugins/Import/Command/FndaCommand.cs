@@ -27,7 +27,7 @@ namespace TT.Plugins.Import.Command
   /// <summary>
   /// Handles an FNDA message and import data into a patch of fracture network
   /// </summary>
-  public class FndaCommand : TT.Protocol.Command
+  public class FndaCommand : Command
   {
     /// <summary>
     /// Create a FNDA command and set import mode
