@@ -69,10 +69,10 @@ namespace TT.Plugins.Import.Command
             {
                 // The model-run folder is created on demand, so the first run of a scenario also
                 // builds its folder.
-                scenarioTypeFolder = scenario.GetFolder((short)CDO.EdFolderDomainObject.FolderLocation.ModelRun);
+                scenarioTypeFolder = scenario.GetFolder(CDAType.EDPR, -1);
 
                 if (scenarioTypeFolder == null)
-                    scenarioTypeFolder = CDO.EdFolderDomainObject.CreateEDFolder(scenario, (short)CDO.EdFolderDomainObject.FolderLocation.ModelRun);
+                    scenarioTypeFolder = CDO.EdFolderDomainObject.CreateEDFolder(scenario, CDAType.EDPR, -1);
 
                 if (scenarioTypeFolder == null)
                     ack = "ERR-W: Failed to create scenario type folder";

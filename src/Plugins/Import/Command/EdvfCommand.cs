@@ -27,7 +27,7 @@ namespace TT.Plugins.Import.Command
   /// <summary>
   /// Handles an EDVF message and import data into Edvf
   /// </summary>
-  public class EdvfCommand : TT.Protocol.Command
+  public class EdvfCommand : Command
   {
     /// <summary>
     /// Actual EDVF imported, provided once handle is complete.
