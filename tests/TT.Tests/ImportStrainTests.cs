@@ -42,24 +42,30 @@ namespace TT.Tests
             p.W.Write(1); p.W.Write(new double[] { 10, 20 }); p.W.Write(new float[] { 30, 0, 0, 1, magnitude });
         }
 
-        [Fact]
-        public void ScenariosRunsWellPathsAndVectorFieldsLand()
+        /// <summary>The style, scenario "sc1", model run "mr1" and its three strain fields E1 to E3.</summary>
+        internal static void StrainRun(PeerStream p)
         {
-            PeerStream p = new PeerStream();
             p.Cmd("EDST");
             byte[] style = Encoding.ASCII.GetBytes(Style);
             p.W.Write(2); p.W.Write((short)0); p.W.Write(style.Length); p.W.Write(style);
             Scenario(p);
             p.Cmd("EDMR");
             p.Strings("sc1", "Scenario", "h1", "Top", "mr1", "Run"); p.W.Write(Color.Blue); p.W.Write((short)13);
+            Field(p, 2, 1f);
+            Field(p, 3, 5f);
+            Field(p, 4, 3f);
+        }
+
+        [Fact]
+        public void ScenariosRunsWellPathsAndVectorFieldsLand()
+        {
+            PeerStream p = new PeerStream();
+            StrainRun(p);
             p.Cmd("EDPR");
             p.Strings("sc1", "Scenario", "fp1", "Fault A", "pr1", "Run"); p.W.Write(Color.Blue); p.W.Write((short)0);
             p.Cmd("EDDW");
             p.Strings("mr1", "Run", "Path"); p.W.Write((short)55); p.W.Write((short)2);
             p.W.Write(2); p.W.Write(new double[] { 0, 0, 5, 0 }); p.W.Write(new float[] { 10, 0, 0, 20, 0, 0 });
-            Field(p, 2, 1f);
-            Field(p, 3, 5f);
-            Field(p, 4, 3f);
 
             EdvfStyleSettings settings;
             List<EdRunDomainObject> strainRuns = new List<EdRunDomainObject>();
@@ -68,14 +74,14 @@ namespace TT.Tests
                 settings = s.Run("EDST", new EdstCommand(0)).StyleSettings;
                 s.Run("EDSC", new EdscCommand(0));
                 s.Run("EDMR", new EdmrCommand(0));
-                s.Run("EDPR", new EdprCommand(0));
-                s.Run("EDDW", new EddwCommand(0));
                 for (int i = 0; i < 3; i++)
                 {
                     EdvfCommand edvf = s.Run("EDVF", new EdvfCommand(0, settings));
                     if (edvf.Edvf.refIdx >= 2 && edvf.Edvf.refIdx <= 4 && !strainRuns.Contains(edvf.Edvf.GetEdRun()))
                         strainRuns.Add(edvf.Edvf.GetEdRun());
                 }
+                s.Run("EDPR", new EdprCommand(0));
+                s.Run("EDDW", new EddwCommand(0));
                 Assert.Equal(Enumerable.Repeat("OK", 12), s.Acks());
             }
             new EdvfCommand(0, settings).HandleStrainEdvf(strainRuns);

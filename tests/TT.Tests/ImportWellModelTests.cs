@@ -24,10 +24,9 @@ namespace TT.Tests
             p.Strings(guid, name); p.W.Write((short)1); p.W.Write((short)0); p.W.Write((short)0); p.W.Write(Color.Black); p.Strings("", "");
         }
 
-        [Fact]
-        public void WellsGetTheirTrajectoryLogsCheckShotsAndPicks()
+        /// <summary>Well A ("w1") with a trajectory that is its own check-shot source.</summary>
+        internal static void CheckShotWell(PeerStream p)
         {
-            PeerStream p = new PeerStream();
             Well(p, "w1", "Well A");
             p.Cmd("WTRJ");
             p.Strings("w1", "Well A");
@@ -35,6 +34,13 @@ namespace TT.Tests
             p.W.Write(new double[] { 100, 200, 100, 200, 110, 200 });
             p.W.Write(new float[] { 0, -25, 10, -15, 24.14f, -5 });
             p.W.Write(2); p.W.Write("CS"); p.W.Write((short)0); p.W.Write(new float[] { 0, 0, 20, 30 });
+        }
+
+        [Fact]
+        public void WellsGetTheirTrajectoryLogsCheckShotsAndPicks()
+        {
+            PeerStream p = new PeerStream();
+            CheckShotWell(p);
             p.Cmd("ADEF");
             p.Strings("", "GR"); p.W.Write(Color.Green); p.W.Write((short)0); p.W.Write("API"); p.W.Write((short)0); p.W.Write((short)1); p.W.Write((short)0); p.W.Write((short)0);
             p.Cmd("WATT");

@@ -102,6 +102,9 @@ namespace Slb.Ocean.Petrel
 
         public static void RemoveDataSourceFactory(Data.DataSourceFactory factory) { factories.Remove(factory); }
 
+        /// <summary>Shows a window the host keeps open beside its own.</summary>
+        public static void ShowModeless(System.Windows.Forms.Form form) { form.Show(); }
+
         internal static void OpenSources(string folder)
         {
             foreach (Data.DataSourceFactory f in factories)
