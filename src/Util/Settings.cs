@@ -31,6 +31,8 @@ namespace TT.Util
         public bool GeneralWizPage_LogToFile { get; set; }
         public string GeneralWizPage_LogFile { get; set; } = "";
         public int GeneralWizPage_ExportVersion { get; set; } = Int32.MaxValue;
+        /// <summary>Where ServerDestControl looks for T7 servers: addresses separated by commas.</summary>
+        public string ServerDestControl_Addresses { get; set; } = "127.0.0.1";
         public bool SeisWizPage_Export3DSeis { get; set; }
         public bool SeisWizPage_Export3DSeisLink { get; set; }
         public bool SeisWizPage_Export2DSeis { get; set; }

@@ -26,12 +26,23 @@ namespace TT.Util
             YConverter = TTUnits.GetConverter(unit, Domain.Y.UnitMeasurement);
         }
 
+        /// <summary>
+        /// For the peer, relative to the offset (a position in the project's reference system).
+        /// </summary>
+        public TTXYConverter(Point2 offset, Slb.Ocean.Coordinates.ICoordinateReferenceSystem crs) : this(0)
+        {
+            this.offset = offset;
+        }
+
+        private Point2 offset;
+
         public IUnitConverter XConverter { get; private set; }
 
         public IUnitConverter YConverter { get; private set; }
 
         public Point2 Convert(Point2 p)
         {
+            p = new Point2(p.X - offset.X, p.Y - offset.Y);
             return new Point2(XConverter == null ? p.X : XConverter.Convert(p.X), YConverter == null ? p.Y : YConverter.Convert(p.Y));
         }
     }

@@ -1,5 +1,5 @@
 // A plain stand-in for the host's API (Slb.Ocean.Core): identities, transactions, services and the
-// registry of data sources that resolves an identity to its object.
+// registry of data sources that resolves an identity to its object, and the module the host loads.
 using System;
 using System.Collections.Generic;
 
@@ -250,5 +250,33 @@ namespace Slb.Ocean.Core
     public interface IPropertyComparable
     {
         ComparisonResult CompareTo(object other, CompareContext context);
+    }
+}
+
+namespace Slb.Ocean.Core
+{
+    /// <summary>What the host loads: it calls Initialize, Integrate and IntegratePresentation at the
+    /// start, and Disintegrate at the end.</summary>
+    public interface IModule
+    {
+        void Initialize();
+        void Integrate();
+        void IntegratePresentation();
+        void Disintegrate();
+    }
+
+    public interface IModuleAppearance
+    {
+        string Description { get; }
+        string DisplayName { get; }
+        string ImageResourceName { get; }
+        Uri ModuleUri { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ModuleAppearanceAttribute : Attribute
+    {
+        public ModuleAppearanceAttribute(Type appearance) { Appearance = appearance; }
+        public Type Appearance { get; private set; }
     }
 }

@@ -13,7 +13,6 @@ namespace Slb.Ocean.Petrel.DomainObject.Basics { internal class NamespaceMarker 
 namespace Slb.Ocean.Petrel.DomainObject.Collections { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.DataModel { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.FaciesTable { internal class NamespaceMarker { } }
-namespace Slb.Ocean.Petrel.DomainObject.FrameworkModeling { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.GenericEnvironment { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.GridDomain { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.Internal { internal class NamespaceMarker { } }
@@ -22,7 +21,6 @@ namespace Slb.Ocean.Petrel.DomainObject.PillarGridding { internal class Namespac
 namespace Slb.Ocean.Petrel.DomainObject.Represented { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.Simulation { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.StratColumn { internal class NamespaceMarker { } }
-namespace Slb.Ocean.Petrel.DomainObject.StructuralGeology { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.StructuralModeling { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.TreeSearch { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.DomainObject.Well.Indicators { internal class NamespaceMarker { } }
@@ -31,6 +29,7 @@ namespace Slb.Ocean.Petrel.Geometry { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Geometry.Internal { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Internal { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Modeling { internal class NamespaceMarker { } }
+namespace Slb.Ocean.Petrel.Organizer { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.PluginSettings { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Presentations { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.PropertyBinding { internal class NamespaceMarker { } }
@@ -46,7 +45,6 @@ namespace Slb.Ocean.Petrel.UI.Visualization3D { internal class NamespaceMarker {
 namespace Slb.Ocean.Petrel.Undo { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Utils { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Well { internal class NamespaceMarker { } }
-namespace Slb.Ocean.Petrel.Workflow { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Workflows { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Units.Extensions { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Basics { internal class NamespaceMarker { } }

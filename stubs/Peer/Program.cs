@@ -1,8 +1,9 @@
 // The peer program's stand-in (T7). It is not the peer: it only drives the plug-in as the peer
 // does, with the plug-in's own protocol classes.
-//   send FILE   finds the import window with TT.Export.Util.UdpPing on this machine, connects to
-//               the TCP port it reports, streams FILE (a command stream, as the peer writes it)
-//               and prints the plug-in's replies.
+//   send FILE        finds the import window with TT.Export.Util.UdpPing on this machine, connects
+//                    to the TCP port it reports, streams FILE (a command stream, as the peer
+//                    writes it) and prints the plug-in's replies.
+//   serve [PROJECT]  runs the export server (Server.cs) until Enter is pressed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +22,15 @@ namespace Peer
         {
             if (args.Length == 2 && args[0] == "send")
                 return Send(args[1]);
-            Console.Error.WriteLine("usage: Peer send FILE");
+            if (args.Length >= 1 && args[0] == "serve")
+            {
+                Server server = new Server(Console.Out, args.Length > 1 ? args[1] : "Peer project");
+                server.Start();
+                Console.ReadLine();
+                server.Stop();
+                return 0;
+            }
+            Console.Error.WriteLine("usage: Peer send FILE | Peer serve [PROJECT]");
             return 2;
         }
 

@@ -78,14 +78,13 @@ namespace TT.Tests
         public void ObjectCommandsActOnTheSelection()
         {
             window.ShowObject(s.Field);
-            ShowInViewerCommand show = new ShowInViewerCommand();
+            Slb.Ocean.Petrel.Commands.ICommandHandler show = Handler(ShowInViewerCommand.ID);
             Context runSelected = new Context(new object[] { s.Run }, window);
             Assert.True(show.CanExecute(runSelected));
             show.Execute(runSelected);
             Assert.Equal(2f, window.Camera3D.ViewBox.Min.Y);
 
-            TrimeshConvertCommand convert = new TrimeshConvertCommand();
-            convert.Execute(new Context(new object[] { s.Mesh }, window));
+            Handler(TrimeshConvertCommand.ID).Execute(new Context(new object[] { s.Mesh }, window));
             TriangleMesh converted = ((Collection)s.Mesh.Parent).TreeChildren.OfType<TriangleMesh>().Single();
             Assert.Equal("Mesh", converted.Name);
             Assert.Equal(3, converted.IndexedTriangleMeshes[0].Vertices.Length);
@@ -95,10 +94,10 @@ namespace TT.Tests
             ContinuousDMDomainObject otherDm = new ContinuousDMDomainObject(CustomDataSourceFactory.Instance.Get(Slb.Ocean.Core.DataManager.DataSourceManager), other, "Amplitude", Color.White, 0, "Amplitude");
             other.AddDisplayMethod(otherDm);
             Context dmSelected = new Context(new object[] { s.Continuous }, window);
-            new DisplayMethodSetAllCommand().Execute(dmSelected);
+            Handler(DisplayMethodSetAllCommand.ID).Execute(dmSelected);
             Assert.True(window.IsVisible(s.Continuous) && window.IsVisible(otherDm));
             Assert.False(window.IsVisible(s.Dictionary));
-            new DisplayMethodClearAllCommand().Execute(dmSelected);
+            Handler(DisplayMethodClearAllCommand.ID).Execute(dmSelected);
             Assert.False(window.IsVisible(s.Continuous) || window.IsVisible(otherDm));
 
             ModelCollection models = PetrelProject.PrimaryProject.CreateModelCollection("Fractures");
@@ -106,10 +105,10 @@ namespace TT.Tests
             FracturePatchProperty first = models.CreateFractureNetwork("N1", Domain.ELEVATION_DEPTH).CreateProperty(aperture);
             FracturePatchProperty second = models.CreateFractureNetwork("N2", Domain.ELEVATION_DEPTH).CreateProperty(aperture);
             Context propSelected = new Context(new object[] { first }, window);
-            Assert.True(new PropertySetAllCommand().CanExecute(propSelected));
-            new PropertySetAllCommand().Execute(propSelected);
+            Assert.True(Handler(PropertySetAllCommand.ID).CanExecute(propSelected));
+            Handler(PropertySetAllCommand.ID).Execute(propSelected);
             Assert.True(window.IsVisible(first) && window.IsVisible(second));
-            new PropertyClearAllCommand().Execute(propSelected);
+            Handler(PropertyClearAllCommand.ID).Execute(propSelected);
             Assert.False(window.IsVisible(second));
         }
     }

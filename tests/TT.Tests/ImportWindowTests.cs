@@ -29,22 +29,12 @@ namespace TT.Tests
             return Application.OpenForms.Cast<Form>().Last(f => f.Text.StartsWith("Import from T7"));
         }
 
-        private static void Pump(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.True(done());
-        }
 
         /// <summary>The window's log once its servers have started.</summary>
         private static TextBox Log(Form window)
         {
             TextBox log = UiHelpers.Find<TextBox>(window, "messText");
-            Pump(() => log.Text.Contains("UDP server"));
+            UiHelpers.Pump(() => log.Text.Contains("UDP server"));
             return log;
         }
 
@@ -99,7 +89,7 @@ namespace TT.Tests
             int port = 0;
             TT.Export.Util.UdpPing ping = new TT.Export.Util.UdpPing(window, (host, tcpPort, user, project, type) => port = tcpPort, new List<IPAddress> { IPAddress.Loopback });
             ping.ping();
-            Pump(() => port != 0);
+            UiHelpers.Pump(() => port != 0);
             ping.close();
             List<object> replies = new List<object>();
             Task peer = Task.Run(() =>
@@ -113,8 +103,8 @@ namespace TT.Tests
                         replies.Add(r.ReadString());
                 }
             });
-            Pump(() => peer.IsCompleted);
-            peer.Wait();
+            UiHelpers.Pump(() => peer.IsCompleted);
+            Assert.Null(peer.Exception);
             Assert.Equal(new object[] { 20, "OK", "OK", "ERR-W: Command not supported", "OK" }, replies);
             Assert.NotNull(DroidMapper.Instance.GetFirstDomainObject("l1", typeof(Collection)));
         }

@@ -14,9 +14,20 @@ namespace TT.Tests
     {
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "tt-tests-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>The plug-in, loaded once as the host loads it.</summary>
+        protected static readonly TT.Plugins.Export.Module Module = new TT.Plugins.Export.Module();
+
         static ProjectTest()
         {
-            PetrelSystem.AddDataSourceFactory(TT.CDO.CustomDataSourceFactory.Instance);
+            Module.Initialize();
+            Module.Integrate();
+            Module.IntegratePresentation();
+        }
+
+        /// <summary>The command the host registered under that ID.</summary>
+        protected static Slb.Ocean.Petrel.Commands.ICommandHandler Handler(string id)
+        {
+            return PetrelSystem.CommandManager.GetHandler(id);
         }
 
         protected ProjectTest()

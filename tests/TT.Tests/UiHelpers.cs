@@ -5,6 +5,18 @@ namespace TT.Tests
 {
     internal static class UiHelpers
     {
+        /// <summary>Lets the window run, as it does between a user's actions, until done holds.</summary>
+        public static void Pump(System.Func<bool> done)
+        {
+            System.DateTime end = System.DateTime.Now.AddSeconds(30);
+            while (!done() && System.DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            Xunit.Assert.True(done());
+        }
+
         /// <summary>The control of that name under root, as a user finds it on screen.</summary>
         public static T Find<T>(Control root, string name) where T : Control
         {

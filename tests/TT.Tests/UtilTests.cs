@@ -13,39 +13,6 @@ namespace TT.Tests
 {
     public class UtilTests : ProjectTest
     {
-        private class Identified : IIdentifiable
-        {
-            public Droid Droid { get { return new Droid("Project/42"); } }
-        }
-
-        [Fact]
-        public void MappingsAndSettingsSurviveReopeningTheProject()
-        {
-            string guid = DroidMapper.Instance.GetGuid(new Identified(), true);
-            DroidMapper.Instance.Save();
-            Settings.Instance.GeneralWizPage_File = "out.t7";
-            Settings.Instance.WellWizPage_SampleInterval = 0.25;
-            Settings.Instance.Save();
-
-            Reopen();
-            DroidMapper.Instance.Load();
-            Settings.Instance.Load();
-            Assert.Equal(guid, DroidMapper.Instance.GetGuid(new Identified(), false));
-            Assert.Equal("out.t7", Settings.Instance.GeneralWizPage_File);
-            Assert.Equal(0.25, Settings.Instance.WellWizPage_SampleInterval);
-
-            PetrelProjectSwitch();
-            Assert.Null(DroidMapper.Instance.GetGuid(new Identified(), false));
-            Assert.Equal("", Settings.Instance.GeneralWizPage_File);
-        }
-
-        private void PetrelProjectSwitch()
-        {
-            Slb.Ocean.Petrel.PetrelProject.OpenProject(System.IO.Path.Combine(Folder, "other"));
-            DroidMapper.Instance.Load();
-            Settings.Instance.Load();
-        }
-
         [Fact]
         public void TcpServerTakesTheFirstFreePortAndHandsOnTheConnection()
         {

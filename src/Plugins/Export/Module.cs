@@ -1,7 +1,13 @@
 using System;
+using System.Collections.Generic;
 using Slb.Ocean;
 using Slb.Ocean.Core;
 using Slb.Ocean.Petrel;
+using Slb.Ocean.Petrel.Commands;
+using Slb.Ocean.Petrel.DomainObject;
+using Slb.Ocean.Petrel.UI;
+using TT.CDO;
+using TT.CDO.Command;
 
 
 using System.ComponentModel;
@@ -17,11 +23,36 @@ namespace TT.Plugins.Export {
   public class Module : IModule, IDisposable {
     #region IModule Members
 
+    private ExportProcess exportProcess = new ExportProcess("Export to TrapTester");
+    private Import.ImportProcess importProcess = new Import.ImportProcess("Import from T7");
+    private TT.CDO.Renderer.Custom3DRendererFactory rendererFactory = new TT.CDO.Renderer.Custom3DRendererFactory();
+    private Type[] renderedTypes = { typeof(TrimeshDomainObject), typeof(EdWellPathDomainObject), typeof(AbstractDMDomainObject), typeof(EdVectorFieldDomainObject) };
+    private Type[] settingsTypes = { typeof(EdVectorFieldDomainObject), typeof(EdWellPathDomainObject) };
+    private Dictionary<string, ICommandHandler> commands = new Dictionary<string, ICommandHandler> {
+      { TTCommand.ID, new TTCommand() }, { Import.ImportCommand.ID, new Import.ImportCommand() }, { ExportCommand.ID, new ExportCommand() },
+      { ShowInViewerCommand.ID, new ShowInViewerCommand() }, { TrimeshConvertCommand.ID, new TrimeshConvertCommand() },
+      { DisplayMethodSetAllCommand.ID, new DisplayMethodSetAllCommand() }, { DisplayMethodClearAllCommand.ID, new DisplayMethodClearAllCommand() },
+      { PropertySetAllCommand.ID, new PropertySetAllCommand() }, { PropertyClearAllCommand.ID, new PropertyClearAllCommand() } };
+
+    /// <summary>
+    /// The custom objects' data source is registered first, before the project loads them.
+    /// </summary>
     public void Initialize() {
+      PetrelSystem.AddDataSourceFactory(CustomDataSourceFactory.Instance);
     }
 
     public void Integrate() {
-      PetrelSystem.ProcessDiagram.Add(new ExportProcess("Export to TrapTester"), "Plug-ins");
+      PetrelSystem.ProcessDiagram.Add(exportProcess, "Plug-ins");
+      PetrelSystem.ProcessDiagram.Add(importProcess, "Plug-ins");
+      foreach (Type type in renderedTypes) {
+        CoreSystem.Services.AddService(type, typeof(IWindow3DRenderer), rendererFactory);
+        CoreSystem.Services.AddService(type, typeof(IWindow3DPicking), rendererFactory);
+        CoreSystem.Services.AddService(type, typeof(IStatisticsFactory), new CustomStatisticsFactory());
+      }
+      foreach (Type type in settingsTypes)
+        CoreSystem.Services.AddService(type, typeof(IDialogPageFactory), new TT.CDO.Settings.CustomSettingsFactory());
+      foreach (string id in commands.Keys)
+        PetrelSystem.CommandManager.CreateCommand(id, commands[id]);
 
       DataManager.WorkspaceOpened += new EventHandler(WorkspaceOpened);
       DataManager.WorkspaceClosing += new CancelEventHandler(WorkspaceClosing);
@@ -38,13 +69,25 @@ namespace TT.Plugins.Export {
       // delegate over the same method still removes the earlier subscription.
       DataManager.WorkspaceOpened -= new EventHandler(WorkspaceOpened);
       DataManager.WorkspaceClosing -= new CancelEventHandler(WorkspaceClosing);
+      PetrelSystem.ProcessDiagram.Remove(exportProcess);
+      PetrelSystem.ProcessDiagram.Remove(importProcess);
+      foreach (Type type in renderedTypes) {
+        CoreSystem.Services.RemoveService(type, typeof(IWindow3DRenderer));
+        CoreSystem.Services.RemoveService(type, typeof(IWindow3DPicking));
+        CoreSystem.Services.RemoveService(type, typeof(IStatisticsFactory));
+      }
+      foreach (Type type in settingsTypes)
+        CoreSystem.Services.RemoveService(type, typeof(IDialogPageFactory));
+      foreach (string id in commands.Keys)
+        PetrelSystem.CommandManager.RemoveCommand(id);
+      PetrelSystem.RemoveDataSourceFactory(CustomDataSourceFactory.Instance);
     }
 
     #endregion
     private void WorkspaceOpened(object sender, EventArgs e) {
       // Mappings load before settings, and the closing handler saves them in the same order.
-      Util.DroidMapper.Instance.Load();
-      Util.Settings.Instance.Load();
+      TT.Util.DroidMapper.Instance.Load();
+      TT.Util.Settings.Instance.Load();
     }
 
     /// <summary>
@@ -52,8 +95,8 @@ namespace TT.Plugins.Export {
     /// flag is left untouched, so closing always goes ahead.
     /// </summary>
     private void WorkspaceClosing(object sender, CancelEventArgs e) {
-      Util.DroidMapper.Instance.Save();
-      Util.Settings.Instance.Save();
+      TT.Util.DroidMapper.Instance.Save();
+      TT.Util.Settings.Instance.Save();
     }
 
     #region IDisposable Members

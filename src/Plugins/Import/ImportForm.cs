@@ -225,6 +225,9 @@ public class ImportForm : UserControl
 
   protected override void Dispose(bool disposing)
     {
+    // The servers' threads log as they stop, so the log leaves this form first.
+    Diag.SetWidget(null);
+
     try
       {
       if (udpServer != null && udpServer.IsRunning)
@@ -243,8 +246,6 @@ public class ImportForm : UserControl
       {
       PetrelLogger.InfoOutputWindow(ex.StackTrace);
       }
-
-    Diag.SetWidget(null);
 
     DataManager.WorkspaceEvents.Closing -= new EventHandler<WorkspaceCancelEventArgs>(Petrel_WorkspaceClosing);
 

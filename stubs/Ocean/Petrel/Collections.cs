@@ -40,6 +40,7 @@ namespace Slb.Ocean.Petrel.DomainObject
         public ExtensionList Extensions { get; private set; }
         public override IEnumerable<object> TreeChildren { get { return base.TreeChildren.Concat(Extensions); } }
         public IEnumerable<ModelCollection> ModelCollections { get { return Children<ModelCollection>(); } }
+        public IEnumerable<DomainConversion.DomainConversionModel> DomainConversionModels { get { return Children<DomainConversion.DomainConversionModel>(); } }
         public FractureNetwork CreateFractureNetwork(string name, Domain domain) { return new FractureNetwork(name, this, domain); }
         public FractureNetworkAccess GetFractureNetworkAccess() { return new FractureNetworkAccess(this); }
     }

@@ -94,6 +94,8 @@ namespace Slb.Ocean.Petrel
     public static class PetrelSystem
     {
         public static TemplateService TemplateService { get; } = new TemplateService();
+        public static Workflow.ProcessDiagram ProcessDiagram { get; } = new Workflow.ProcessDiagram();
+        public static Commands.CommandManager CommandManager { get; } = new Commands.CommandManager();
 
         private static readonly List<Data.DataSourceFactory> factories = new List<Data.DataSourceFactory>();
         private static readonly List<Data.StructuredArchiveDataSource> open = new List<Data.StructuredArchiveDataSource>();
@@ -201,12 +203,30 @@ namespace Slb.Ocean.Petrel
         public void SetExpanded(object obj, TreeElementState state) { if (state == TreeElementState.Uncollapsed) expanded.Add(obj); else expanded.Remove(obj); }
     }
 
+    public enum ProgressType { Default }
+
+    /// <summary>The host's busy indicator while a step runs.</summary>
+    public interface IProgress : IDisposable
+    {
+        int ProgressStatus { get; set; }
+        void SetProgressText(string text);
+    }
+
     public static class PetrelLogger
     {
         public static void InfoOutputWindow(string text) { Console.WriteLine(text); }
         public static void InfoBox(string text) { Console.WriteLine("[info] " + text); }
         public static void WarnBox(string text) { Console.WriteLine("[warning] " + text); }
         public static void ErrorBox(string text) { Console.WriteLine("[error] " + text); }
+
+        public static IProgress NewProgress(int min, int max, ProgressType type, System.Windows.Forms.Cursor cursor) { return new Progress(); }
+
+        private class Progress : IProgress
+        {
+            public int ProgressStatus { get; set; }
+            public void SetProgressText(string text) { Console.WriteLine("[progress] " + text); }
+            public void Dispose() { }
+        }
     }
 
     /// <summary>Display units: time in milliseconds, everything else as stored.</summary>

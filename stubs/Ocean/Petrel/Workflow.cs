@@ -1,5 +1,6 @@
 // A plain stand-in for the host's API (Slb.Ocean.Petrel.Workflow, and the appearance types of
-// Slb.Ocean.Petrel.UI): a process whose window the host builds when the user opens it.
+// Slb.Ocean.Petrel.UI): a process whose window the host builds when the user opens it, and the
+// process diagram that lists them.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -16,6 +17,16 @@ namespace Slb.Ocean.Petrel.Workflow
         public Control CreateUI() { return CreateUICore(); }
 
         protected abstract Control CreateUICore();
+    }
+
+    /// <summary>The host's process diagram: processes by folder.</summary>
+    public class ProcessDiagram
+    {
+        private readonly System.Collections.Generic.List<Process> processes = new System.Collections.Generic.List<Process>();
+
+        public void Add(Process process, string folder) { processes.Add(process); }
+        public void Remove(Process process) { processes.Remove(process); }
+        public System.Collections.Generic.IEnumerable<Process> Processes { get { return processes.ToArray(); } }
     }
 }
 

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+
+using TT.Plugins.Export.Util;
+using TT.Protocol;
+using TT.Util;
+
+namespace TT.Plugins.Export.Exporter
+{
+    /// <summary>
+    /// Sends one kind of checked data to the server, with the names the wizard generated.
+    /// </summary>
+    public abstract class Exporter
+    {
+        protected ExportData data;
+
+        public Exporter(ExportData data)
+        {
+            this.data = data;
+        }
+
+        public abstract void Export(DataReader reader, DataWriter writer, ServerProgress progress);
+
+        /// <summary>The generated name of the object, or its own name when none was generated.</summary>
+        protected string GetObjectName(Dictionary<object, string> names, object obj)
+        {
+            return names.ContainsKey(obj) ? names[obj] : DomUtils.GetDomainObjectName(obj);
+        }
+    }
+}
