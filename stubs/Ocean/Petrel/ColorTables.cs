@@ -9,7 +9,7 @@ namespace Slb.Ocean.Petrel.DomainObject.ColorTables
 {
     public enum ColorTableScope { Private, CommonToOtherObjects }
 
-    public enum ColorTableLimitStrategy { Inside, Outside }
+    public enum ColorTableLimitStrategy { Inside, Outside, Auto }
 
     public enum ColorInterpolation { Linear, Step }
 
@@ -20,8 +20,8 @@ namespace Slb.Ocean.Petrel.DomainObject.ColorTables
 
     public abstract class ColorControlPoint
     {
-        protected ColorControlPoint(double value) { Value = value; IntervalAbove = new ColorInterval(); }
-        public double Value { get; private set; }
+        protected ColorControlPoint(double value) { Position = value; IntervalAbove = new ColorInterval(); }
+        public double Position { get; private set; }
         public ColorInterval IntervalAbove { get; private set; }
         internal abstract Color Below { get; }
         internal abstract Color Above { get; }
@@ -63,14 +63,14 @@ namespace Slb.Ocean.Petrel.DomainObject.ColorTables
         public void SetColorControlPoint(int index, ColorControlPoint point)
         {
             points[index] = point;
-            points.Sort((a, b) => a.Value.CompareTo(b.Value));
+            points.Sort((a, b) => a.Position.CompareTo(b.Position));
         }
 
         public void AddOrReplaceColorControlPoint(ColorControlPoint point)
         {
-            points.RemoveAll(p => p.Value == point.Value);
+            points.RemoveAll(p => p.Position == point.Position);
             points.Add(point);
-            points.Sort((a, b) => a.Value.CompareTo(b.Value));
+            points.Sort((a, b) => a.Position.CompareTo(b.Position));
         }
 
         /// <summary>The colour above the last control point at or below the value.</summary>
@@ -80,9 +80,9 @@ namespace Slb.Ocean.Petrel.DomainObject.ColorTables
                 return Color.Empty;
             ColorControlPoint at = points[0];
             foreach (ColorControlPoint p in points)
-                if (p.Value <= value)
+                if (p.Position <= value)
                     at = p;
-            return value < points[0].Value ? at.Below : at.Above;
+            return value < points[0].Position ? at.Below : at.Above;
         }
 
         public IEnumerable<Color> GetColors(IEnumerable<float> values)

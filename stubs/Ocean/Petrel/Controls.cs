@@ -13,12 +13,14 @@ namespace Slb.Ocean.Petrel.UI.Controls
 
     public enum ComboBoxStyle { DropDown, DropDownList }
 
-    /// <summary>An item of a combo box: a text and an image.</summary>
+    /// <summary>An item of a combo box: a text and an image, and the value it stands for.</summary>
     public class ComboBoxItem
     {
         public ComboBoxItem() { }
         public ComboBoxItem(string text) { Text = text; }
+        public ComboBoxItem(object value) { Value = value; }
         public string Text { get; set; }
+        public object Value { get; set; }
         public System.Drawing.Image Image { get; set; }
         public override string ToString() { return Text; }
     }

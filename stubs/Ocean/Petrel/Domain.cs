@@ -106,7 +106,19 @@ namespace Slb.Ocean.Petrel.DomainObject
             Droid = PetrelProject.NewDroid(this, fixedId);
             ParentObject = parent;
             if (parent != null)
+            {
                 parent.children.Add(this);
+                parent.RaiseChanged();
+            }
+        }
+
+        /// <summary>Raised when a child is added to the object or removed from it.</summary>
+        public event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectChangeEventArgs> Changed;
+
+        private void RaiseChanged()
+        {
+            if (Changed != null)
+                Changed(this, new Slb.Ocean.Data.Hosting.DomainObjectChangeEventArgs());
         }
 
         public string Name { get; set; }
@@ -131,7 +143,10 @@ namespace Slb.Ocean.Petrel.DomainObject
             foreach (ProjectObject c in children.ToArray())
                 c.Delete();
             if (ParentObject != null)
+            {
                 ParentObject.children.Remove(this);
+                ParentObject.RaiseChanged();
+            }
             PetrelProject.Forget(this);
             IsDeleted = true;
         }
@@ -143,6 +158,15 @@ namespace Slb.Ocean.Petrel.DomainObject
 namespace Slb.Ocean.Data.Hosting
 {
     public interface IDomainObject : Slb.Ocean.Core.IIdentifiable
+    {
+    }
+
+    public class DomainObjectChangeEventArgs : System.EventArgs
+    {
+    }
+
+    /// <summary>The stand-in reports changes to an object's children through its Changed event.</summary>
+    public class DomainObjectCollectionChangeEventArgs<T> : System.EventArgs
     {
     }
 }

@@ -156,6 +156,7 @@ namespace Slb.Ocean.Petrel.DomainObject.PillarGrid
 
         public Template Template { get; private set; }
         public Index3 NumCellsIJK { get; private set; }
+        public PropertyCollection PropertyCollection { get { return ParentObject as PropertyCollection; } }
         public int NumCells { get { return NumCellsIJK.I * NumCellsIJK.J * NumCellsIJK.K; } }
         public bool IsGeometryProperty { get { return false; } }
         public float this[Index3 cell] { get { return values[cell.I, cell.J, cell.K]; } set { values[cell.I, cell.J, cell.K] = value; } }
@@ -188,5 +189,13 @@ namespace Slb.Ocean.Petrel.DomainObject.PillarGrid
         internal FastDictionaryPropertyIndexer(DictionaryProperty property) { this.property = property; }
         public int this[int i, int j, int k] { get { return property.Values[i, j, k]; } set { property.Values[i, j, k] = value; } }
         public void Dispose() { }
+    }
+
+    /// <summary>A property of a grid's faults, in its collection.</summary>
+    public class FaultPropertyVersion : ProjectObject
+    {
+        internal FaultPropertyVersion(Template template, ProjectObject parent) : base(template.Name, parent) { Template = template; }
+        public Template Template { get; private set; }
+        public object FaultPropertyVersionCollection { get { return ParentObject; } }
     }
 }

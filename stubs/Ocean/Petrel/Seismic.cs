@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using Slb.Ocean.Basics;
 using Slb.Ocean.Coordinates;
 using Slb.Ocean.Core;
+using Slb.Ocean.Data.Hosting;
 using Slb.Ocean.Geometry;
 using Slb.Ocean.Petrel.DomainObject.Shapes;
 
@@ -36,6 +37,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         public IEnumerable<SurveyCollection> SurveyCollections { get { return Children<SurveyCollection>(); } }
         public IEnumerable<SeismicCollection> SeismicCollections { get { return Children<SeismicCollection>(); } }
         public IEnumerable<InterpretationCollection> InterpretationCollections { get { return Children<InterpretationCollection>(); } }
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<SurveyCollection>> SurveyCollectionsChanged;
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<SeismicCollection>> SeismicCollectionsChanged;
         public SurveyCollection CreateSurveyCollection(string name) { return new SurveyCollection(name, this); }
         public InterpretationCollection CreateInterpretationCollection(string name) { return new InterpretationCollection(name, this); }
     }
@@ -45,6 +48,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         internal SurveyCollection(string name, ProjectObject parent) : base(name, parent) { }
         public IEnumerable<SeismicCollection> SeismicCollections { get { return Children<SeismicCollection>(); } }
         public IEnumerable<SurveyCollection> SurveyCollections { get { return Children<SurveyCollection>(); } }
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<SurveyCollection>> SurveyCollectionsChanged;
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<SeismicCollection>> SeismicCollectionsChanged;
         public SurveyCollection CreateSurveyCollection(string name) { return new SurveyCollection(name, this); }
         public SeismicCollection CreateSeismicCollection(string name) { return new SeismicCollection(name, this); }
     }
@@ -56,10 +61,16 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
 
         public IEnumerable<SeismicCube> SeismicCubes { get { return Children<SeismicCube>(); } }
         public IEnumerable<SeismicCollection> SeismicCollections { get { return Children<SeismicCollection>(); } }
-        public object ParentCollection { get { return ParentObject; } }
+        /// <summary>The survey or collection the collection is in, null at the top of the project.</summary>
+        public object ParentCollection { get { return ParentObject is SeismicProject ? null : ParentObject; } }
         public int SeismicCubeCount { get { return new List<SeismicCube>(SeismicCubes).Count; } }
         public IEnumerable<SeismicLine2DCollection> SeismicLine2DCollections { get { return Children<SeismicLine2DCollection>(); } }
         public int SeismicLine2DCollectionCount { get { return new List<SeismicLine2DCollection>(SeismicLine2DCollections).Count; } }
+        /// <summary>What the collection holds: cubes or 2D lines; null while it holds neither.</summary>
+        public Type MemberType { get { return SeismicCubeCount > 0 ? typeof(SeismicCube) : (SeismicLine2DCollectionCount > 0 ? typeof(SeismicLine2DCollection) : null); } }
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<SeismicCollection>> SeismicCollectionsChanged;
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<SeismicCube>> SeismicCubesChanged;
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<SeismicLine2DCollection>> SeismicLine2DCollectionsChanged;
 
         public SpatialLattice SpatialLattice
         {
@@ -207,7 +218,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         private readonly LatticeInfo lattice;
         private readonly Point3 origin;
         private readonly Vector3 iStep, jStep, kStep;
-        private readonly float[,][] samples;
+        private readonly Dictionary<long, float[]> samples = new Dictionary<long, float[]>();
 
         internal SeismicCube(SeismicCollection coll, Index3 size, Point3 origin, Vector3 iStep, Vector3 jStep, Vector3 kStep,
             Index2 annotationOrigin, Index2 annotationStep, Type storage, Domain domain, Template template)
@@ -219,16 +230,15 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
             StorageType = storage;
             Domain = domain;
             Template = template;
-            samples = new float[size.I, size.J][];
-            for (int i = 0; i < size.I; i++)
-                for (int j = 0; j < size.J; j++)
-                    samples[i, j] = new float[size.K];
         }
 
         public Index3 NumSamplesIJK { get; private set; }
         public bool IsStorageGood { get { return true; } }
         public SeismicCube ParentSeismicCube { get { return ParentObject as SeismicCube; } }
         public IEnumerable<SeismicCube> SeismicCubes { get { return Children<SeismicCube>(); } }
+        public int SeismicCubeCount { get { return new List<SeismicCube>(SeismicCubes).Count; } }
+        public IEnumerable<SeismicLine3D> SeismicLine3Ds { get { return Children<SeismicLine3D>(); } }
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<SeismicCube>> SeismicCubesChanged;
         public Type StorageType { get; private set; }
         public Domain Domain { get; private set; }
         public Template Template { get; private set; }
@@ -253,11 +263,18 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
             {
                 for (int i = 0; i < NumSamplesIJK.I; i++)
                     for (int j = 0; j < NumSamplesIJK.J; j++)
-                        yield return new Trace(i, j, samples[i, j]);
+                        yield return GetTrace(i, j);
             }
         }
 
-        public ITrace GetTrace(int i, int j) { return new Trace(i, j, samples[i, j]); }
+        /// <summary>A trace's samples are made when it is first reached.</summary>
+        public ITrace GetTrace(int i, int j)
+        {
+            long key = (long)i * NumSamplesIJK.J + j;
+            if (!samples.ContainsKey(key))
+                samples[key] = new float[NumSamplesIJK.K];
+            return new Trace(i, j, samples[key]);
+        }
     }
 
     public class SeismicLine2DCollection : ProjectObject, IEnumerable<SeismicLine2D>
@@ -274,6 +291,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         public SeismicCollection SeismicCollection { get { return (SeismicCollection)ParentObject; } }
         public SeismicLine2DCollection ParentSeismicLine2DCollection { get { return ParentObject as SeismicLine2DCollection; } }
         public IEnumerable<SeismicLine2DCollection> SeismicLine2DCollections { get { return Children<SeismicLine2DCollection>(); } }
+        public int SeismicLine2DCount { get { return new List<SeismicLine2D>(this).Count; } }
+        public bool IsStorageGood { get { return true; } }
         public IEnumerator<SeismicLine2D> GetEnumerator() { return Children<SeismicLine2D>().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -307,7 +326,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         /// <summary>I counts the traces and J the samples of a trace.</summary>
         public Index2 NumSamplesJK { get { return new Index2(positions.Length, positions.Length == 0 ? 0 : samples[0].Length); } }
 
-        public Point2 TracePositionAtIndex(int trace) { return positions[trace]; }
+        public Point2 TracePositionAtIndex(double trace) { return positions[(int)trace]; }
         public double GetShotPoint(int trace) { return shotPoints == null ? trace : shotPoints[trace]; }
 
         /// <summary>Z goes down the line's domain from the first sample, by the sample step.</summary>
@@ -345,6 +364,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
             private readonly List<Index2> traces;
             internal TraceViewPart(SeismicCube cube, List<Index2> traces) { this.cube = cube; this.traces = traces; }
             public int TraceCount { get { return traces.Count; } }
+            public bool IsValid { get { return traces.Count > 0; } }
             public IEnumerable<ITrace> Traces { get { foreach (Index2 t in traces) yield return cube.GetTrace(t.I, t.J); } }
         }
     }

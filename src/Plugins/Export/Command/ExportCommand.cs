@@ -28,6 +28,20 @@ namespace TT.Plugins.Export.Command
 			}
 		}
 
+		/// <summary>
+		/// Reads and checks an acknowledgement: true for "OK" or when there is no reader to read
+		/// one from.
+		/// </summary>
+		protected bool Acknowledged(DataReader reader)
+		{
+			if (reader == null)
+				return true;
+			string ack = reader.ReadString();
+			Diag.Msg(1, "REC: got ack {0}\n", ack);
+			checkAndThrow(ack);
+			return ack == "OK";
+		}
+
 	}
 
 }

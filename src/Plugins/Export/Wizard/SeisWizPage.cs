@@ -25,7 +25,6 @@ using TT.Plugins.Export.Tree;
 using TT.Plugins.Export.Controls;
 using TT.Plugins.Export.Util;
 using TT.Protocol;
-using TT.Plugins.Export.Dialog;
 using TT.Plugins.Export.Exporter;
 using TT.Util;
 
