@@ -59,6 +59,31 @@ namespace TT.Util
         }
 
         /// <summary>
+        /// As GetConverter, with the peer's unit.
+        /// </summary>
+        public static IUnitConverter GetConverter(IUnitMeasurement measurement, int direction, out IUnit peerUnit)
+        {
+            peerUnit = GetPeerUnit(measurement);
+            return GetConverter(measurement, direction);
+        }
+
+        /// <summary>
+        /// The peer's unit domain of a measurement, as GetTemplateForUDomain reads it: time, depth
+        /// (any length) and permeability (an area); 0 for any other.
+        /// </summary>
+        public static short GetUDomainForMeasurement(IUnitMeasurement measurement)
+        {
+            IUnit unit = Catalog.GetInvariantUnit(measurement);
+            if (unit.Symbol == "s")
+                return UDOMAIN_TIME;
+            if (unit.Symbol == "m")
+                return UDOMAIN_DEPTH;
+            if (unit.Symbol == "m2")
+                return UDOMAIN_PERMEABILITY;
+            return 0;
+        }
+
+        /// <summary>
         /// From values in the given unit to the project's: null when they are the same.
         /// </summary>
         public static IUnitConverter GetConverter(IUnit from, IUnitMeasurement measurement)

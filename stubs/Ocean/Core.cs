@@ -124,6 +124,9 @@ namespace Slb.Ocean.Core
 
         public static ServiceRegistry Services { get { return registry; } }
 
+        /// <summary>The host runs; the stand-in has no shutdown state of its own.</summary>
+        public static OperationState State { get { return OperationState.Running; } }
+
         public static T GetService<T>() where T : class
         {
             object s;
@@ -135,6 +138,8 @@ namespace Slb.Ocean.Core
             return domainObject == null ? null : (T)(registry.Find(domainObject.GetType(), typeof(T)) ?? Slb.Ocean.Petrel.HostInfoFactory.For(typeof(T), domainObject));
         }
     }
+
+    public enum OperationState { Running, Exiting }
 
     public class ServiceRegistry
     {

@@ -47,4 +47,3 @@ namespace Slb.Ocean.Petrel.Utils { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Well { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Petrel.Workflows { internal class NamespaceMarker { } }
 namespace Slb.Ocean.Units.Extensions { internal class NamespaceMarker { } }
-namespace Slb.Ocean.Petrel.Basics { internal class NamespaceMarker { } }

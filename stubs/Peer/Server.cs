@@ -7,6 +7,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Drawing;
 using TT.Protocol;
 
 namespace Peer
@@ -18,6 +19,7 @@ namespace Peer
         private TcpListener listener;
         private UdpClient udp;
         private volatile bool running;
+        private int version;
 
         public Server(TextWriter output, string project)
         {
@@ -105,7 +107,7 @@ namespace Peer
         {
             r.SkipSentinel();
             string login = r.ReadString();
-            int version = r.ReadInt();
+            version = r.ReadInt();
             Print("{0} protocol {1}, export mode {2}, error mode {3}, {4}", login, version, r.ReadShort(), r.ReadShort(), r.ReadString());
             w.Write(version);
             Ack(w);
@@ -141,6 +143,84 @@ namespace Peer
                         Print("PROG op {0} {1} {2}", r.ReadShort(), r.ReadString(), r.ReadInt());
                         Ack(w);
                         break;
+                    case "SRVY":
+                        Print("SRVY {0} {1}, type {2}, {3}{4}", r.ReadString(), r.ReadString(), r.ReadShort(), r.ReadColor(), version >= 13 ? ", list " + r.ReadString() + " " + r.ReadString() : "");
+                        Ack(w);
+                        break;
+                    case "GNAV":
+                        string survey = r.ReadString() + " " + r.ReadString();
+                        Ack(w);
+                        TT.Util.TTSeismicCube lattice = new TT.Util.TTSeismicCube(r);
+                        Print("GNAV {0}: {1} x {2} x {3}", survey, lattice.NumRows, lattice.NumCols, lattice.NumZ);
+                        Ack(w);
+                        break;
+                    case "SEIS3D":
+                    case "SEIS2D":
+                        Traces(command, r, w);
+                        break;
+                    case "SEISZGY":
+                        Print("SEISZGY {0} {1} {2}: {3}, origin {4} {5} {6}, steps {7} {8} {9}, amplitudes {10} {11}", r.ReadString(), r.ReadString(), r.ReadString(), r.ReadString(),
+                            r.ReadDouble(), r.ReadDouble(), r.ReadFloat(), r.ReadFloat(), r.ReadFloat(), r.ReadFloat(), r.ReadFloat(), r.ReadFloat());
+                        Ack(w);
+                        break;
+                    case "CBAR":
+                        string host = r.ReadString() + " " + r.ReadString() + ", type " + r.ReadShort() + (version < 20 ? ", volume " + r.ReadString() : "");
+                        Ack(w);
+                        Print("CBAR {0}: {1}, scale {2}, domain {3}, {4} -> {5}, {6} labels, {7} colour bytes, {8} markers", host, r.ReadString(), r.ReadInt(), r.ReadShort(),
+                            r.ReadFloat(), r.ReadFloat(), r.ReadInt(), r.ReadByteArray().Length, r.ReadByteArray().Length);
+                        Ack(w);
+                        break;
+                    case "LINE":
+                        string lineSurvey = r.ReadString() + " " + r.ReadString();
+                        Ack(w);
+                        Print("LINE {0}: {1} {2}, type {3}", lineSurvey, r.ReadString(), r.ReadString(), r.ReadShort());
+                        Ack(w);
+                        break;
+                    case "LNAV":
+                        string nav = r.ReadString() + " " + r.ReadString() + ": " + r.ReadString() + " " + r.ReadString();
+                        Ack(w);
+                        Print("LNAV {0}, {1} traces", nav, new TT.Util.TTSeismicLine(r, false).NumNodes);
+                        Ack(w);
+                        break;
+                    case "WELL":
+                        Print("WELL {0} {1}, symbol {2}{3}{4}, {5}, list {6} {7}", r.ReadString(), r.ReadString(), r.ReadShort(), version >= 9 ? ", instance " + r.ReadShort() : "",
+                            version >= 11 ? ", pick mode " + r.ReadShort() : "", r.ReadColor(), r.ReadString(), version >= 8 ? r.ReadString() : "");
+                        Ack(w);
+                        break;
+                    case "WTRJ":
+                        string well = r.ReadString() + " " + r.ReadString();
+                        Ack(w);
+                        int points = r.ReadInt();
+                        if (points > 0)
+                        {
+                            Print("WTRJ {0}: {1} points from MD {2} every {3}, XY {4}, MD/Z {5}", well, points, r.ReadFloat(), r.ReadFloat(),
+                                string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()));
+                            if (r.ReadInt() > 0)
+                                Print("  check shots {0}{1}: {2}", r.ReadString(), version >= 13 ? ", depth mode " + r.ReadShort() : "", string.Join(" ", r.ReadFloatArray()));
+                        }
+                        Ack(w);
+                        break;
+                    case "ADEF":
+                        Print("ADEF {0} {1}, {2}, unit domain {3}, {4}, type {5}, active {6}{7}", r.ReadString(), r.ReadString(), r.ReadColor(), r.ReadShort(), r.ReadString(), r.ReadShort(),
+                            r.ReadShort(), version >= 17 ? ", UDA " + r.ReadShort() : "");
+                        ColourBar(r);
+                        Ack(w);
+                        break;
+                    case "WATT":
+                        string log = r.ReadString() + " " + r.ReadString() + ": " + r.ReadString() + " " + r.ReadString() + ", log " + r.ReadString() + " " + r.ReadString() + ", form " + r.ReadShort();
+                        Ack(w);
+                        Color logColor = r.ReadColor();
+                        int run = r.ReadInt(), logVersion = r.ReadInt(), samples = r.ReadInt();
+                        Print("WATT {0}, {1}, run {2}, version {3}, MD/value {4}", log, logColor, run, logVersion, samples > 0 ? string.Join(" ", r.ReadFloatArray()) : "");
+                        Ack(w);
+                        break;
+                    case "WPCK":
+                        string pick = r.ReadString() + " " + r.ReadString() + ", surface type " + r.ReadShort() + ", mapping " + r.ReadShort() + ", " + r.ReadString() + ", " + r.ReadColor() +
+                            ", from " + r.ReadString() + " " + r.ReadString();
+                        Ack(w);
+                        Print("WPCK {0}: {1} at MD {2}", pick, r.ReadString(), r.ReadFloat());
+                        Ack(w);
+                        break;
                     case "EXIT":
                         Print("EXIT");
                         return;
@@ -149,6 +229,62 @@ namespace Peer
                         return;
                 }
             }
+        }
+
+        /// <summary>
+        /// SEIS3D or SEIS2D: the header, the geometry, the blocks of traces (3D: whole rows; 2D:
+        /// traces, acknowledged from protocol 7), then the amplitude range and colour bar.
+        /// </summary>
+        private void Traces(string command, DataReader r, DataWriter w)
+        {
+            string header = r.ReadString() + " " + r.ReadString() + (command == "SEIS2D" ? ", line " + r.ReadString() + " " + r.ReadString() : "");
+            short format = r.ReadShort();
+            r.ReadShort();
+            double gain = r.ReadDouble(), offset = r.ReadDouble();
+            int blockSize = r.ReadInt();
+            string volume = r.ReadString();
+            Ack(w);
+            int blocks, perBlock, total;
+            if (command == "SEIS3D")
+            {
+                TT.Util.TTSeismicCube cube = new TT.Util.TTSeismicCube(r);
+                blocks = (cube.NumRows + blockSize - 1) / blockSize;
+                perBlock = cube.NumCols * cube.NumZ;
+                total = cube.NumRows * perBlock;
+            }
+            else
+            {
+                TT.Util.TTSeismicLine line = new TT.Util.TTSeismicLine(r, true);
+                blocks = (line.NumNodes + blockSize - 1) / blockSize;
+                perBlock = line.NumSampPerTrace;
+                total = line.NumNodes * perBlock;
+            }
+            Ack(w);
+            float first = float.NaN;
+            for (int b = 0; b < blocks; b++)
+            {
+                float[] values = format == 1 ? Array.ConvertAll(r.ReadByteArray(), v => (float)unchecked((sbyte)v))
+                    : format == 2 ? Array.ConvertAll(r.ReadShortArray(), v => (float)v) : r.ReadFloatArray();
+                if (b == 0 && values.Length > 0)
+                    first = values[0];
+                if (command == "SEIS3D" || version >= 7)
+                    Ack(w);
+            }
+            float min = r.ReadFloat(), max = r.ReadFloat();
+            r.ReadFloat();
+            ColourBar(r);
+            Print("{0} {1} {2}: {3} samples in format {4} (gain {5}, offset {6}), first {7}, range {8} -> {9}", command, header, volume, total, format, gain, offset, first, min, max);
+            Ack(w);
+        }
+
+        /// <summary>A colour bar block (from protocol 12; before, a count of colours).</summary>
+        private void ColourBar(DataReader r)
+        {
+            if (version < 12)
+                r.ReadInt();
+            else if (r.ReadShort() != 0)
+                Print("  colour bar {0}, scale {1}, domain {2}, {3} -> {4}, {5} labels, {6} pixel bytes, {7} markers", r.ReadString(), r.ReadInt(), r.ReadShort(),
+                    r.ReadFloat(), r.ReadFloat(), r.ReadInt(), r.ReadByteArray().Length, r.ReadByteArray().Length);
         }
 
         private static void Ack(DataWriter w)

@@ -27,7 +27,11 @@ namespace TT.Tests
         /// <summary>Chooses the file destination, types the path and presses Export.</summary>
         internal string ExportToFile(Form window)
         {
-            string file = Path.Combine(Folder, "export.t7");
+            return ExportToFile(window, Path.Combine(Folder, "export.t7"));
+        }
+
+        internal static string ExportToFile(Form window, string file)
+        {
             UiHelpers.Find<RadioButton>(window, "fileRadio").PerformClick();
             UiHelpers.Find<TextBox>(window, "fileText").Text = file;
             UiHelpers.Find<Button>(window, "exportButt").PerformClick();

@@ -17,7 +17,7 @@ namespace TT.Tests
     {
         private const int V = LoginCommand.PROTOCOL_VERSION;
 
-        private static void Survey(PeerStream p)
+        internal static void Survey(PeerStream p)
         {
             p.Cmd("SRVY");
             p.Strings("s1", "Survey A");
@@ -27,7 +27,7 @@ namespace TT.Tests
             p.Lattice(1000, 2000, 3, 100, 4, 200, 25, 5, 1, 1000, 4);
         }
 
-        private static void Cube(PeerStream p, short format, int blockSize)
+        internal static void Cube(PeerStream p, short format, int blockSize)
         {
             p.Cmd("SEIS3D");
             p.Strings("s1", "Survey A");
@@ -35,17 +35,23 @@ namespace TT.Tests
             p.Lattice(1000, 2000, 3, 100, 4, 200, 25, 5, 1, 1000, 4);
         }
 
-        private static float Sample(int i, int j, int k) { return i * 100 + j * 10 + k; }
+        internal static float Sample(int i, int j, int k) { return i * 100 + j * 10 + k; }
+
+        /// <summary>SEIS3D of "Amplitude" in 3 x 4 x 5 floats, two rows a block.</summary>
+        internal static void CubeWithTraces(PeerStream p)
+        {
+            Cube(p, 4, 2);
+            foreach (int[] rows in new[] { new[] { 0, 1 }, new[] { 2 } })
+                p.W.Write(rows.SelectMany(i => Enumerable.Range(0, 4).SelectMany(j => Enumerable.Range(0, 5).Select(k => Sample(i, j, k)))).ToArray());
+            p.W.Write(float.NaN); p.W.Write(float.NaN); p.W.Write(0f); p.W.Write((short)0);
+        }
 
         [Fact]
         public void SurveyGeometryAndCubeTracesLandInTheProject()
         {
             PeerStream p = new PeerStream();
             Survey(p);
-            Cube(p, 4, 2);
-            foreach (int[] rows in new[] { new[] { 0, 1 }, new[] { 2 } })
-                p.W.Write(rows.SelectMany(i => Enumerable.Range(0, 4).SelectMany(j => Enumerable.Range(0, 5).Select(k => Sample(i, j, k)))).ToArray());
-            p.W.Write(float.NaN); p.W.Write(float.NaN); p.W.Write(0f); p.W.Write((short)0);
+            CubeWithTraces(p);
 
             using (ImportSession s = new ImportSession(p, true))
             {
@@ -68,14 +74,35 @@ namespace TT.Tests
             Assert.Equal(-1.004, corner.Z, 6);
         }
     
-        private static void Line(PeerStream p, string guid, string name, short type, double[] xy)
+        internal static void Line(PeerStream p, string guid, string name, short type, double[] xy, string survey = "s1", string surveyName = "Survey A")
         {
             p.Cmd("LINE");
-            p.Strings("s1", "Survey A", guid, name);
+            p.Strings(survey, surveyName, guid, name);
             p.W.Write(type);
             p.Cmd("LNAV");
-            p.Strings("s1", "Survey A", guid, name);
+            p.Strings(survey, surveyName, guid, name);
             p.W.Write(xy.Length / 2); p.W.Write(0); p.W.Write(1); p.W.Write(xy); p.W.Write(new float[xy.Length / 2]);
+        }
+
+        /// <summary>2D line "Line 1" (l1) with 3 traces of 4 samples.</summary>
+        internal static void TwoDLine(PeerStream p, string survey = "s1", string surveyName = "Survey A")
+        {
+            double[] xy = { 1000, 2000, 1010, 2010, 1020, 2020 };
+            Line(p, "l1", "Line 1", LnavCommand.LINE_TYPE_2D, xy, survey, surveyName);
+            p.Cmd("SEIS2D");
+            p.Strings(survey, surveyName, "l1", "Line 1");
+            p.W.Write((short)4); p.W.Write((short)4); p.W.Write(1.0); p.W.Write(0.0); p.W.Write(2); p.W.Write("Vol");
+            p.W.Write(3); p.W.Write(0); p.W.Write(1); p.W.Write(xy); p.W.Write(new float[] { 1, 2, 3 });
+            p.W.Write((short)1); p.W.Write(4); p.W.Write(500f); p.W.Write(2f);
+            p.W.Write(new float[] { 0, 1, 2, 3, 10, 11, 12, 13 });
+            p.W.Write(new float[] { 20, 21, 22, 23 });
+            p.W.Write(float.NaN); p.W.Write(float.NaN); p.W.Write(0f); p.W.Write((short)0);
+        }
+
+        /// <summary>The random line "Random" (l2) across Survey A.</summary>
+        internal static void RandomLine(PeerStream p)
+        {
+            Line(p, "l2", "Random", LnavCommand.LINE_TYPE_ARB, new double[] { 1000, 2000, 1050, 2075 });
         }
 
         [Fact]
@@ -83,17 +110,8 @@ namespace TT.Tests
         {
             PeerStream p = new PeerStream();
             Survey(p);
-            double[] xy = { 1000, 2000, 1010, 2010, 1020, 2020 };
-            Line(p, "l1", "Line 1", LnavCommand.LINE_TYPE_2D, xy);
-            p.Cmd("SEIS2D");
-            p.Strings("s1", "Survey A", "l1", "Line 1");
-            p.W.Write((short)4); p.W.Write((short)4); p.W.Write(1.0); p.W.Write(0.0); p.W.Write(2); p.W.Write("Vol");
-            p.W.Write(3); p.W.Write(0); p.W.Write(1); p.W.Write(xy); p.W.Write(new float[] { 1, 2, 3 });
-            p.W.Write((short)1); p.W.Write(4); p.W.Write(500f); p.W.Write(2f);
-            p.W.Write(new float[] { 0, 1, 2, 3, 10, 11, 12, 13 });
-            p.W.Write(new float[] { 20, 21, 22, 23 });
-            p.W.Write(float.NaN); p.W.Write(float.NaN); p.W.Write(0f); p.W.Write((short)0);
-            Line(p, "l2", "Random", LnavCommand.LINE_TYPE_ARB, new double[] { 1000, 2000, 1050, 2075 });
+            TwoDLine(p);
+            RandomLine(p);
 
             using (ImportSession s = new ImportSession(p, false))
             {

@@ -91,7 +91,7 @@ namespace Slb.Ocean.Petrel.DomainObject
     /// The stand-in's project objects: a name, an identity the project resolves, a parent and
     /// children. Delete takes the object and what it holds out of the project.
     /// </summary>
-    public abstract class ProjectObject : Slb.Ocean.Data.Hosting.IDomainObject
+    public abstract class ProjectObject : Slb.Ocean.Data.Hosting.IDomainObject, Slb.Ocean.Petrel.Basics.IDeletable
     {
         private readonly List<ProjectObject> children = new List<ProjectObject>();
 
@@ -111,6 +111,9 @@ namespace Slb.Ocean.Petrel.DomainObject
                 parent.RaiseChanged();
             }
         }
+
+        public event EventHandler Deleted;
+        public Slb.Ocean.Petrel.UI.DeletableInfo DeletableInfo { get { return new Slb.Ocean.Petrel.UI.DeletableInfo(); } }
 
         /// <summary>Raised when a child is added to the object or removed from it.</summary>
         public event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectChangeEventArgs> Changed;
@@ -149,6 +152,8 @@ namespace Slb.Ocean.Petrel.DomainObject
             }
             PetrelProject.Forget(this);
             IsDeleted = true;
+            if (Deleted != null)
+                Deleted(this, EventArgs.Empty);
         }
 
         public override string ToString() { return Name; }

@@ -125,13 +125,6 @@ namespace Slb.Ocean.Petrel.UI
     public interface IColorTableInfoSource { ColorTableInfo ColorTableInfo { get; } }
     public interface IDictionaryColorTableInfoSource { DictionaryColorTableInfo DictionaryColorTableInfo { get; } }
 
-    public interface IDeletable
-    {
-        event EventHandler Deleted;
-        DeletableInfo DeletableInfo { get; }
-        void Delete();
-    }
-
     public interface IColorInfoFactory { ColorInfo GetColorInfo(object domainObject); }
     public interface IImageInfoFactory { ImageInfo GetImageInfo(object domainObject); }
 
@@ -208,5 +201,15 @@ namespace Slb.Ocean.Petrel.UI
         bool CanInsertElement(object element, InsertElementContext context);
         void InsertElement(object element, InsertElementContext context);
         int IndexOfElement(object element);
+    }
+}
+
+namespace Slb.Ocean.Petrel.Basics
+{
+    public interface IDeletable
+    {
+        event System.EventHandler Deleted;
+        Slb.Ocean.Petrel.UI.DeletableInfo DeletableInfo { get; }
+        void Delete();
     }
 }

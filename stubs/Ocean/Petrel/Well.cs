@@ -91,6 +91,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Well
         public CheckShot ActiveCheckShot { get; private set; }
         public BoreholeCollection BoreholeCollection { get { return ParentObject as BoreholeCollection; } }
         public void ActivateCheckShot(CheckShot checkShot) { ActiveCheckShot = checkShot; }
+        public IEnumerable<Marker> GetMarkers(MarkerCollection collection) { return collection.Markers.Where(m => m.Borehole == this); }
     }
 
     public enum CalculationAlgorithmType { MinimumCurvature }

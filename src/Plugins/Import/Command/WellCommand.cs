@@ -150,7 +150,7 @@ namespace TT.Plugins.Import.Command
     /// The index into this array is the symbol code on the wire, so entries must not be reordered
     /// or removed; new ones go at the end.
     /// </summary>
-    private string[] WellSymbolNames =
+    internal static readonly string[] WellSymbolNames =
     {
       "UNDEFINED",
       "PROPOSED",
