@@ -24,7 +24,7 @@ namespace TT.Tests
             Assert.Equal(0, new Importer(new DataReader(p.Data), null).Import());
         }
 
-        private static PeerStream Login()
+        internal static PeerStream Login()
         {
             PeerStream p = new PeerStream();
             LoginCommand.Write(p.W, LoginCommand.PROTOCOL_VERSION, 0, 0, DomUtils.DOM_TIME);
@@ -48,7 +48,7 @@ namespace TT.Tests
             Import(p);
         }
 
-        private static TreeNode Node(TreeView tree, object tag)
+        internal static TreeNode Node(TreeView tree, object tag)
         {
             return Flatten(tree.Nodes).First(n => n.Tag == tag);
         }

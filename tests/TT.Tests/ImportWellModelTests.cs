@@ -36,11 +36,9 @@ namespace TT.Tests
             p.W.Write(2); p.W.Write("CS"); p.W.Write((short)0); p.W.Write(new float[] { 0, 0, 20, 30 });
         }
 
-        [Fact]
-        public void WellsGetTheirTrajectoryLogsCheckShotsAndPicks()
+        /// <summary>Well A's log GR (lg1: 80 at MD 5, 95 at 15) and its pick pk1 on Top Reservoir at MD 12.5.</summary>
+        internal static void LogAndPick(PeerStream p)
         {
-            PeerStream p = new PeerStream();
-            CheckShotWell(p);
             p.Cmd("ADEF");
             p.Strings("", "GR"); p.W.Write(Color.Green); p.W.Write((short)0); p.W.Write("API"); p.W.Write((short)0); p.W.Write((short)1); p.W.Write((short)0); p.W.Write((short)0);
             p.Cmd("WATT");
@@ -49,6 +47,14 @@ namespace TT.Tests
             p.Cmd("WPCKS");
             p.Strings("w1", "Well A", "s1", "Top Reservoir"); p.W.Write((short)13); p.W.Write((short)0); p.W.Write(Color.Red); p.W.Write(1);
             p.W.Write(1); p.Strings("pk1", "Top Reservoir"); p.W.Write(12.5f);
+        }
+
+        [Fact]
+        public void WellsGetTheirTrajectoryLogsCheckShotsAndPicks()
+        {
+            PeerStream p = new PeerStream();
+            CheckShotWell(p);
+            LogAndPick(p);
 
             List<WtrjCommand> checkShotWells = new List<WtrjCommand>();
             Dictionary<string, short> units = new Dictionary<string, short>();

@@ -133,11 +133,14 @@ namespace Slb.Ocean.Petrel
         }
     }
 
-    /// <summary>The host's own name, colour and image infos for its objects and for info sources.</summary>
+    /// <summary>The host's own name, colour and image infos for its objects and for info sources, and a borehole's settings.</summary>
     internal static class HostInfoFactory
     {
-        private class Factory : UI.IColorInfoFactory, UI.IImageInfoFactory
+        private class Factory : UI.IColorInfoFactory, UI.IImageInfoFactory, DomainObject.Well.IBoreholeSettingsFactory
         {
+            /// <summary>A borehole keeps its own settings.</summary>
+            public DomainObject.Well.IBoreholeSettings GetBoreholeSettings(DomainObject.Well.Borehole borehole) { return borehole; }
+
             public UI.ColorInfo GetColorInfo(object o)
             {
                 if (o is UI.IColorInfoSource) return ((UI.IColorInfoSource)o).ColorInfo;
