@@ -27,6 +27,7 @@ using OIV.Inventor;
 using OIV.Inventor.Nodes;
 using OIV.Util;
 using Horizon = Slb.Ocean.Petrel.DomainObject.Well.Horizon;
+using Surface = Slb.Ocean.Petrel.DomainObject.Well.Surface;
 
 namespace TT.Util
 {

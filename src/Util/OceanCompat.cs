@@ -15,6 +15,12 @@ namespace TT.Util
 			get { return Domain.TVD; }
 		}
 
+		/// <summary>The seismic a fault stick's point was picked on.</summary>
+		public static Slb.Ocean.Data.Hosting.IDomainObject GetFICPContext(Slb.Ocean.Petrel.DomainObject.Seismic.FaultInterpretationPolylinePoint point)
+		{
+			return point.Context as Slb.Ocean.Data.Hosting.IDomainObject;
+		}
+
 		public static int GetTrajectoryCount(Trajectory trajectory)
 		{
 			return new List<TrajectoryPolylineRecord>(trajectory.TrajectoryPolylineRecords).Count;

@@ -248,6 +248,12 @@ namespace TT.Util
     /// </summary>
     /// <param name="coll">Petrel cube collection</param>
     /// <param name="petCube">Petrel cube</param>
+    /// <summary>
+    /// The survey's lattice, without Z.
+    /// </summary>
+    /// <param name="coll">Petrel cube collection</param>
+    public TTSeismicCube(SeismicCollection coll) : this(coll, null) { }
+
     public TTSeismicCube(SeismicCollection coll, SeismicCube petCube) : this(coll.SpatialLattice.OriginalLattice, (petCube == null) ? coll.SpatialLattice.OriginalCRS : petCube.SpatialLattice.OriginalCRS, petCube) { }
 
     /// <summary>

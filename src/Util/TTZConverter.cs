@@ -43,6 +43,16 @@ namespace TT.Util
             return (unitConv == null ? z : unitConv.Convert(z)) * zFact;
         }
 
+        public double[] Convert(double[] z)
+        {
+            return Array.ConvertAll(z, Convert);
+        }
+
+        public float[] Convert(float[] z)
+        {
+            return Array.ConvertAll(z, v => (float)Convert((double)v));
+        }
+
         /// <summary>
         /// Converts Z; X and Y stay as they are.
         /// </summary>

@@ -109,6 +109,7 @@ namespace Slb.Ocean.Geometry
         public IndexedTriangle[] Triangles { get; private set; }
         public Point3[] Vertices { get; private set; }
         public Direction3[] Normals { get; private set; }
+        public int VertexCount { get { return Vertices.Length; } }
     }
 
     public class Box3

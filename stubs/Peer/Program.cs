@@ -4,6 +4,7 @@
 //                    to the TCP port it reports, streams FILE (a command stream, as the peer
 //                    writes it) and prints the plug-in's replies.
 //   serve [PROJECT]  runs the export server (Server.cs) until Enter is pressed.
+//   read FILE        prints what an export to a file holds, as the server prints an export.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +23,12 @@ namespace Peer
         {
             if (args.Length == 2 && args[0] == "send")
                 return Send(args[1]);
+            if (args.Length == 2 && args[0] == "read")
+            {
+                using (FileStream file = File.OpenRead(args[1]))
+                    new Server(Console.Out, "").Read(file);
+                return 0;
+            }
             if (args.Length >= 1 && args[0] == "serve")
             {
                 Server server = new Server(Console.Out, args.Length > 1 ? args[1] : "Peer project");
@@ -30,7 +37,7 @@ namespace Peer
                 server.Stop();
                 return 0;
             }
-            Console.Error.WriteLine("usage: Peer send FILE | Peer serve [PROJECT]");
+            Console.Error.WriteLine("usage: Peer send FILE | Peer serve [PROJECT] | Peer read FILE");
             return 2;
         }
 

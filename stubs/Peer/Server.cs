@@ -102,6 +102,12 @@ namespace Peer
             catch (Exception) when (!running) { }
         }
 
+        /// <summary>Prints what an export to a file holds; the replies go nowhere.</summary>
+        public void Read(Stream file)
+        {
+            Serve(new DataReader(file), new DataWriter(Stream.Null));
+        }
+
         /// <summary>One export: the login, MODE, then sentinel-framed commands until EXIT.</summary>
         private void Serve(DataReader r, DataWriter w)
         {
@@ -221,6 +227,69 @@ namespace Peer
                         Print("WPCK {0}: {1} at MD {2}", pick, r.ReadString(), r.ReadFloat());
                         Ack(w);
                         break;
+                    case "HRZN":
+                        Print("HRZN {0} {1}, type {2}, {3}, {4} {5} {6} {7} {8} {9}, list {10} {11}", r.ReadString(), r.ReadString(), r.ReadShort(), r.ReadColor(), r.ReadShort(), r.ReadShort(),
+                            r.ReadShort(), r.ReadShort(), r.ReadInt(), r.ReadShort(), r.ReadString(), r.ReadString());
+                        Ack(w);
+                        break;
+                    case "HADF":
+                        Print("HADF {0} {1}, {2}, type {3}, fixed {4}, unit domain {5}", r.ReadString(), r.ReadString(), r.ReadColor(), r.ReadShort(), r.ReadShort(), r.ReadShort());
+                        Ack(w);
+                        break;
+                    case "HZAZ3D":
+                    case "HZAZ2D":
+                        string horizon = r.ReadString() + " " + r.ReadString() + ", " + r.ReadString() + " " + r.ReadString() + ", datum " + r.ReadString() + r.ReadString() + ", mask " + r.ReadShort();
+                        string on = command == "HZAZ3D"
+                            ? string.Format("survey {0} {1}, corners {2}, spacing {3} {4}", r.ReadString(), r.ReadString(), string.Join(" ", r.ReadDoubleArray()), r.ReadFloat(), r.ReadFloat())
+                            : string.Format("line {0} {1}, {2} traces from {3} {4} to {5} {6}", r.ReadString(), r.ReadString(), r.ReadInt(), r.ReadDouble(), r.ReadDouble(), r.ReadDouble(), r.ReadDouble());
+                        Ack(w);
+                        int values = r.ReadInt();
+                        Print("{0} {1}: {2}, values {3}", command, horizon, on, values > 0 || command == "HZAZ2D" ? string.Join(" ", r.ReadFloatArray()) : "");
+                        Ack(w);
+                        break;
+                    case "FPLN":
+                        Print("FPLN {0} {1}, {2}, framework {3}, list {4} {5}", r.ReadString(), r.ReadString(), r.ReadColor(), r.ReadShort(), r.ReadString(), r.ReadString());
+                        Ack(w);
+                        break;
+                    case "FSEGS":
+                        string fault = r.ReadString() + " " + r.ReadString() + ", mask " + r.ReadShort() + ", ABFG " + r.ReadShort() + ", clear " + r.ReadShort();
+                        Ack(w);
+                        Print("FSEGS {0}:", fault);
+                        Segments(r, true);
+                        Ack(w);
+                        break;
+                    case "ABFG":
+                        Print("ABFG {0} {1}, {2}", r.ReadString(), r.ReadString(), r.ReadColor());
+                        Ack(w);
+                        break;
+                    case "PATCH":
+                        Print("PATCH {0} {1}", r.ReadString(), r.ReadString());
+                        Ack(w);
+                        break;
+                    case "CTRI":
+                    case "CPTS":
+                    case "CSEGS":
+                        string shape = r.ReadString() + " " + r.ReadString() + ", mask " + r.ReadShort();
+                        Ack(w);
+                        string style = r.ReadColor().ToString();
+                        if (command == "CPTS")
+                            style += ", points " + r.ReadInt() + " " + r.ReadString();
+                        else
+                        {
+                            if (r.ReadShort() != 0)
+                                style += ", lines " + r.ReadInt() + " " + r.ReadString();
+                            if (command == "CSEGS" && r.ReadShort() != 0)
+                                style += ", points " + r.ReadInt() + " " + r.ReadString();
+                        }
+                        Print("{0} {1}: {2}", command, shape, style);
+                        if (command == "CTRI")
+                            Meshes(r);
+                        else if (command == "CSEGS")
+                            Segments(r, false);
+                        else
+                            Print("  {0} points, XY {1}, depth/time {2}", r.ReadInt(), string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()));
+                        Ack(w);
+                        break;
                     case "EXIT":
                         Print("EXIT");
                         return;
@@ -275,6 +344,53 @@ namespace Peer
             ColourBar(r);
             Print("{0} {1} {2}: {3} samples in format {4} (gain {5}, offset {6}), first {7}, range {8} -> {9}", command, header, volume, total, format, gain, offset, first, min, max);
             Ack(w);
+        }
+
+        /// <summary>Segments as SegsCommand writes them, a line for each.</summary>
+        private void Segments(DataReader r, bool withContext)
+        {
+            int count = r.ReadInt();
+            for (int i = 0; i < count; i++)
+            {
+                int points = r.ReadInt();
+                if (points < 2)
+                    continue;
+                r.ReadShort();
+                string context = withContext ? ", on " + r.ReadString() + " type " + r.ReadShort() + (version >= 8 ? " " + r.ReadString() : "") : "";
+                Print("  segment of {0} points{1}, XY {2}, depth/time {3}, {4} flags", points, context, string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()), r.ReadByteArray().Length);
+            }
+        }
+
+        /// <summary>Meshes as TriCommand writes them, a line for each.</summary>
+        private void Meshes(DataReader r)
+        {
+            int count = r.ReadInt();
+            for (int i = 0; i < count; i++)
+            {
+                int vertices = r.ReadInt();
+                string xy = string.Join(" ", r.ReadDoubleArray()), td = string.Join(" ", r.ReadFloatArray());
+                if (r.ReadInt() > 0)
+                    r.ReadFloatArray();
+                int triangles = r.ReadInt();
+                string corners = "";
+                if (triangles > 0)
+                {
+                    corners = string.Join(" ", r.ReadIntArray());
+                    if (version >= 12)
+                        r.ReadIntArray();
+                }
+                if (version >= 14)
+                {
+                    if (r.ReadInt() > 0)
+                        r.ReadFloatArray();
+                    if (r.ReadInt() > 0)
+                    {
+                        r.ReadDoubleArray();
+                        r.ReadFloatArray();
+                    }
+                }
+                Print("  mesh of {0} vertices, XY {1}, depth/time {2}, {3} triangles {4}", vertices, xy, td, triangles, corners);
+            }
         }
 
         /// <summary>A colour bar block (from protocol 12; before, a count of colours).</summary>

@@ -17,6 +17,7 @@ using TT.CDO;
 using TT.Protocol;
 using TT.Util;
 using TT.Plugins.Import.Command;
+using Horizon = Slb.Ocean.Petrel.DomainObject.Well.Horizon;
 
 namespace TT.Plugins.Import
 {

@@ -31,6 +31,14 @@ namespace Slb.Ocean.Petrel.DomainObject
         public PolylineSet CreatePolylineSet(string name) { return new PolylineSet(name, this); }
         public PointSet CreatePointSet(string name) { return new PointSet(name, this); }
         public IEnumerable<TriangleMesh> GetTriangleMeshes() { return Children<TriangleMesh>(); }
+        public IEnumerable<PolylineSet> PolylineSets { get { return Children<PolylineSet>(); } }
+        public IEnumerable<PointSet> PointSets { get { return Children<PointSet>(); } }
+        public IEnumerable<Surface> Surfaces { get { return Children<Surface>(); } }
+        public TriangleMesh CreateTriangleMesh(string name, Domain domain) { return new TriangleMesh(name, this, domain); }
+        public RegularHeightFieldSurface CreateRegularHeightFieldSurface(string name, Domain domain, Slb.Ocean.Geometry.Point2 origin, double spacingI, double spacingJ, Slb.Ocean.Basics.Index2 size)
+        {
+            return new RegularHeightFieldSurface(name, this, domain, origin, spacingI, spacingJ, size);
+        }
     }
 
     public class ModelCollection : ProjectObject

@@ -133,11 +133,13 @@ namespace Slb.Ocean.Petrel
         }
     }
 
-    /// <summary>The host's own name, colour and image infos for its objects and for info sources, and a borehole's settings.</summary>
+    /// <summary>The host's own name, colour and image infos for its objects and for info sources, a borehole's settings and the default style.</summary>
     internal static class HostInfoFactory
     {
-        private class Factory : UI.IColorInfoFactory, UI.IImageInfoFactory, DomainObject.Well.IBoreholeSettingsFactory
+        private class Factory : UI.IColorInfoFactory, UI.IImageInfoFactory, DomainObject.Well.IBoreholeSettingsFactory, UI.Style.IStyleFactory
         {
+            public object GetStyle(object domainObject, UI.ToggleWindow window) { return new UI.Style.DefaultStyle(); }
+
             /// <summary>A borehole keeps its own settings.</summary>
             public DomainObject.Well.IBoreholeSettings GetBoreholeSettings(DomainObject.Well.Borehole borehole) { return borehole; }
 

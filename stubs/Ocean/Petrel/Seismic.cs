@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Slb.Ocean.Basics;
 using Slb.Ocean.Coordinates;
 using Slb.Ocean.Core;
@@ -29,6 +30,10 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         public SeismicProject CreateSeismicProject() { return project.Seismic = new SeismicProject(project); }
 
         public IEnumerable<InterpretationCollection> InterpretationCollections { get { return new InterpretationCollection[0]; } }
+        public IEnumerable<FaultPatchSet> FaultPatchSets { get { return project.ChildObjects.OfType<FaultPatchSet>(); } }
+        public IEnumerable<FaultPatchSetCollection> FaultPatchSetCollections { get { return project.ChildObjects.OfType<FaultPatchSetCollection>(); } }
+        public FaultPatchSet CreateFaultPatchSet(string name) { return new FaultPatchSet(name, project); }
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<InterpretationCollection>> InterpretationCollectionsChanged;
     }
 
     public class SeismicProject : ProjectObject
@@ -41,6 +46,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Seismic
         public event EventHandler<DomainObjectCollectionChangeEventArgs<SeismicCollection>> SeismicCollectionsChanged;
         public SurveyCollection CreateSurveyCollection(string name) { return new SurveyCollection(name, this); }
         public InterpretationCollection CreateInterpretationCollection(string name) { return new InterpretationCollection(name, this); }
+        public event EventHandler<DomainObjectCollectionChangeEventArgs<InterpretationCollection>> InterpretationCollectionsChanged;
     }
 
     public class SurveyCollection : ProjectObject

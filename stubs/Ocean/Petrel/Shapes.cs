@@ -1,7 +1,9 @@
-// A plain stand-in for the host's API (Slb.Ocean.Petrel.DomainObject.Shapes).
+// A plain stand-in for the host's API (Slb.Ocean.Petrel.DomainObject.Shapes): point sets, polyline
+// sets, surfaces and triangle meshes with their properties, fracture networks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Slb.Ocean.Basics;
 using Slb.Ocean.Geometry;
 
 namespace Slb.Ocean.Petrel.DomainObject.Shapes
@@ -12,6 +14,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Shapes
     {
         internal PolylineSet(string name, ProjectObject parent) : base(name, parent) { Polylines = new List<IPolyline3>(); Domain = Domain.ELEVATION_DEPTH; }
         public IEnumerable<IPolyline3> Polylines { get; set; }
+        public IEnumerable<Point3> Points { get { return Polylines.SelectMany(p => p).ToArray(); } }
+        public Collection ParentCollection { get { return ParentObject as Collection; } }
         public Domain Domain { get; set; }
         public PolylineType Type { get; set; }
     }
@@ -26,11 +30,97 @@ namespace Slb.Ocean.Petrel.DomainObject.Shapes
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
+    /// <summary>A surface in a folder, with its properties.</summary>
+    public abstract class Surface : ProjectObject
+    {
+        protected Surface(string name, Collection parent, Domain domain) : base(name, parent) { Domain = domain; }
+        public Collection Collection { get { return ParentObject as Collection; } }
+        public Domain Domain { get; private set; }
+        public abstract IEnumerable<Point3> Points { get; }
+        public IEnumerable<SurfaceProperty> Properties { get { return Children<SurfaceProperty>(); } }
+        public SurfaceProperty CreateProperty(Template template) { return new SurfaceProperty(template, this); }
+    }
+
+    /// <summary>Heights on a regular grid of nodes; NaN where a node is undefined.</summary>
+    public class RegularHeightFieldSurface : Surface
+    {
+        private readonly Point2 origin;
+        private readonly double spacingI, spacingJ;
+        private readonly double[,] heights;
+
+        internal RegularHeightFieldSurface(string name, Collection parent, Domain domain, Point2 origin, double spacingI, double spacingJ, Index2 size)
+            : base(name, parent, domain)
+        {
+            this.origin = origin; this.spacingI = spacingI; this.spacingJ = spacingJ;
+            heights = new double[size.I, size.J];
+        }
+
+        public Index2 NumNodesIJ { get { return new Index2(heights.GetLength(0), heights.GetLength(1)); } }
+        public double this[int i, int j] { get { return heights[i, j]; } set { heights[i, j] = value; } }
+
+        /// <summary>The defined nodes, J within I.</summary>
+        public override IEnumerable<Point3> Points
+        {
+            get
+            {
+                for (int i = 0; i < heights.GetLength(0); i++)
+                    for (int j = 0; j < heights.GetLength(1); j++)
+                        if (!double.IsNaN(heights[i, j]))
+                            yield return new Point3(origin.X + i * spacingI, origin.Y + j * spacingJ, heights[i, j]);
+            }
+        }
+    }
+
+    /// <summary>Nodes anywhere on a grid of indices.</summary>
+    public class StructuredSurface : Surface
+    {
+        private readonly Point3[,] nodes;
+        internal StructuredSurface(string name, Collection parent, Domain domain, Point3[,] nodes) : base(name, parent, domain) { this.nodes = nodes; }
+        public Point3 PositionAtIndex(Index2 index) { return nodes[index.I, index.J]; }
+        public override IEnumerable<Point3> Points { get { return nodes.Cast<Point3>().Where(p => p != Point3.Null).ToArray(); } }
+    }
+
+    public class SurfacePropertySample
+    {
+        public SurfacePropertySample(int i, int j, double value) { I = i; J = j; Value = value; }
+        public int I { get; private set; }
+        public int J { get; private set; }
+        public double Value { get; private set; }
+    }
+
+    public class SurfaceProperty : ProjectObject
+    {
+        internal SurfaceProperty(Template template, Surface parent) : base(template.Name, parent) { Template = template; Samples = new SurfacePropertySample[0]; }
+        public Template Template { get; private set; }
+        public bool IsGeometryProperty { get { return false; } }
+        public IEnumerable<SurfacePropertySample> Samples { get; set; }
+    }
+
     public class PointSet : ProjectObject
     {
         internal PointSet(string name, ProjectObject parent) : base(name, parent) { Points = new Point3Set(new Point3[0]); Domain = Domain.ELEVATION_DEPTH; }
         public Point3Set Points { get; set; }
+        public Collection ParentCollection { get { return ParentObject as Collection; } }
         public Domain Domain { get; set; }
+        public IEnumerable<PointProperty> Properties { get { return Children<PointProperty>(); } }
+        public PointProperty CreateProperty(Template template) { return new PointProperty(template, this); }
+    }
+
+    /// <summary>A value at a point of a point set or of a fault's sticks.</summary>
+    public class PointPropertyRecord
+    {
+        public PointPropertyRecord(Point3 geometry, double value) { Geometry = geometry; Value = value; }
+        public Point3 Geometry { get; private set; }
+        public double Value { get; private set; }
+    }
+
+    /// <summary>A value for each point of a point set, in point order.</summary>
+    public class PointProperty : ProjectObject
+    {
+        internal PointProperty(Template template, PointSet parent) : base(template.Name, parent) { Template = template; Records = new PointPropertyRecord[0]; }
+        public Template Template { get; private set; }
+        public bool IsGeometryProperty { get { return false; } }
+        public IEnumerable<PointPropertyRecord> Records { get; set; }
     }
 }
 
@@ -122,6 +212,8 @@ namespace Slb.Ocean.Petrel.DomainObject.Shapes
         internal TriangleMesh(string name, ProjectObject parent, Domain domain) : base(name, parent) { Domain = domain; IndexedTriangleMeshes = new IIndexedTriangleMesh[0]; }
         public Domain Domain { get; private set; }
         public IIndexedTriangleMesh[] IndexedTriangleMeshes { get; set; }
+        public IEnumerable<Point3> Points { get { return IndexedTriangleMeshes.SelectMany(m => m.Vertices).ToArray(); } }
+        public Collection ParentCollection { get { return ParentObject as Collection; } }
     }
 
     public class DomainObjectExtensionRoot

@@ -6,6 +6,7 @@ using Slb.Ocean.Geometry;
 using Slb.Ocean.Petrel;
 using Slb.Ocean.Petrel.DomainObject;
 using Slb.Ocean.Petrel.DomainObject.DomainConversion;
+using Slb.Ocean.Petrel.DomainObject.Seismic;
 using Slb.Ocean.Petrel.DomainObject.Shapes;
 
 using TT.Protocol;
@@ -81,6 +82,18 @@ namespace TT.Plugins.Export.Command
          {
             meshes.Add(new TriMesh(itm));
          }
+      }
+
+      /// <summary>
+      /// A fault patch's triangles, under the guid and name its FPLN gives it.
+      /// </summary>
+      public CTriCommand(FaultPatch patch, string name,
+            DomainConversionModel dcModel, short dataFormat) :
+            this(name + " #" + patch.Index, dcModel, patch.FaultPatchSet.Domain, dataFormat)
+      {
+         guid = DroidMapper.Instance.GetGuid(patch.FaultPatchSet, true) + "#" + patch.Index;
+         color = DomUtils.GetDomainObjectColor(patch.FaultPatchSet);
+         meshes.Add(new TriMesh(patch.IndexedTriangleMesh));
       }
 
       // Used by other constructors

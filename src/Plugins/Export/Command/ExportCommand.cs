@@ -29,6 +29,27 @@ namespace TT.Plugins.Export.Command
 		}
 
 		/// <summary>
+		/// Writes the points' XY pairs for the peer, then their (depth, time) pairs, NaN where
+		/// either is missing.
+		/// </summary>
+		protected static void WriteXyTd(DataWriter writer, Slb.Ocean.Geometry.Point3[] pts, double[] depth, double[] time)
+		{
+			TTXYConverter xyConv = new TTXYConverter(0);
+			double[] xy = new double[pts.Length * 2];
+			float[] td = new float[pts.Length * 2];
+			for (int i = 0; i < pts.Length; i++)
+			{
+				Slb.Ocean.Geometry.Point2 p = xyConv.Convert(new Slb.Ocean.Geometry.Point2(pts[i].X, pts[i].Y));
+				xy[2 * i] = p.X;
+				xy[2 * i + 1] = p.Y;
+				td[2 * i] = depth != null ? (float)depth[i] : float.NaN;
+				td[2 * i + 1] = time != null ? (float)time[i] : float.NaN;
+			}
+			writer.Write(xy);
+			writer.Write(td);
+		}
+
+		/// <summary>
 		/// Reads and checks an acknowledgement: true for "OK" or when there is no reader to read
 		/// one from.
 		/// </summary>

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 
+using Slb.Ocean.Petrel.DomainObject.Seismic;
+
+using TT.Plugins.Export.Command;
 using TT.Plugins.Export.Util;
 using TT.Protocol;
 using TT.Util;
@@ -24,6 +27,24 @@ namespace TT.Plugins.Export.Exporter
         protected string GetObjectName(Dictionary<object, string> names, object obj)
         {
             return names.ContainsKey(obj) ? names[obj] : DomUtils.GetDomainObjectName(obj);
+        }
+
+        /// <summary>
+        /// Sends an interpretation folder's LIST once, unless it is a folder of unlisted objects;
+        /// its name, or "" for none.
+        /// </summary>
+        protected string List(InterpretationCollection coll, Dictionary<object, string> collNames, short listType, List<InterpretationCollection> listed,
+            DataReader reader, DataWriter writer, ServerProgress progress)
+        {
+            if (coll == null || DomUtils.IsCollectionAllList(coll))
+                return "";
+            string name = GetObjectName(collNames, coll);
+            if (!listed.Contains(coll))
+            {
+                new ListCommand(coll, name, listType).Invoke(reader, writer, progress);
+                listed.Add(coll);
+            }
+            return name;
         }
     }
 }

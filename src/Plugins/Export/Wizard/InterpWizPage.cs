@@ -13,8 +13,6 @@ using TT.Plugins.Export.Exporter;
 using TT.Plugins.Export.Tree;
 using TT.Plugins.Export.Util;
 using TT.Protocol;
-using TT.Protocol.Horizon;
-using TT.Protocol.Surface;
 using TT.Util;
 using Slb.Ocean.Petrel.DomainObject;
 using Slb.Ocean.Petrel.DomainObject.Basics;

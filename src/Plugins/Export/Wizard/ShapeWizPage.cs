@@ -175,6 +175,7 @@ namespace TT.Plugins.Export.Wizard
             Settings.Instance.ShapeWizPage_SurfType = shapeSettings.SurfType;
             Settings.Instance.ShapeWizPage_PointsType = shapeSettings.PointsType;
             Settings.Instance.ShapeWizPage_LinesType = shapeSettings.LinesType;
+            Settings.Instance.ShapeWizPage_ClearExisting = shapeSettings.ClearExisting;
             base.SaveSettings();
         }
 
