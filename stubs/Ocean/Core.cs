@@ -118,6 +118,7 @@ namespace Slb.Ocean.Core
         {
             { typeof(Slb.Ocean.Units.IUnitService), Slb.Ocean.Units.UnitCatalog.Instance },
             { typeof(Slb.Ocean.Petrel.DomainObject.Seismic.ISeismicIntersectionFactory), new Slb.Ocean.Petrel.DomainObject.Seismic.SeismicIntersectionFactory() },
+            { typeof(Slb.Ocean.Petrel.DomainObject.DomainConversion.IDomainConverterFactory), new Slb.Ocean.Petrel.DomainObject.DomainConversion.ConstantVelocityConverterFactory() },
         };
 
         private static readonly ServiceRegistry registry = new ServiceRegistry();

@@ -24,10 +24,10 @@ namespace TT.Tests
             Assert.Equal(0, new Importer(new DataReader(p.Data), null).Import());
         }
 
-        internal static PeerStream Login()
+        internal static PeerStream Login(string domain = DomUtils.DOM_TIME)
         {
             PeerStream p = new PeerStream();
-            LoginCommand.Write(p.W, LoginCommand.PROTOCOL_VERSION, 0, 0, DomUtils.DOM_TIME);
+            LoginCommand.Write(p.W, LoginCommand.PROTOCOL_VERSION, 0, 0, domain);
             return p;
         }
 
@@ -110,26 +110,12 @@ namespace TT.Tests
         public void CheckedThreeDAndTwoDLinesExportToThePeer()
         {
             SeismicData();
-            StringWriter said = new StringWriter();
-            Peer.Server peer = new Peer.Server(said, "Peer project");
-            peer.Start();
-            try
-            {
-                Form window = ExportWizardTests.Open();
-                DomTreeView tree = Find<DomTreeView>(Page(window), "treeView");
-                Node(tree, Survey("s1")).Checked = true;
-                Node(tree, DroidMapper.Instance.GetFirstDomainObject("l2", typeof(SeismicLine3D))).Checked = true;
-                Node(tree, Survey("s2")).Checked = true;
-                Find<RadioButton>(window, "serverRadio").PerformClick();
-                Find<TextBox>(window, "hostText").Text = "127.0.0.1";
-                Find<TextBox>(window, "portText").Text = peer.TcpPort.ToString();
-                Assert.Contains("Export completed", ExportWizardTests.Messages(() => Find<Button>(window, "exportButt").PerformClick()));
-            }
-            finally
-            {
-                peer.Stop();
-            }
-            string lines = said.ToString();
+            Form window = ExportWizardTests.Open();
+            DomTreeView tree = Find<DomTreeView>(Page(window), "treeView");
+            Node(tree, Survey("s1")).Checked = true;
+            Node(tree, DroidMapper.Instance.GetFirstDomainObject("l2", typeof(SeismicLine3D))).Checked = true;
+            Node(tree, Survey("s2")).Checked = true;
+            string lines = ExportWizardTests.ExportToPeer(window);
             Assert.Contains("CAT Seismic", lines);
             Assert.Contains("SRVY s1 Survey A, type 7", lines);
             Assert.Contains("GNAV s1 Survey A: 3 x 4 x 0", lines);

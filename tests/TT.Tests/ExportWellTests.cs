@@ -62,31 +62,19 @@ namespace TT.Tests
             Form window = WellChecked();
             ComboBox mapping = Find<ComboBox>(window, "mappingCombo");
             Assert.Equal(new[] { "Skip", "Its own name", "Horizon Top H", "Fault F1" }, mapping.Items.Cast<string>());
-            Find<RadioButton>(window, "serverRadio").PerformClick();
-            StringWriter said = new StringWriter();
-            Peer.Server peer = new Peer.Server(said, "Peer project");
-            peer.Start();
-            try
+            string said = "";
+            foreach (int choice in new[] { 0, 2, 3 })
             {
-                Find<TextBox>(window, "hostText").Text = "127.0.0.1";
-                Find<TextBox>(window, "portText").Text = peer.TcpPort.ToString();
-                foreach (int choice in new[] { 0, 2, 3 })
-                {
-                    mapping.SelectedIndex = choice;
-                    Assert.Contains("Export completed", ExportWizardTests.Messages(() => Find<Button>(window, "exportButt").PerformClick()));
-                }
+                mapping.SelectedIndex = choice;
+                said += ExportWizardTests.ExportToPeer(window);
             }
-            finally
-            {
-                peer.Stop();
-            }
-            string[] picks = said.ToString().Split('\n').Where(l => l.StartsWith("WPCK")).ToArray();
+            string[] picks = said.Split('\n').Where(l => l.StartsWith("WPCK")).ToArray();
             Assert.Equal(2, picks.Length);
             Assert.Contains("surface type 13, mapping 1, Top Reservoir", picks[0]);
             Assert.Contains(" Top H: pk1 at MD 12.5", picks[0]);
             Assert.Contains(" F1: pk1 at MD 12.5", picks[1]);
-            Assert.Contains("WELL w1 Well A", said.ToString());
-            Assert.Contains("WTRJ w1 Well A: 3 points", said.ToString());
+            Assert.Contains("WELL w1 Well A", said);
+            Assert.Contains("WTRJ w1 Well A: 3 points", said);
         }
     }
 }

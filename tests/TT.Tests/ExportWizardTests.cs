@@ -38,6 +38,38 @@ namespace TT.Tests
             return file;
         }
 
+        /// <summary>
+        /// Exports to the peer's server, typed as host and port, and returns what it printed;
+        /// the export must complete.
+        /// </summary>
+        internal static string ExportToPeer(Form window)
+        {
+            StringWriter said = new StringWriter();
+            Peer.Server peer = new Peer.Server(said, "Peer project");
+            peer.Start();
+            try
+            {
+                UiHelpers.Find<RadioButton>(window, "serverRadio").PerformClick();
+                UiHelpers.Find<TextBox>(window, "hostText").Text = "127.0.0.1";
+                UiHelpers.Find<TextBox>(window, "portText").Text = peer.TcpPort.ToString();
+                Assert.Contains("Export completed", Messages(() => UiHelpers.Find<Button>(window, "exportButt").PerformClick()));
+            }
+            finally
+            {
+                peer.Stop();
+            }
+            return said.ToString();
+        }
+
+        /// <summary>What the peer's server prints of an export to a file.</summary>
+        internal static string ReadByPeer(string file)
+        {
+            StringWriter said = new StringWriter();
+            using (FileStream read = File.OpenRead(file))
+                new Peer.Server(said, "").Read(read);
+            return said.ToString();
+        }
+
         /// <summary>What the host's message boxes said while the action ran.</summary>
         internal static string Messages(Action action)
         {

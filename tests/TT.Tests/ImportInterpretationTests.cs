@@ -49,10 +49,12 @@ namespace TT.Tests
             p.W.Write(new float[] { 100, 200, 1500, 1200, 102, 203, 1510, 1210 });
         }
 
-        [Fact]
-        public void HorizonsLandWithTheirValuesAndAttributes()
+        /// <summary>
+        /// Top (h1) on Survey A (s1) at two samples with an Amplitude attribute, and on its 2D line
+        /// (l1) at two traces.
+        /// </summary>
+        internal static void Horizons(PeerStream p)
         {
-            PeerStream p = new PeerStream();
             Survey(p);
             Hrzn(p, "h1", "Top");
             Hzaz3d(p, "hz1", "");
@@ -68,6 +70,13 @@ namespace TT.Tests
             p.Strings("hz2", "Top on 1", "h1", "Top", "", "");
             p.W.Write((short)3); p.Strings("l1", "Line 1"); p.W.Write(3); p.W.Write(0.0); p.W.Write(0.0); p.W.Write(20.0); p.W.Write(0.0);
             p.W.Write(6); p.W.Write(new float[] { 0, 1500, 1200, 2, 1520, 1220 });
+        }
+
+        [Fact]
+        public void HorizonsLandWithTheirValuesAndAttributes()
+        {
+            PeerStream p = new PeerStream();
+            Horizons(p);
 
             using (ImportSession s = new ImportSession(p, false))
             {
@@ -95,10 +104,9 @@ namespace TT.Tests
             }
         }
 
-        [Fact]
-        public void FaultsLandWithTheirSticks()
+        /// <summary>Fault A (f1) with a stick of two points and a one-point stick.</summary>
+        internal static void Fault(PeerStream p)
         {
-            PeerStream p = new PeerStream();
             p.Cmd("FPLN");
             p.Strings("f1", "Fault A"); p.W.Write(Color.Red); p.W.Write((short)0); p.Strings("", "");
             p.Cmd("FSEGS");
@@ -107,6 +115,13 @@ namespace TT.Tests
             p.W.Write(2); p.W.Write((short)0); p.Strings(""); p.W.Write((short)0); p.Strings("");
             p.W.Write(new double[] { 0, 0, 0, 10 }); p.W.Write(new float[] { 100, 90, 200, 180 }); p.W.Write(new byte[2]);
             p.W.Write(1);
+        }
+
+        [Fact]
+        public void FaultsLandWithTheirSticks()
+        {
+            PeerStream p = new PeerStream();
+            Fault(p);
 
             using (ImportSession s = new ImportSession(p, true))
             {

@@ -31,6 +31,18 @@ namespace TT.Tests
             return null;
         }
     
+        /// <summary>The first control of that type under root.</summary>
+        public static T FindOf<T>(Control root) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                T found = c as T ?? FindOf<T>(c);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
         /// <summary>
         /// Answers the next dialog of that title as a user would; the returned check tells whether
         /// it was shown.

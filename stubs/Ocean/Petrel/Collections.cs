@@ -49,6 +49,8 @@ namespace Slb.Ocean.Petrel.DomainObject
         public override IEnumerable<object> TreeChildren { get { return base.TreeChildren.Concat(Extensions); } }
         public IEnumerable<ModelCollection> ModelCollections { get { return Children<ModelCollection>(); } }
         public IEnumerable<DomainConversion.DomainConversionModel> DomainConversionModels { get { return Children<DomainConversion.DomainConversionModel>(); } }
+        /// <summary>A model of one interval velocity, from time to depth.</summary>
+        public DomainConversion.DomainConversionModel CreateDomainConversionModel(string name, double velocity) { return new DomainConversion.DomainConversionModel(name, this, velocity); }
         public FractureNetwork CreateFractureNetwork(string name, Domain domain) { return new FractureNetwork(name, this, domain); }
         public FractureNetworkAccess GetFractureNetworkAccess() { return new FractureNetworkAccess(this); }
     }
