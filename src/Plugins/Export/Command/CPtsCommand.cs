@@ -51,9 +51,9 @@ namespace TT.Plugins.Export.Command
 			short datasetMask = 0;
 			// A Z domain is exported if the converter can reach it or a matching attribute
 			// supplies values for it.
-			if(dataFormat != 1 && (zconv.CanConvertToTime(points.Domain) || depthProp != null))
+			if(dataFormat != 1 && (zconv.CanConvertToTime(points.Domain) || timeProp != null))
 				datasetMask |= 0x01;
-			if(dataFormat != 0 && (zconv.CanConvertToDepth(points.Domain) || timeProp != null))
+			if(dataFormat != 0 && (zconv.CanConvertToDepth(points.Domain) || depthProp != null))
 				datasetMask |= 0x02;
 
 			// The check comes before the sentinel so that nothing is sent when neither domain can

@@ -117,16 +117,16 @@ namespace TT.Plugins.Export.Command
 
          short format = 0;
 
-         // A depth attribute on the first mesh allows time output even when the model cannot
-         // convert, and a time attribute likewise allows depth; only meshes[0] is checked.
+         // A time attribute on the first mesh allows time output even when the model cannot
+         // convert, and a depth attribute likewise allows depth; only meshes[0] is checked.
          if ((dataFormat != 1) && (zc.CanConvertToTime(domain) ||
-               (meshes[0].DepthProp != null)))
+               (meshes[0].TimeProp != null)))
          {
             format = (short) (format | 1);
          }
 
          if ((dataFormat != 0) && (zc.CanConvertToDepth(domain) ||
-               (meshes[0].TimeProp != null)))
+               (meshes[0].DepthProp != null)))
          {
             format = (short) (format | 2);
          }
