@@ -21,6 +21,12 @@ namespace TT.Util
 			return point.Context as Slb.Ocean.Data.Hosting.IDomainObject;
 		}
 
+		/// <summary>A cell column's index as the grid's settings show it to the user.</summary>
+		public static Slb.Ocean.Basics.Index2 ConvertIndexToUI(Slb.Ocean.Petrel.DomainObject.PillarGrid.Grid grid, Slb.Ocean.Basics.Index2 index)
+		{
+			return grid.ConvertIndexToUI(index);
+		}
+
 		public static int GetTrajectoryCount(Trajectory trajectory)
 		{
 			return new List<TrajectoryPolylineRecord>(trajectory.TrajectoryPolylineRecords).Count;

@@ -290,6 +290,56 @@ namespace Peer
                             Print("  {0} points, XY {1}, depth/time {2}", r.ReadInt(), string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()));
                         Ack(w);
                         break;
+                    case "RCPG":
+                        string grid = r.ReadString() + " " + r.ReadString();
+                        int ni = r.ReadInt(), nj = r.ReadInt(), nk = r.ReadInt();
+                        Print("RCPG {0}: {1} x {2} x {3}, flipped {4} {5}, extents {6}, extract faults {7}", grid, ni, nj, nk, r.ReadShort(), r.ReadShort(), string.Join(" ", r.ReadDoubleArray()), r.ReadShort());
+                        Ack(w);
+                        Print("  pillars {0}", string.Join(" ", r.ReadDoubleArray()));
+                        for (int k = 0; k < nk; k++)
+                            Print("  layer {0}: active {1}, {2} cells, corners {3}", k, string.Join("", r.ReadByteArray()), r.ReadInt(), string.Join(" ", r.ReadDoubleArray()));
+                        for (int layers = r.ReadInt(); layers > 0; layers--)
+                            Print("  named layer {0} {1}, {2}", r.ReadInt(), r.ReadString(), r.ReadColor());
+                        Ack(w);
+                        break;
+                    case "RFLT":
+                        Print("RFLT {0} {1}: {2} {3}, type {4}, {5}", r.ReadString(), r.ReadString(), r.ReadString(), r.ReadString(), r.ReadShort(), r.ReadColor());
+                        Ack(w);
+                        int faces = r.ReadInt();
+                        Print("  {0} faces {1}", faces, string.Join(" ", r.ReadIntArray()));
+                        Ack(w);
+                        break;
+                    case "ATTRIBS":
+                        string attributes = r.ReadString() + " " + r.ReadString() + ":";
+                        for (int n = r.ReadInt(); n > 0; n--)
+                            attributes += " " + r.ReadString();
+                        Ack(w);
+                        Print("ATTRIBS {0}, {1} values {2}", attributes, r.ReadInt(), string.Join(" ", r.ReadFloatArray()));
+                        Ack(w);
+                        break;
+                    case "FNWK":
+                        Print("FNWK {0} {1}, {2}, list {3} {4}", r.ReadString(), r.ReadString(), r.ReadColor(), r.ReadString(), r.ReadString());
+                        Ack(w);
+                        break;
+                    case "FNSF":
+                        Print("FNSF {0} {1}, mask {2}", r.ReadString(), r.ReadString(), r.ReadShort());
+                        Ack(w);
+                        for (int patches = r.ReadInt(); patches > 0; patches--)
+                            Meshes(r);
+                        Ack(w);
+                        break;
+                    case "SPTS":
+                    case "STRI":
+                        string surface = r.ReadString() + " " + r.ReadString() + ", type " + r.ReadShort() + (command == "STRI" && version >= 18 ? ", surface type " + r.ReadShort() : "")
+                            + (version >= 12 ? ", " + r.ReadColor() + ", list " + r.ReadString() + " " + r.ReadString() : "") + (command == "STRI" && version >= 16 ? ", scenario " + r.ReadString() : "");
+                        Print("{0} {1}, mask {2}", command, surface, r.ReadShort());
+                        Ack(w);
+                        if (command == "STRI")
+                            Meshes(r);
+                        else
+                            Print("  {0} points, XY {1}, depth/time {2}", r.ReadInt(), string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()));
+                        Ack(w);
+                        break;
                     case "EXIT":
                         Print("EXIT");
                         return;

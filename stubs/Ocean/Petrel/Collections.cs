@@ -52,14 +52,29 @@ namespace Slb.Ocean.Petrel.DomainObject
         /// <summary>A model of one interval velocity, from time to depth.</summary>
         public DomainConversion.DomainConversionModel CreateDomainConversionModel(string name, double velocity) { return new DomainConversion.DomainConversionModel(name, this, velocity); }
         public FractureNetwork CreateFractureNetwork(string name, Domain domain) { return new FractureNetwork(name, this, domain); }
-        public FractureNetworkAccess GetFractureNetworkAccess() { return new FractureNetworkAccess(this); }
+        public IFractureNetworkAccess GetFractureNetworkAccess() { return new FractureNetworkAccess(this); }
+        public event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectCollectionChangeEventArgs<Model>> ModelsChanged;
     }
 
-    public class FractureNetworkAccess
+    public interface IFractureNetworkAccess
     {
-        private readonly ModelCollection coll;
-        internal FractureNetworkAccess(ModelCollection coll) { this.coll = coll; }
-        public IEnumerable<FractureNetwork> FractureNetworks { get { foreach (ProjectObject o in coll.ChildObjects) if (o is FractureNetwork) yield return (FractureNetwork)o; } }
+        IEnumerable<FractureNetwork> FractureNetworks { get; }
+        event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectCollectionChangeEventArgs<FractureNetwork>> FractureNetworksChanged;
+    }
+
+    /// <summary>The fracture networks of a folder, or of the whole project.</summary>
+    public class FractureNetworkAccess : IFractureNetworkAccess
+    {
+        private readonly ProjectObject folder;
+        internal FractureNetworkAccess(ProjectObject folder) { this.folder = folder; }
+        public IEnumerable<FractureNetwork> FractureNetworks { get { return folder.ChildObjects.OfType<FractureNetwork>(); } }
+        public event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectCollectionChangeEventArgs<FractureNetwork>> FractureNetworksChanged;
+    }
+
+    /// <summary>What a model folder holds.</summary>
+    public abstract class Model : ProjectObject
+    {
+        protected Model(string name, ProjectObject parent) : base(name, parent) { }
     }
 
     public static class DomainSystem

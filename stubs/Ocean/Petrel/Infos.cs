@@ -2,6 +2,7 @@
 // host reads and changes an object's name, colour, image, domain, template and colour table, and
 // the element interfaces of the project tree. Each info raises its change event to the host.
 using System;
+using Slb.Ocean.Petrel.Basics;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
@@ -174,18 +175,6 @@ namespace Slb.Ocean.Petrel.UI
     {
     }
 
-    public enum ElementEnumerableChangeAction { ElementAdded, ElementRemoved, Add = ElementAdded, Delete = ElementRemoved }
-
-    public class ElementEnumerableChangeEventArgs : EventArgs
-    {
-        private ElementEnumerableChangeEventArgs(object element, ElementEnumerableChangeAction action) { Element = element; Action = action; }
-        public object Element { get; private set; }
-        public ElementEnumerableChangeAction Action { get; private set; }
-        public static ElementEnumerableChangeEventArgs FromElement(object element, ElementEnumerableChangeAction action)
-        {
-            return new ElementEnumerableChangeEventArgs(element, action);
-        }
-    }
 
     public interface IObservableElementCollection : IEnumerable
     {
@@ -206,6 +195,19 @@ namespace Slb.Ocean.Petrel.UI
 
 namespace Slb.Ocean.Petrel.Basics
 {
+    public enum ElementEnumerableChangeAction { ElementAdded, ElementRemoved, Add = ElementAdded, Delete = ElementRemoved }
+
+    public class ElementEnumerableChangeEventArgs : System.EventArgs
+    {
+        private ElementEnumerableChangeEventArgs(object element, ElementEnumerableChangeAction action) { Element = element; Action = action; }
+        public object Element { get; private set; }
+        public ElementEnumerableChangeAction Action { get; private set; }
+        public static ElementEnumerableChangeEventArgs FromElement(object element, ElementEnumerableChangeAction action)
+        {
+            return new ElementEnumerableChangeEventArgs(element, action);
+        }
+    }
+
     public interface IDeletable
     {
         event System.EventHandler Deleted;

@@ -77,6 +77,8 @@ namespace Slb.Ocean.Petrel.DomainObject.PillarGrid
         }
 
         public Index3 NumCellsIJK { get; private set; }
+        /// <summary>Pillar grids are in depth.</summary>
+        public Domain Domain { get { return Domain.ELEVATION_DEPTH; } }
         public Index2 NumPillarsIJ { get { return new Index2(NumCellsIJK.I + 1, NumCellsIJK.J + 1); } }
         public PropertyCollection PropertyCollection { get { return Children<PropertyCollection>().First(); } }
         public FaultCollection FaultCollection { get { return Children<FaultCollection>().FirstOrDefault(); } }
@@ -84,6 +86,21 @@ namespace Slb.Ocean.Petrel.DomainObject.PillarGrid
         public Pillar GetPillarAt(Index2 index) { return pillars[index.I, index.J]; }
         public IEnumerable<Pillar> Pillars { get { return pillars.Cast<Pillar>(); } }
         public Horizon CreateHorizonAt(int k, string name) { return new Horizon(name, this, k); }
+
+        /// <summary>The box around the pillars' control points.</summary>
+        public Box3 BoundingBox
+        {
+            get
+            {
+                Point3[] points = Pillars.SelectMany(p => p.ControlPoints).ToArray();
+                if (points.Length == 0)
+                    return new Box3(double.NaN, double.NaN, double.NaN, double.NaN, double.NaN, double.NaN);
+                return new Box3(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z), points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z));
+            }
+        }
+
+        /// <summary>The index that the user sees; this stand-in's grids have their origin at I=0, J=0.</summary>
+        public Index2 ConvertIndexToUI(Index2 index) { return index; }
 
         /// <summary>The cell in that direction from a pillar.</summary>
         public Index2 ToCellIndex(Index2 pillar, Direction dir)
@@ -141,6 +158,8 @@ namespace Slb.Ocean.Petrel.DomainObject.PillarGrid
         public PropertyCollection CreatePropertyCollection(string name) { return new PropertyCollection(name, this); }
         public Property CreateProperty(Template template) { return new Property(template, this, Grid.NumCellsIJK); }
         public DictionaryProperty CreateDictionaryProperty(DictionaryTemplate template) { return new DictionaryProperty(template, this, Grid.NumCellsIJK); }
+        public event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectCollectionChangeEventArgs<Property>> PropertiesChanged;
+        public event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectCollectionChangeEventArgs<PropertyCollection>> PropertyCollectionsChanged;
     }
 
     public class Property : ProjectObject
@@ -157,6 +176,7 @@ namespace Slb.Ocean.Petrel.DomainObject.PillarGrid
         public Template Template { get; private set; }
         public Index3 NumCellsIJK { get; private set; }
         public PropertyCollection PropertyCollection { get { return ParentObject as PropertyCollection; } }
+        public Grid Grid { get { ProjectObject o = this; while (!(o is Grid)) o = o.ParentObject; return (Grid)o; } }
         public int NumCells { get { return NumCellsIJK.I * NumCellsIJK.J * NumCellsIJK.K; } }
         public bool IsGeometryProperty { get { return false; } }
         public float this[Index3 cell] { get { return values[cell.I, cell.J, cell.K]; } set { values[cell.I, cell.J, cell.K] = value; } }

@@ -24,15 +24,17 @@ namespace Slb.Ocean.Petrel.DomainObject
 
         public IEnumerable<Collection> Collections { get { return Children<Collection>(); } }
         public IEnumerable<ModelCollection> ModelCollections { get { return Children<ModelCollection>(); } }
-        public event EventHandler ModelCollectionsChanged;
+        public event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectCollectionChangeEventArgs<ModelCollection>> ModelCollectionsChanged;
 
         public Collection CreateCollection(string name) { return new Collection(name, this); }
+
+        public IFractureNetworkAccess GetFractureNetworkAccess() { return new FractureNetworkAccess(this); }
 
         public ModelCollection CreateModelCollection(string name)
         {
             ModelCollection c = new ModelCollection(name, this);
             if (ModelCollectionsChanged != null)
-                ModelCollectionsChanged(this, EventArgs.Empty);
+                ModelCollectionsChanged(this, new Slb.Ocean.Data.Hosting.DomainObjectCollectionChangeEventArgs<ModelCollection>());
             return c;
         }
 

@@ -137,6 +137,7 @@ namespace Slb.Ocean.Petrel.DomainObject.Shapes
     {
         internal FracturePatch(IIndexedTriangleMesh mesh) { Mesh = mesh; }
         public IIndexedTriangleMesh Mesh { get; private set; }
+        public IndexedTriangleMesh IndexedTriangleMesh { get { return new IndexedTriangleMesh(Mesh.Triangles, Mesh.Vertices, Mesh.Normals); } }
         public Point3 Center
         {
             get

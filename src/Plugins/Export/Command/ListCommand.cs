@@ -7,6 +7,7 @@ using Slb.Ocean.Petrel.DomainObject.Seismic;
 using Slb.Ocean.Petrel.DomainObject.StructuralGeology;
 using Slb.Ocean.Petrel.DomainObject.Well;
 using Slborg = Slb.Ocean.Petrel.Organizer;
+using StructuralFramework = Slb.Ocean.Petrel.DomainObject.FrameworkModeling.StructuralFramework;
 
 using TT.Protocol;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 using Slb.Ocean.Petrel.DomainObject.Seismic;
@@ -27,6 +28,24 @@ namespace TT.Plugins.Export.Exporter
         protected string GetObjectName(Dictionary<object, string> names, object obj)
         {
             return names.ContainsKey(obj) ? names[obj] : DomUtils.GetDomainObjectName(obj);
+        }
+
+        /// <summary>Runs one object's commands and counts it.</summary>
+        protected void Send(ServerProgress progress, Action commands)
+        {
+            try
+            {
+                commands();
+            }
+            catch (ServerException e)
+            {
+                Diag.Msg(0, e.Message + "\n");
+                if (data.AbortOnError)
+                    throw;
+            }
+            if (progress.IsAborted)
+                throw new UserAbortException();
+            progress.Increment(1, true);
         }
 
         /// <summary>

@@ -76,23 +76,5 @@ namespace TT.Plugins.Export.Exporter
                 throw;
             }
         }
-
-        /// <summary>Runs one object's commands and counts it.</summary>
-        private void Send(ServerProgress progress, Action commands)
-        {
-            try
-            {
-                commands();
-            }
-            catch (ServerException e)
-            {
-                Diag.Msg(0, e.Message + "\n");
-                if (data.AbortOnError)
-                    throw;
-            }
-            if (progress.IsAborted)
-                throw new UserAbortException();
-            progress.Increment(1, true);
-        }
     }
 }

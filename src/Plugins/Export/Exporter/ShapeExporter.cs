@@ -115,7 +115,7 @@ namespace TT.Plugins.Export.Exporter
         /// </summary>
         private void Send(ServerProgress progress, object shape, Collection folder, List<Collection> listed, DataReader reader, DataWriter writer, Action<string, string> commands)
         {
-            try
+            Send(progress, delegate
             {
                 string listName = "";
                 if (folder != null && !DomUtils.IsCollectionAllList(folder))
@@ -128,16 +128,7 @@ namespace TT.Plugins.Export.Exporter
                     }
                 }
                 commands(GetObjectName(names, shape), listName);
-            }
-            catch (ServerException e)
-            {
-                Diag.Msg(0, e.Message + "\n");
-                if (data.AbortOnError)
-                    throw;
-            }
-            if (progress.IsAborted)
-                throw new UserAbortException();
-            progress.Increment(1, true);
+            });
         }
     }
 }

@@ -185,7 +185,10 @@ namespace TT.Plugins.Export.Tree
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
                 updateTimer.Dispose();
+                updateTimer = null;
+            }
             base.Dispose(disposing);
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using TT.Plugins.Export.UIContributions;
 using Slb.Ocean.Data.Hosting;
 using Slb.Ocean.Petrel;
 using Slb.Ocean.Petrel.DomainObject;
@@ -13,6 +12,7 @@ using Slb.Ocean.Petrel.DomainObject.StructuralGeology;
 using Slb.Ocean.Petrel.DomainObjectExtensions;
 using System.Collections.Generic;
 using Image = System.Drawing.Image;
+using Horizon = Slb.Ocean.Petrel.DomainObject.StructuralGeology.Horizon;
 
 namespace TT.Plugins.Export.Tree
 {

@@ -14,6 +14,7 @@ using TT.Plugins.Export.Util;
 using TT.Plugins.Export.Controls;
 using TT.Util;
 using Horizon = Slb.Ocean.Petrel.DomainObject.StructuralGeology.Horizon;
+using StructuralFramework = Slb.Ocean.Petrel.DomainObject.FrameworkModeling.StructuralFramework;
 
 namespace TT.Plugins.Export.Wizard
 {
@@ -192,7 +193,7 @@ namespace TT.Plugins.Export.Wizard
         {
             Dictionary<Grid, List<PropAttribs>> propTable = new Dictionary<Grid, List<PropAttribs>>();
 
-            List<Grid> grids = treeView.GetObjectsForTagType<Grid>(null, true);
+            List<Grid> grids = GetCheckedGridNodes();
             foreach (Grid grid in grids)
             {
                 AttribExportControl attribControl = GetAttribTabForGrid(grid);
