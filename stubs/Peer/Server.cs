@@ -287,7 +287,7 @@ namespace Peer
                         else if (command == "CSEGS")
                             Segments(r, false);
                         else
-                            Print("  {0} points, XY {1}, depth/time {2}", r.ReadInt(), string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()));
+                            Points(r);
                         Ack(w);
                         break;
                     case "RCPG":
@@ -337,7 +337,7 @@ namespace Peer
                         if (command == "STRI")
                             Meshes(r);
                         else
-                            Print("  {0} points, XY {1}, depth/time {2}", r.ReadInt(), string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()));
+                            Points(r);
                         Ack(w);
                         break;
                     case "EXIT":
@@ -409,6 +409,12 @@ namespace Peer
                 string context = withContext ? ", on " + r.ReadString() + " type " + r.ReadShort() + (version >= 8 ? " " + r.ReadString() : "") : "";
                 Print("  segment of {0} points{1}, XY {2}, depth/time {3}, {4} flags", points, context, string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()), r.ReadByteArray().Length);
             }
+        }
+
+        /// <summary>Points as PtsCommand writes them, in one line.</summary>
+        private void Points(DataReader r)
+        {
+            Print("  {0} points, XY {1}, depth/time {2}", r.ReadInt(), string.Join(" ", r.ReadDoubleArray()), string.Join(" ", r.ReadFloatArray()));
         }
 
         /// <summary>Meshes as TriCommand writes them, a line for each.</summary>

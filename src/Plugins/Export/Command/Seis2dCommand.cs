@@ -31,12 +31,8 @@ namespace TT.Plugins.Export.Command
 			TTSeismicLine ttLine = new TTSeismicLine(line);
 			int traces = line.TraceCount, numK = ttLine.NumSampPerTrace;
 			int blockSize = Math.Max(1, 1000000 / Math.Max(1, numK));
-			double min = settings.RangeStart, max = settings.RangeEnd;
-			if (settings.SampleFormat != VolSettings.FORMAT_FLOAT && (double.IsNaN(min) || double.IsNaN(max)))
-			{
-				min = coll.ActualRange.Min;
-				max = coll.ActualRange.Max;
-			}
+			double min, max;
+			settings.GetRange(coll.ActualRange, out min, out max);
 
 			Diag.Msg(1, "SEND: Sentinel\n");
 			writer.WriteSentinel();
@@ -47,13 +43,7 @@ namespace TT.Plugins.Export.Command
 			// As LNAV: the line's guid with its collection's name.
 			writer.Write(DroidMapper.Instance.GetGuid(line, true));
 			writer.Write(coll.Name);
-			Diag.Msg(1, "SEND: sample format {0}, block size {1}, volume {2}\n", settings.SampleFormat, blockSize, coll.Name);
-			writer.Write(settings.SampleFormat);
-			writer.Write(settings.SampleFormat);
-			writer.Write(1.0);
-			writer.Write(0.0);
-			writer.Write(blockSize);
-			writer.Write(coll.Name);
+			settings.WriteFormat(writer, blockSize, coll.Name);
 			writer.Flush();
 			if (!Acknowledged(reader))
 				return;
@@ -81,14 +71,7 @@ namespace TT.Plugins.Export.Command
 					throw new UserAbortException();
 			}
 
-			Diag.Msg(1, "SEND: amplitude range {0} -> {1}\n", min, max);
-			writer.Write((float)min);
-			writer.Write((float)max);
-			writer.Write(float.NaN);
-			if (ExportVersion >= 12)
-				writer.Write((short)0);
-			else
-				writer.Write(0);
+			VolSettings.WriteRange(writer, min, max);
 			writer.Flush();
 			Acknowledged(reader);
 		}

@@ -40,12 +40,8 @@ namespace TT.Plugins.Export.Command
 			int firstK = Math.Min(r.Min.K, r.Max.K), numK = Math.Abs(r.Max.K - r.Min.K) + 1;
 			int blockSize = Math.Max(1, 1000000 / (cols * numK));
 			VolSettings vol = settings.VolSettings;
-			double min = vol.RangeStart, max = vol.RangeEnd;
-			if (vol.SampleFormat != VolSettings.FORMAT_FLOAT && (double.IsNaN(min) || double.IsNaN(max)))
-			{
-				min = cube.ActualRange.Min;
-				max = cube.ActualRange.Max;
-			}
+			double min, max;
+			vol.GetRange(cube.ActualRange, out min, out max);
 
 			Diag.Msg(1, "SEND: Sentinel\n");
 			writer.WriteSentinel();
@@ -53,13 +49,7 @@ namespace TT.Plugins.Export.Command
 			writer.Write("SEIS3D");
 			writer.Write(DroidMapper.Instance.GetGuid(DomUtils.GetTopLevelSeismicCube(cube).SeismicCollection, true));
 			writer.Write(surveyName);
-			Diag.Msg(1, "SEND: sample format {0}, block size {1}, volume {2}\n", vol.SampleFormat, blockSize, cube.Name);
-			writer.Write(vol.SampleFormat);
-			writer.Write(vol.SampleFormat);
-			writer.Write(1.0);
-			writer.Write(0.0);
-			writer.Write(blockSize);
-			writer.Write(cube.Name);
+			vol.WriteFormat(writer, blockSize, cube.Name);
 			writer.Flush();
 			if (!Acknowledged(reader))
 				return;
@@ -97,15 +87,7 @@ namespace TT.Plugins.Export.Command
 				progress.PopLevel();
 			}
 
-			Diag.Msg(1, "SEND: amplitude range {0} -> {1}\n", min, max);
-			writer.Write((float)min);
-			writer.Write((float)max);
-			writer.Write(float.NaN);
-			// No colour bar goes with the traces.
-			if (ExportVersion >= 12)
-				writer.Write((short)0);
-			else
-				writer.Write(0);
+			VolSettings.WriteRange(writer, min, max);
 			writer.Flush();
 			Acknowledged(reader);
 		}

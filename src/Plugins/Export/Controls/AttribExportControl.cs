@@ -37,14 +37,12 @@ namespace TT.Plugins.Export.Controls
             for (int a = 0; a < ATTRIBUTES.GetLength(0); a++)
             {
                 string attrib = ATTRIBUTES[a, 0];
-                Controls.Add(new Label { Text = attrib + ":", Location = new Point(3, 6 + 28 * a), Size = new Size(80, 20) });
-                ComboBox combo = new ComboBox { Name = attrib, DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(85, 3 + 28 * a), Size = new Size(200, 20) };
+                ComboBox combo = InterpExportControl.AddCombo(this, attrib, attrib + ":", 3 + 28 * a);
                 combo.SelectedIndexChanged += delegate
                 {
                     if (!filling)
                         attribs.Map[attrib] = combo.SelectedIndex > 0 ? new PropMapping(properties[combo.SelectedIndex - 1]) : PropMapping.Skip;
                 };
-                Controls.Add(combo);
                 combos.Add(attrib, combo);
             }
         }

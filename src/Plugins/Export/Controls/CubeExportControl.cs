@@ -24,8 +24,8 @@ namespace TT.Plugins.Export.Controls
         public CubeExportControl()
         {
             this.Size = new Size(327, 212);
-            rowFirst = AddRange("Inlines:", 3, out rowLast);
-            colFirst = AddRange("Crosslines:", 29, out colLast);
+            rowFirst = Survey3dExportControl.AddRange(this, "Inlines:", 3, out rowLast);
+            colFirst = Survey3dExportControl.AddRange(this, "Crosslines:", 29, out colLast);
             Controls.Add(new Label { Text = "Z:", Location = new Point(3, 58), Size = new Size(95, 20) });
             zFirstText = new TextBox { Name = "zFirstText", Location = new Point(100, 55), Size = new Size(70, 20) };
             zLastText = new TextBox { Name = "zLastText", Location = new Point(176, 55), Size = new Size(70, 20) };
@@ -33,16 +33,6 @@ namespace TT.Plugins.Export.Controls
             zgyText = new TextBox { Name = "zgyText", Location = new Point(100, 81), Size = new Size(224, 20), Enabled = false };
             volControl = new VolExportControl { Name = "volControl", Location = new Point(0, 107) };
             Controls.AddRange(new Control[] { zFirstText, zLastText, zgyText, volControl });
-        }
-
-        private NumericUpDown AddRange(string label, int y, out NumericUpDown last)
-        {
-            Controls.Add(new Label { Text = label, Location = new Point(3, y + 3), Size = new Size(95, 20) });
-            NumericUpDown first = new NumericUpDown { Name = label.TrimEnd(':').ToLower() + "First", Location = new Point(100, y), Size = new Size(70, 20), Minimum = int.MinValue, Maximum = int.MaxValue };
-            last = new NumericUpDown { Name = label.TrimEnd(':').ToLower() + "Last", Location = new Point(176, y), Size = new Size(70, 20), Minimum = int.MinValue, Maximum = int.MaxValue };
-            Controls.Add(first);
-            Controls.Add(last);
-            return first;
         }
 
         public SeismicCube Cube { get { return cube; } }

@@ -27,11 +27,10 @@ namespace TT.Plugins.Export.Controls
             this.Size = new Size(327, 90);
             aliasCheck = new CheckBox { Name = "aliasCheck", Text = "Send attributes under their aliases", Checked = useAlias, Location = new Point(3, 3), Size = new Size(250, 20) };
             nativeCheck = new CheckBox { Name = "nativeCheck", Text = "Native indexing (from 1)", Checked = indexFrom1, Location = new Point(3, 27), Size = new Size(250, 20) };
-            Controls.Add(new Label { Text = "Faults:", Location = new Point(3, 57), Size = new Size(80, 20) });
-            faultCombo = new ComboBox { Name = "faultCombo", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(85, 54), Size = new Size(200, 20) };
+            faultCombo = InterpExportControl.AddCombo(this, "faultCombo", "Faults:", 54);
             faultCombo.Items.AddRange(new object[] { "Not sent", "Sent as grid faults", "Extracted by T7" });
             faultCombo.SelectedIndex = faultHandling;
-            Controls.AddRange(new Control[] { aliasCheck, nativeCheck, faultCombo });
+            Controls.AddRange(new Control[] { aliasCheck, nativeCheck });
             Enabled = false;
         }
 

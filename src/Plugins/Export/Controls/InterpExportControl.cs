@@ -26,18 +26,19 @@ namespace TT.Plugins.Export.Controls
             Controls.Add(new Label { Text = "ABFG of orphaned segments:", Location = new Point(3, 6), Size = new Size(160, 20) });
             abfgNumber = new NumericUpDown { Name = "abfgNumber", Location = new Point(165, 3), Size = new Size(60, 20), Minimum = short.MinValue, Maximum = short.MaxValue, Value = assignAbfg };
             clearCheck = new CheckBox { Name = "clearCheck", Text = "Clear existing segments", Checked = clearExisting, Location = new Point(3, 30), Size = new Size(200, 20) };
-            timeCombo = AddCombo("timeCombo", "Time from:", 58);
-            depthCombo = AddCombo("depthCombo", "Depth from:", 86);
+            timeCombo = AddCombo(this, "timeCombo", "Time from:", 58);
+            depthCombo = AddCombo(this, "depthCombo", "Depth from:", 86);
             Controls.AddRange(new Control[] { abfgNumber, clearCheck });
             TimeAttributes = new List<string>();
             DepthAttributes = new List<string>();
         }
 
-        private ComboBox AddCombo(string name, string label, int y)
+        /// <summary>A labelled list to choose from, in the parent.</summary>
+        internal static ComboBox AddCombo(Control parent, string name, string label, int y)
         {
-            Controls.Add(new Label { Text = label, Location = new Point(3, y + 3), Size = new Size(80, 20) });
+            parent.Controls.Add(new Label { Text = label, Location = new Point(3, y + 3), Size = new Size(80, 20) });
             ComboBox combo = new ComboBox { Name = name, DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(85, y), Size = new Size(200, 20) };
-            Controls.Add(combo);
+            parent.Controls.Add(combo);
             return combo;
         }
 
@@ -54,7 +55,8 @@ namespace TT.Plugins.Export.Controls
 
         public List<string> DepthAttributes { set { Fill(depthCombo, value); } }
 
-        private static string Selected(ComboBox combo)
+        /// <summary>The chosen name, or null for none.</summary>
+        internal static string Selected(ComboBox combo)
         {
             return combo.SelectedIndex > 0 ? (string)combo.SelectedItem : null;
         }

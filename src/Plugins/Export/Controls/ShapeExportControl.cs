@@ -56,9 +56,9 @@ namespace TT.Plugins.Export.Controls
         public bool ClearExisting { get { return clearCheck.Checked; } }
 
         /// <summary>The chosen time property, or null for the geometry.</summary>
-        public string SelectedTimeAttribute { get { return timeCombo.SelectedIndex > 0 ? (string)timeCombo.SelectedItem : null; } }
+        public string SelectedTimeAttribute { get { return InterpExportControl.Selected(timeCombo); } }
 
-        public string SelectedDepthAttribute { get { return depthCombo.SelectedIndex > 0 ? (string)depthCombo.SelectedItem : null; } }
+        public string SelectedDepthAttribute { get { return InterpExportControl.Selected(depthCombo); } }
 
         public List<string> TimeAttributes { set { InterpExportControl.Fill(timeCombo, value); } }
 

@@ -31,8 +31,8 @@ namespace TT.Plugins.Export.Controls
             Controls.Add(new Label { Text = "3D survey:", Location = new Point(3, 6), Size = new Size(95, 20) });
             surveyCombo = new ComboBox { Name = "surveyCombo", DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList, Location = new Point(100, 3), Size = new Size(224, 20), Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right };
             surveyCombo.SelectedIndexChanged += new EventHandler(surveyCombo_SelectedIndexChanged);
-            rowFirst = AddRange("Inlines:", 29, out rowLast);
-            colFirst = AddRange("Crosslines:", 55, out colLast);
+            rowFirst = AddRange(this, "Inlines:", 29, out rowLast);
+            colFirst = AddRange(this, "Crosslines:", 55, out colLast);
             Controls.Add(new Label { Text = "Get range:", Location = new Point(3, 84), Size = new Size(95, 20) });
             rangeCombo = new ComboBox { Name = "rangeCombo", DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList, Location = new Point(100, 81), Size = new Size(224, 20) };
             rangeCombo.Items.AddRange(new object[] { "", "Whole survey", "From volumes and 3D horizons" });
@@ -41,13 +41,14 @@ namespace TT.Plugins.Export.Controls
             Controls.Add(rangeCombo);
         }
 
-        private NumericUpDown AddRange(string label, int y, out NumericUpDown last)
+        /// <summary>A labelled pair of boxes for the first and last of a range, in the parent.</summary>
+        internal static NumericUpDown AddRange(Control parent, string label, int y, out NumericUpDown last)
         {
-            Controls.Add(new Label { Text = label, Location = new Point(3, y + 3), Size = new Size(95, 20) });
+            parent.Controls.Add(new Label { Text = label, Location = new Point(3, y + 3), Size = new Size(95, 20) });
             NumericUpDown first = new NumericUpDown { Name = label.TrimEnd(':').ToLower() + "First", Location = new Point(100, y), Size = new Size(70, 20), Minimum = int.MinValue, Maximum = int.MaxValue };
             last = new NumericUpDown { Name = label.TrimEnd(':').ToLower() + "Last", Location = new Point(176, y), Size = new Size(70, 20), Minimum = int.MinValue, Maximum = int.MaxValue };
-            Controls.Add(first);
-            Controls.Add(last);
+            parent.Controls.Add(first);
+            parent.Controls.Add(last);
             return first;
         }
 

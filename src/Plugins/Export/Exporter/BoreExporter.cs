@@ -64,8 +64,7 @@ namespace TT.Plugins.Export.Exporter
                 }
 
                 foreach (Borehole bore in bores)
-                {
-                    try
+                    Send(progress, delegate
                     {
                         string name = GetObjectName(boreNames, bore);
                         new WellCommand(bore, name, bore.BoreholeCollection != null ? GetObjectName(listNames, bore.BoreholeCollection) : null).Invoke(reader, writer, progress);
@@ -77,17 +76,7 @@ namespace TT.Plugins.Export.Exporter
                             foreach (Marker pick in bore.GetMarkers(markers))
                                 if (map.ContainsKey(pick.Surface) && map[pick.Surface].MapType != PickMapping.MAP_SKIP)
                                     new WpckCommand(pick, name, map[pick.Surface], interfaceMap).Invoke(reader, writer, progress);
-                    }
-                    catch (ServerException e)
-                    {
-                        Diag.Msg(0, e.Message + "\n");
-                        if (data.AbortOnError)
-                            throw;
-                    }
-                    if (progress.IsAborted)
-                        throw new UserAbortException();
-                    progress.Increment(1, true);
-                }
+                    });
                 progress.PopLevel(true);
             }
             catch (Exception e)

@@ -55,8 +55,7 @@ namespace TT.Plugins.Export.Exporter
                 List<InterpretationCollection> listed = new List<InterpretationCollection>();
                 List<HorizonInterpretation> sent = new List<HorizonInterpretation>();
                 foreach (IDomainObject interp in interps)
-                {
-                    try
+                    Send(progress, delegate
                     {
                         HorizonInterpretation3D hor3d = interp as HorizonInterpretation3D;
                         HorizonInterpretation2D hor2d = interp as HorizonInterpretation2D;
@@ -84,17 +83,7 @@ namespace TT.Plugins.Export.Exporter
                                 foreach (HorizonProperty2D prop in hor2d.HorizonProperty2Ds.Where(p => attributes.Contains(p.Name)))
                                     new Hzaz2dCommand(hor2d, line, samples, name, data.DCModel, data.DataFormat, prop).Invoke(reader, writer, progress);
                             }
-                    }
-                    catch (ServerException e)
-                    {
-                        Diag.Msg(0, e.Message + "\n");
-                        if (data.AbortOnError)
-                            throw;
-                    }
-                    if (progress.IsAborted)
-                        throw new UserAbortException();
-                    progress.Increment(1, true);
-                }
+                    });
                 progress.PopLevel(true);
             }
             catch (Exception e)

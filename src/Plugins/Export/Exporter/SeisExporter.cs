@@ -57,8 +57,7 @@ namespace TT.Plugins.Export.Exporter
                 new CatCommand("Seismic").Invoke(reader, writer, progress);
                 List<SurveyCollection> listed = new List<SurveyCollection>();
                 foreach (SeismicCollection coll in collections)
-                {
-                    try
+                    Send(progress, delegate
                     {
                         string name = GetObjectName(collNames, coll);
                         SurveyCollection list = DomUtils.GetSurveyCollection(coll);
@@ -80,17 +79,7 @@ namespace TT.Plugins.Export.Exporter
                                     if (colls2d.ContainsKey(coll))
                                         new Seis2dCommand(line, colls2d[coll], name).Invoke(reader, writer, progress);
                                 }
-                    }
-                    catch (ServerException e)
-                    {
-                        Diag.Msg(0, e.Message + "\n");
-                        if (data.AbortOnError)
-                            throw;
-                    }
-                    if (progress.IsAborted)
-                        throw new UserAbortException();
-                    progress.Increment(1, true);
-                }
+                    });
                 progress.PopLevel(true);
             }
             catch (Exception e)

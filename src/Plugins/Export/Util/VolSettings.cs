@@ -47,6 +47,49 @@ namespace TT.Plugins.Export.Util
         public string ZgyFile { get; set; }
 
         /// <summary>
+        /// The amplitude range the samples are scaled from: the chosen one, or for the integer
+        /// formats the data's own when none is chosen.
+        /// </summary>
+        public void GetRange(Slb.Ocean.Basics.Range1<double> actual, out double min, out double max)
+        {
+            min = RangeStart;
+            max = RangeEnd;
+            if (SampleFormat != FORMAT_FLOAT && (double.IsNaN(min) || double.IsNaN(max)))
+            {
+                min = actual.Min;
+                max = actual.Max;
+            }
+        }
+
+        /// <summary>
+        /// The traces' format as SEIS3D and SEIS2D send it: the sample format as stored and as
+        /// sent, no gain or offset, the traces in a block and the volume's name.
+        /// </summary>
+        public void WriteFormat(TT.Protocol.DataWriter writer, int blockSize, string volume)
+        {
+            TT.Util.Diag.Msg(1, "SEND: sample format {0}, block size {1}, volume {2}\n", SampleFormat, blockSize, volume);
+            writer.Write(SampleFormat);
+            writer.Write(SampleFormat);
+            writer.Write(1.0);
+            writer.Write(0.0);
+            writer.Write(blockSize);
+            writer.Write(volume);
+        }
+
+        /// <summary>What follows the traces: the amplitude range, no null amplitude (NaN), and no colour bar.</summary>
+        public static void WriteRange(TT.Protocol.DataWriter writer, double min, double max)
+        {
+            TT.Util.Diag.Msg(1, "SEND: amplitude range {0} -> {1}\n", min, max);
+            writer.Write((float)min);
+            writer.Write((float)max);
+            writer.Write(float.NaN);
+            if (TT.Plugins.Export.Command.ExportCommand.ExportVersion >= 12)
+                writer.Write((short)0);
+            else
+                writer.Write(0);
+        }
+
+        /// <summary>
         /// Writes the samples in the sample format: the integer formats map the range onto their
         /// whole span (8-bit values as bytes), floats go as they are.
         /// </summary>
