@@ -55,12 +55,13 @@ namespace Slb.Ocean.Petrel
             DataManager.RaiseWorkspaceOpened();
         }
 
-        /// <summary>The host closes the project: the workspace closing event, then every object goes.</summary>
+        /// <summary>The host closes the project: the workspace closing event, then its windows and every object go.</summary>
         public static void CloseProject()
         {
             if (primary == null)
                 return;
             DataManager.RaiseWorkspaceClosing();
+            ToggleWindows.Active = null;
             PetrelSystem.CloseSources(folder);
             primary.Delete();
             primary = null;
