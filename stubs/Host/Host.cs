@@ -113,7 +113,7 @@ namespace Host
 
         private static void Show(string title, Control control)
         {
-            Form form = new Form { Text = title, Size = control.Size };
+            Form form = new Form { Text = title, ClientSize = control.Size };
             control.Dock = DockStyle.Fill;
             form.Controls.Add(control);
             form.Show();

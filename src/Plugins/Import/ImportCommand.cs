@@ -29,7 +29,7 @@ namespace TT.Plugins.Import
                     impForm.Icon = System.Drawing.Icon.FromHandle(Resources.tt_icon.GetHicon());
 					ImportForm form = new ImportForm();
 					impForm.Controls.Add(form);
-					impForm.Size = form.Size;
+					impForm.ClientSize = form.Size;
 					impForm.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 					form.Dock = System.Windows.Forms.DockStyle.Fill;
 					
