@@ -1,10 +1,12 @@
 // A plain stand-in for the host's API (Slb.Ocean.Petrel.DomainObject): the project's folders, which
-// also hold a plug-in's custom objects as extensions.
+// also hold a plug-in's custom objects as extensions, and are kept in the project's folder.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using Slb.Ocean.Core;
 using Slb.Ocean.Petrel.DomainObject.Shapes;
 
 namespace Slb.Ocean.Petrel.DomainObject
@@ -23,7 +25,7 @@ namespace Slb.Ocean.Petrel.DomainObject
 
     public class Collection : ProjectObject
     {
-        internal Collection(string name, ProjectObject parent) : base(name, parent) { Extensions = new ExtensionList(); }
+        internal Collection(string name, ProjectObject parent, string fixedId = null) : base(name, parent, fixedId) { Extensions = new ExtensionList(); }
         public ExtensionList Extensions { get; private set; }
         public override IEnumerable<object> TreeChildren { get { return base.TreeChildren.Concat(Extensions); } }
         public IEnumerable<Collection> Collections { get { return Children<Collection>(); } }
@@ -43,7 +45,7 @@ namespace Slb.Ocean.Petrel.DomainObject
 
     public class ModelCollection : ProjectObject
     {
-        internal ModelCollection(string name, ProjectObject parent) : base(name, parent) { Extensions = new ExtensionList(); }
+        internal ModelCollection(string name, ProjectObject parent, string fixedId = null) : base(name, parent, fixedId) { Extensions = new ExtensionList(); }
         public static readonly ModelCollection NullObject = new ModelCollection("", null);
         public ExtensionList Extensions { get; private set; }
         public override IEnumerable<object> TreeChildren { get { return base.TreeChildren.Concat(Extensions); } }
@@ -54,6 +56,70 @@ namespace Slb.Ocean.Petrel.DomainObject
         public FractureNetwork CreateFractureNetwork(string name, Domain domain) { return new FractureNetwork(name, this, domain); }
         public IFractureNetworkAccess GetFractureNetworkAccess() { return new FractureNetworkAccess(this); }
         public event EventHandler<Slb.Ocean.Data.Hosting.DomainObjectCollectionChangeEventArgs<Model>> ModelsChanged;
+    }
+
+    /// <summary>
+    /// The project's folders kept when it closes: the next identity, then a line for each folder
+    /// (kind, where it hangs, its droid, name, and the droids of the objects in its Extensions),
+    /// parents first. On opening the folders are made again with their droids, and their Extensions
+    /// get back what the data sources resolve. The host's native objects are not kept.
+    /// </summary>
+    internal static class ProjectFolders
+    {
+        private static string FileIn(string folder) { return Path.Combine(folder, "Project.folders"); }
+
+        public static void Save(Project project, string folder, long nextId)
+        {
+            List<string> lines = new List<string> { nextId.ToString() };
+            Add(project, "", lines);
+            File.WriteAllLines(FileIn(folder), lines);
+        }
+
+        private static void Add(ProjectObject parent, string parentId, List<string> lines)
+        {
+            foreach (ProjectObject c in parent.ChildObjects.Where(o => o is Collection || o is ModelCollection))
+            {
+                ExtensionList extensions = c is Collection ? ((Collection)c).Extensions : ((ModelCollection)c).Extensions;
+                string id = c.Droid.ToString().Substring(c.Droid.Source.Length + 1);
+                lines.Add(string.Join("\t", new[] { c.GetType().Name, parentId, id, c.Name }.Concat(extensions.OfType<IIdentifiable>().Select(o => o.Droid.ToString()))));
+                Add(c, id, lines);
+            }
+        }
+
+        /// <summary>The next identity the project had given, or 0 for a new project.</summary>
+        public static long NextId(string folder)
+        {
+            return File.Exists(FileIn(folder)) ? long.Parse(File.ReadLines(FileIn(folder)).First()) : 0;
+        }
+
+        public static void Load(Project project, string folder)
+        {
+            if (!File.Exists(FileIn(folder)))
+                return;
+            Dictionary<string, ProjectObject> made = new Dictionary<string, ProjectObject> { { "", project } };
+            foreach (string[] f in File.ReadAllLines(FileIn(folder)).Skip(1).Select(l => l.Split('\t')))
+            {
+                ExtensionList extensions;
+                if (f[0] == typeof(ModelCollection).Name)
+                {
+                    ModelCollection c = new ModelCollection(f[3], made[f[1]], f[2]);
+                    made[f[2]] = c;
+                    extensions = c.Extensions;
+                }
+                else
+                {
+                    Collection c = new Collection(f[3], made[f[1]], f[2]);
+                    made[f[2]] = c;
+                    extensions = c.Extensions;
+                }
+                foreach (string droid in f.Skip(4))
+                {
+                    object o = DataManager.Resolve(new Droid(droid));
+                    if (o != null)
+                        extensions.Add(o);
+                }
+            }
+        }
     }
 
     public interface IFractureNetworkAccess

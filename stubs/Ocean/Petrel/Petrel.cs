@@ -42,7 +42,7 @@ namespace Slb.Ocean.Petrel
 
         public static ProjectInfo GetProjectInfo(IDataSourceManager manager) { return new ProjectInfo(folder); }
 
-        /// <summary>The host opens a project: the folder is made if missing, and the workspace opened.</summary>
+        /// <summary>The host opens a project: the folder is made if missing, its folders made again, and the workspace opened.</summary>
         public static void OpenProject(string projectFolder)
         {
             if (primary != null)
@@ -51,11 +51,13 @@ namespace Slb.Ocean.Petrel
             folder = projectFolder;
             DataManager.Registry.AddSource(source);
             PetrelSystem.OpenSources(projectFolder);
+            nextId = Math.Max(nextId, ProjectFolders.NextId(projectFolder));
             primary = new Project(Path.GetFileName(Path.GetFullPath(projectFolder).TrimEnd(Path.DirectorySeparatorChar)));
+            ProjectFolders.Load(primary, projectFolder);
             DataManager.RaiseWorkspaceOpened();
         }
 
-        /// <summary>The host closes the project: the workspace closing event, then its windows and every object go.</summary>
+        /// <summary>The host closes the project: the workspace closing event, then its windows go, its folders are kept, and every object goes.</summary>
         public static void CloseProject()
         {
             if (primary == null)
@@ -63,6 +65,7 @@ namespace Slb.Ocean.Petrel
             DataManager.RaiseWorkspaceClosing();
             ToggleWindows.Active = null;
             PetrelSystem.CloseSources(folder);
+            ProjectFolders.Save(primary, folder, nextId);
             primary.Delete();
             primary = null;
             source.Objects.Clear();
