@@ -80,6 +80,11 @@ namespace TT.Tests
             factory.GetPickInfo(s.Continuous, point, context);
             Assert.Contains("Trimesh: Mesh", point.PickString);
             Assert.Contains("Value: 4", point.PickString);
+
+            // The first texel has a value too.
+            point = new Window3DPickedPoint(new SoPickedPoint(new SoPath(node), new SoFaceDetail(0, 1, 2), new SbVec3f(2.5f, 2.5f, -1)), new Point3(2.5, 2.5, -1));
+            factory.GetPickInfo(s.Continuous, point, context);
+            Assert.Contains("Value: 1", point.PickString);
         }
 
         [Fact]

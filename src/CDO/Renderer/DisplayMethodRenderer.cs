@@ -131,9 +131,7 @@ namespace TT.CDO.Renderer
 
                 if (dm is ContinuousDMDomainObject) {
                     ContinuousDMDomainObject cdm = dm as ContinuousDMDomainObject; 
-                    // Index 0 is rejected along with out-of-range indices, so the first texel
-                    // never reports a value.
-                    if (index2 > 0 && index2 < cdm.AttribValues.Length) {
+                    if (index2 >= 0 && index2 < cdm.AttribValues.Length) {
                         float val = cdm.AttribValues[index2];
                         // NaN cells are treated as undefined and add no value line.
                         if (!float.IsNaN(val)) {
@@ -145,7 +143,7 @@ namespace TT.CDO.Renderer
                 }
                 else {
                     DictionaryDMDomainObject ddm = dm as DictionaryDMDomainObject;
-                    if (index2 > 0 && index2 < ddm.AttribValues.Length) {
+                    if (index2 >= 0 && index2 < ddm.AttribValues.Length) {
                         int val = ddm.AttribValues[index2];
                         DictionaryColorTableAccess access = ColorTableRoot.Get(PetrelProject.PrimaryProject).GetDictionaryColorTableAccess(ddm);
                         if (access != null) {

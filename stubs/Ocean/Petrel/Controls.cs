@@ -22,7 +22,7 @@ namespace Slb.Ocean.Petrel.UI.Controls
         public string Text { get; set; }
         public object Value { get; set; }
         public System.Drawing.Image Image { get; set; }
-        public override string ToString() { return Text; }
+        public override string ToString() { return Text ?? ""; }
     }
 
     public class ComboBox : System.Windows.Forms.ComboBox

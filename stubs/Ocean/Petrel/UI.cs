@@ -74,11 +74,16 @@ namespace Slb.Ocean.Petrel.UI
         public event EventHandler<ActiveWindowChangedEventArgs> ActiveWindowChanged;
     }
 
-    /// <summary>What a 3D window's camera was last asked to show.</summary>
+    /// <summary>What a 3D window's camera was last asked to show; the host prints it.</summary>
     public class Camera3D
     {
         public SbBox3f ViewBox { get; private set; }
-        public void ViewAll(SbBox3f box, SbViewportRegion region) { ViewBox = box; }
+
+        public void ViewAll(SbBox3f box, SbViewportRegion region)
+        {
+            ViewBox = box;
+            Console.WriteLine("3D: the camera frames " + box.Min + " to " + box.Max);
+        }
     }
 
     /// <summary>A 3D window: world positions map to its scene with its vertical exaggeration.</summary>
