@@ -144,12 +144,18 @@ namespace Host
             shown.Remove(obj);
         }
 
+        /// <summary>A shape's vertices, or null for a node that has none.</summary>
+        private static SoMField<SbVec3f> Vertices(SoNode node)
+        {
+            SoVertexShape shape = node as SoVertexShape;
+            return shape != null && shape.vertexProperty.Value is SoVertexProperty ? ((SoVertexProperty)shape.vertexProperty.Value).vertex : null;
+        }
+
         /// <summary>The vertices of the shapes under the node, and the symbols that stand at a point.</summary>
         private static void Count(SoNode node, int[] counts)
         {
-            SoVertexShape shape = node as SoVertexShape;
-            if (shape != null && shape.vertexProperty.Value is SoVertexProperty)
-                counts[0] += ((SoVertexProperty)shape.vertexProperty.Value).vertex.Count;
+            if (Vertices(node) != null)
+                counts[0] += Vertices(node).Count;
             if (node.UserData is int)
                 counts[1]++;
             SoGroup group = node as SoGroup;
@@ -178,8 +184,7 @@ namespace Host
         {
             path.Add(node);
             SoIndexedTriangleSet triangles = node as SoIndexedTriangleSet;
-            SoVertexShape shape = node as SoVertexShape;
-            SoMField<SbVec3f> vertex = shape != null && shape.vertexProperty.Value is SoVertexProperty ? ((SoVertexProperty)shape.vertexProperty.Value).vertex : null;
+            SoMField<SbVec3f> vertex = Vertices(node);
             if (triangles != null && triangles.coordIndex.Count >= 3 && vertex != null)
             {
                 SbVec3f a = vertex[triangles.coordIndex[0]], b = vertex[triangles.coordIndex[1]], c = vertex[triangles.coordIndex[2]];

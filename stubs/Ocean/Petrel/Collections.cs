@@ -68,6 +68,12 @@ namespace Slb.Ocean.Petrel.DomainObject
     {
         private static string FileIn(string folder) { return Path.Combine(folder, "Project.folders"); }
 
+        /// <summary>A folder's extensions, or null for what is not a folder.</summary>
+        private static ExtensionList ExtensionsOf(ProjectObject o)
+        {
+            return o is Collection ? ((Collection)o).Extensions : o is ModelCollection ? ((ModelCollection)o).Extensions : null;
+        }
+
         public static void Save(Project project, string folder, long nextId)
         {
             List<string> lines = new List<string> { nextId.ToString() };
@@ -77,11 +83,10 @@ namespace Slb.Ocean.Petrel.DomainObject
 
         private static void Add(ProjectObject parent, string parentId, List<string> lines)
         {
-            foreach (ProjectObject c in parent.ChildObjects.Where(o => o is Collection || o is ModelCollection))
+            foreach (ProjectObject c in parent.ChildObjects.Where(o => ExtensionsOf(o) != null))
             {
-                ExtensionList extensions = c is Collection ? ((Collection)c).Extensions : ((ModelCollection)c).Extensions;
                 string id = c.Droid.ToString().Substring(c.Droid.Source.Length + 1);
-                lines.Add(string.Join("\t", new[] { c.GetType().Name, parentId, id, c.Name }.Concat(extensions.OfType<IIdentifiable>().Select(o => o.Droid.ToString()))));
+                lines.Add(string.Join("\t", new[] { c.GetType().Name, parentId, id, c.Name }.Concat(ExtensionsOf(c).OfType<IIdentifiable>().Select(o => o.Droid.ToString()))));
                 Add(c, id, lines);
             }
         }
@@ -99,24 +104,13 @@ namespace Slb.Ocean.Petrel.DomainObject
             Dictionary<string, ProjectObject> made = new Dictionary<string, ProjectObject> { { "", project } };
             foreach (string[] f in File.ReadAllLines(FileIn(folder)).Skip(1).Select(l => l.Split('\t')))
             {
-                ExtensionList extensions;
-                if (f[0] == typeof(ModelCollection).Name)
-                {
-                    ModelCollection c = new ModelCollection(f[3], made[f[1]], f[2]);
-                    made[f[2]] = c;
-                    extensions = c.Extensions;
-                }
-                else
-                {
-                    Collection c = new Collection(f[3], made[f[1]], f[2]);
-                    made[f[2]] = c;
-                    extensions = c.Extensions;
-                }
+                ProjectObject c = f[0] == typeof(ModelCollection).Name ? (ProjectObject)new ModelCollection(f[3], made[f[1]], f[2]) : new Collection(f[3], made[f[1]], f[2]);
+                made[f[2]] = c;
                 foreach (string droid in f.Skip(4))
                 {
                     object o = DataManager.Resolve(new Droid(droid));
                     if (o != null)
-                        extensions.Add(o);
+                        ExtensionsOf(c).Add(o);
                 }
             }
         }
