@@ -163,12 +163,12 @@ namespace Host
                 Count(group.GetChild(i), counts);
         }
 
-        /// <summary>The host picks the shown object at the centre of the first triangle, or at the first point, of its node.</summary>
+        /// <summary>The host picks the shown object at the centre of the first triangle of its node, or, where it has none, at the first point.</summary>
         private void Pick(object obj)
         {
             SoNode node;
             IWindow3DPicking picking = obj != null ? CoreSystem.GetService<IWindow3DPicking>(obj) : null;
-            SoPickedPoint hit = picking != null && shown.TryGetValue(obj, out node) ? Hit(node, new List<SoNode>(), new SbVec3f()) : null;
+            SoPickedPoint hit = picking != null && shown.TryGetValue(obj, out node) ? Hit(node, new List<SoNode>(), new SbVec3f(), true) ?? Hit(node, new List<SoNode>(), new SbVec3f(), false) : null;
             if (hit == null)
             {
                 Console.WriteLine("Pick: nothing shown to pick");
@@ -180,7 +180,7 @@ namespace Host
             Console.WriteLine("Pick " + NameOf(obj) + " at " + at + ": " + string.Join("; ", point.PickString ?? new string[0]));
         }
 
-        private static SoPickedPoint Hit(SoNode node, List<SoNode> path, SbVec3f at)
+        private static SoPickedPoint Hit(SoNode node, List<SoNode> path, SbVec3f at, bool trianglesOnly)
         {
             path.Add(node);
             SoIndexedTriangleSet triangles = node as SoIndexedTriangleSet;
@@ -191,9 +191,9 @@ namespace Host
                 SbVec3f centre = new SbVec3f((a.X + b.X + c.X) / 3, (a.Y + b.Y + c.Y) / 3, (a.Z + b.Z + c.Z) / 3);
                 return new SoPickedPoint(new SoPath(path.ToArray()), new SoFaceDetail(triangles.coordIndex[0], triangles.coordIndex[1], triangles.coordIndex[2]), centre);
             }
-            if (triangles == null && vertex != null && vertex.Count > 0)
+            if (!trianglesOnly && triangles == null && vertex != null && vertex.Count > 0)
                 return new SoPickedPoint(new SoPath(path.ToArray()), new SoPointDetail(0), vertex[0]);
-            if (node.UserData is int)
+            if (!trianglesOnly && node.UserData is int)
                 return new SoPickedPoint(new SoPath(path.ToArray()), node is SoCube ? new SoCubeDetail(0) : (SoDetail)new SoPointDetail(0), at);
             SoGroup group = node as SoGroup;
             for (int i = 0; group != null && i < group.GetNumChildren(); i++)
@@ -201,7 +201,7 @@ namespace Host
                 SoTranslation move = group.GetChild(i) as SoTranslation;
                 if (move != null)
                     at = new SbVec3f(at.X + move.translation.Value.X, at.Y + move.translation.Value.Y, at.Z + move.translation.Value.Z);
-                SoPickedPoint hit = Hit(group.GetChild(i), path, at);
+                SoPickedPoint hit = Hit(group.GetChild(i), path, at, trianglesOnly);
                 if (hit != null)
                     return hit;
             }

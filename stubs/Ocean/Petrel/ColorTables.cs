@@ -106,11 +106,11 @@ namespace Slb.Ocean.Petrel.DomainObject.ColorTables
         public PatternStyle Pattern { get; private set; }
     }
 
-    /// <summary>One object's dictionary colour table: an entry for each code.</summary>
+    /// <summary>One object's dictionary colour table: an entry for each code. It is the shared table until the object gets its own.</summary>
     public class DictionaryColorTableAccess
     {
         private List<DictionaryColorTableEntry> entries = new List<DictionaryColorTableEntry>();
-        public ColorTableScope ColorTableScope { get; set; }
+        public ColorTableScope ColorTableScope { get; set; } = ColorTableScope.CommonToOtherObjects;
         public DictionaryColorTableEntry UndefinedEntry { get { return new DictionaryColorTableEntry(-1, "Undefined", Color.Empty, PatternStyle.None); } }
         public IEnumerable<DictionaryColorTableEntry> Entries { get { return entries.ToArray(); } }
         public void ReplaceEntries(IEnumerable<DictionaryColorTableEntry> newEntries) { entries = new List<DictionaryColorTableEntry>(newEntries); }
