@@ -1,9 +1,10 @@
 // The host's part of the stand-in (not the host): Host.exe [project folder] loads the plug-in's
 // module, calls it as the host does, opens the project, and shows the project's objects with a
-// menu of the registered commands and processes. A checked object is shown in the 3D window
-// through the renderer registered for its type (nothing is drawn: the host prints what the node
-// holds); the Object menu picks, gives statistics and opens the style pages through the services
-// registered for the selected object. Closing it closes the project and unloads the module.
+// menu of the registered commands and processes. An object shown in the 3D window, checked or
+// shown by a command, is built through the renderer registered for its type (nothing is drawn:
+// the host prints what the node holds); the Object menu picks, gives statistics and opens the
+// style pages through the services registered for the selected object. Closing it closes the
+// project and unloads the module.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -97,6 +98,8 @@ namespace Host
         private TreeNode Node(object obj)
         {
             TreeNode node = new TreeNode(NameOf(obj)) { Tag = obj, Checked = window.IsVisible(obj) };
+            if (node.Checked && !shown.ContainsKey(obj))
+                Build(obj);
             PropertyInfo children = obj.GetType().GetProperty("TreeChildren");
             IEnumerable items = obj is IObservableElementCollection ? (IEnumerable)obj : children != null ? (IEnumerable)children.GetValue(obj, null) : null;
             if (items != null)
@@ -120,6 +123,12 @@ namespace Host
                 return;
             }
             window.ShowObject(obj);
+            Build(obj);
+        }
+
+        /// <summary>The object's registered renderer builds its node, whoever showed the object.</summary>
+        private void Build(object obj)
+        {
             IWindow3DRenderer renderer = CoreSystem.GetService<IWindow3DRenderer>(obj);
             Window3DRendererContext context = new Window3DRendererContext(window);
             SoNode node = renderer != null && renderer.CanCreate(obj, context) ? renderer.Create(obj, context) : null;
