@@ -219,8 +219,8 @@ namespace TT.CDO {
                         ComparisonResult.Equal : ComparisonResult.NotEqual;
                 }
                 else if (context.Comparison == WellKnownComparisons.ByVersion) {
-                    if (this.LastUpdate < otherObj.LastUpdate) return ComparisonResult.LessAndNotEqual;
-                    else if (this.LastUpdate > otherObj.LastUpdate) return ComparisonResult.GreaterAndNotEqual;
+                    if (this.LastUpdate.ToUniversalTime() < otherObj.LastUpdate.ToUniversalTime()) return ComparisonResult.LessAndNotEqual;
+                    else if (this.LastUpdate.ToUniversalTime() > otherObj.LastUpdate.ToUniversalTime()) return ComparisonResult.GreaterAndNotEqual;
                     else return ComparisonResult.Equal;
 
                 }

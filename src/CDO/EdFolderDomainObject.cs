@@ -184,8 +184,8 @@ namespace TT.CDO
         }
         else if(context.Comparison==WellKnownComparisons.ByVersion) {
           // ByVersion orders by LastUpdate alone. Two objects with equal timestamps compare Equal.
-          if(LastUpdate<o.LastUpdate) return ComparisonResult.LessAndNotEqual;
-          else if(LastUpdate>o.LastUpdate) return ComparisonResult.GreaterAndNotEqual;
+          if(LastUpdate.ToUniversalTime()<o.LastUpdate.ToUniversalTime()) return ComparisonResult.LessAndNotEqual;
+          else if(LastUpdate.ToUniversalTime()>o.LastUpdate.ToUniversalTime()) return ComparisonResult.GreaterAndNotEqual;
           else return ComparisonResult.Equal;
         }
         else {
