@@ -106,9 +106,13 @@ namespace TT.CDO.Renderer
                 pickStrings.Add("Trimesh: " + trimesh.Name);
 
                 SoPickedPoint picked = point.PickDetail;
-                // Assumes the pick hit a face of the triangle set. The three corner indices select
+                // Only a pick on a face of the triangle set reports a value. The three corner indices select
                 // both positions and texture coordinates.
                 SoFaceDetail faceDetail = point.PickDetail.GetDetail() as SoFaceDetail;
+                if (faceDetail == null) {
+                    point.PickString = pickStrings.ToArray();
+                    return;
+                }
                 Point3[] p = new Point3[3];
                 float[] u = new float[3];
                 float[] v = new float[3];
