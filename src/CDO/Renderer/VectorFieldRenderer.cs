@@ -573,7 +573,7 @@ namespace TT.CDO.Renderer {
 
         /// <summary>
         /// Mode 0 uses the value as is, 1 scales it linearly by magnitude, and 2 by log10(value ×
-        /// magnitude), clamped to 0 when that is below 1. For example, value 10 and magnitude 100
+        /// |magnitude|), clamped to 0 when that is below 1. For example, value 10 and magnitude 100
         /// give 10 × 3 = 30. In mode 2 a non-positive product gives NaN or -∞ from Log10; NaN fails
         /// the &gt;= test and becomes 0, and so does -∞. The absolute value keeps negative
         /// magnitudes from producing negative sizes.
@@ -587,7 +587,7 @@ namespace TT.CDO.Renderer {
                     length = length * mag;
                     break;
                 case 2:
-                    float log = (float)Math.Log10(length * mag);
+                    float log = (float)Math.Log10(length * Math.Abs(mag));
                     length = log >= 0 ? length * log : 0;
                     break;
             }
