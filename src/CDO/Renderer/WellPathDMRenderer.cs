@@ -124,10 +124,13 @@ namespace TT.CDO.Renderer
 
 			// The line index is used directly as an index into AttribValues; this holds because
 			// CreateLine emits one two-vertex line per path segment, in path order.
-			int index = detail.GetLineIndex();
-			IUnitConverter uiConverter = PetrelUnitSystem.GetConverterToUI(dm.Template);
-			float val = uiConverter.Convert(dm.AttribValues[index]);
-			info.Add(dm.Name + " : " + String.Format("{0:0.#####}", val) + " " + PetrelUnitSystem.GetDisplayUnit(dm.Template).Symbol);
+			if (detail != null)
+			{
+				int index = detail.GetLineIndex();
+				IUnitConverter uiConverter = PetrelUnitSystem.GetConverterToUI(dm.Template);
+				float val = uiConverter.Convert(dm.AttribValues[index]);
+				info.Add(dm.Name + " : " + String.Format("{0:0.#####}", val) + " " + PetrelUnitSystem.GetDisplayUnit(dm.Template).Symbol);
+			}
 
 			point.PickString = info.ToArray();
 		}
