@@ -58,7 +58,12 @@ namespace TT.Tests
             Assert.Equal(new SbVec2i32(2, 2), Nodes(textured).OfType<SoTexture2>().First().image.Size);
 
             window.ShowObject(s.WellPath);
-            Assert.NotEmpty(Nodes(factory.Create(s.WellPath, context)).OfType<SoLineSet>());
+            SoNode path = factory.Create(s.WellPath, context);
+            Assert.NotEmpty(Nodes(path).OfType<SoLineSet>());
+            // A path of one point has no segment to draw.
+            s.WellPath.Path = new[] { new Point3(0, 0, -10) };
+            s.WellPath.OnChanged();
+            Assert.Empty(Nodes(path).OfType<SoLineSet>());
             window.ShowObject(s.Field);
             Assert.NotEmpty(Nodes(factory.Create(s.Field, context)).OfType<SoCone>());
 

@@ -99,6 +99,9 @@ namespace TT.CDO.Renderer
 
 		protected void CreateLine(EdWellPathStyle style, ContinuousDMDomainObject dm)
 		{
+			if (eddw.Path.Length < 2)
+				return;
+
 			SoSeparator LineSep = new SoSeparator();
 
 			SoDrawStyle LineDrawStyle = new SoDrawStyle();
