@@ -126,8 +126,7 @@ namespace TT.CDO.Settings {
 		}
 
 		public void ApplyCallback(object sender, CancelEventArgs e) {
-			// OnApply returns true, so the Apply event is always marked as cancelled.
-			e.Cancel = OnApply();
+			e.Cancel = !OnApply();
 		}
 
 		protected override void Dispose(bool disposing) {

@@ -169,7 +169,7 @@ namespace TT.CDO.Settings
 
         public void ApplyCallback(object sender, CancelEventArgs e)
         {
-            e.Cancel = OnApply();
+            e.Cancel = !OnApply();
         }
 
         private void symbolCombo_SelectedIndexChanged(object sender, EventArgs e)
