@@ -109,9 +109,9 @@ namespace TT.CDO.Settings {
         
         public void ApplyCallback(object sender, CancelEventArgs e) {
 
-             // The result of OnApply goes straight into Cancel, so the current true result always
+             // The negated result of OnApply goes into Cancel, so the current true result never
              // sets Cancel.
-             e.Cancel = this.OnApply();
+             e.Cancel = !this.OnApply();
         }
 
         private void resetButt_Click(object sender, EventArgs e) {
