@@ -97,15 +97,20 @@ namespace TT.Export.Util {
                 // callbacks skip all work.
                 if (!closed) {
                     Diag.Msg(2, "Received reply from {0}:{1}\n", state.ep.Address, state.ep.Port);
-                    // EndReceive overwrites state.ep with the sender's endpoint, which the DNS
-                    // lookup then uses.
-                    byte[] buffer = state.client.EndReceive(ar, ref state.ep);
+                    // EndReceive sets sender to the sender's endpoint, which the DNS lookup then
+                    // uses; state.ep keeps the address that the next ping goes to.
+                    IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] buffer = state.client.EndReceive(ar, ref sender);
 
                     MemoryStream stream = new MemoryStream(buffer);
                     DataReader reader = new DataReader(stream);
 
                     // Lookup machine's external name via DNS
-                    IPHostEntry host = Dns.GetHostEntry(state.ep.Address);
+                    string hostName = sender.Address.ToString();
+                    try {
+                        hostName = Dns.GetHostEntry(sender.Address).HostName;
+                    } catch (SocketException) {
+                    }
 
                     // Fields must be read in the order the reply was written: signature, port,
                     // user, project, type.
@@ -120,7 +125,7 @@ namespace TT.Export.Util {
                         // Invoke blocks this thread until the GUI has handled the server.
                         form.Invoke(guiCallback,
                             new object[] {
-                                host.HostName,
+                                hostName,
                                 port,
                                 user,
                                 project,
