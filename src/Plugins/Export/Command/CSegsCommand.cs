@@ -75,6 +75,7 @@ namespace TT.Plugins.Export.Command
          // wait for request response before continuing
          if (reader != null)
          {
+            writer.Flush();
             Diag.Msg(1, "REC: ack\n");
             // The reply is read even when it is not "OK"; checkAndThrow decides whether that ends
             // the command.
