@@ -65,6 +65,7 @@ namespace TT.Plugins.Export.Command
 
          Diag.Msg(1, "SEND: Data mask {0}\n", format);
          writer.Write(format);
+         writer.Flush();
 
          // wait for request response before continuing
          if (reader != null)
@@ -89,7 +90,10 @@ namespace TT.Plugins.Export.Command
                {
                   // Progress moves one step per 100 patches. Example: 250 patches gives 3 steps,
                   // incremented at patches 0, 100 and 200.
-                  progress.PushLevel(null, network.FracturePatchCount / 100 + 1);
+                  if (progress != null)
+                  {
+                     progress.PushLevel(null, network.FracturePatchCount / 100 + 1);
+                  }
                   int progress_count = 0;
                   foreach (FracturePatch fracPatch in network.FracturePatches)
                   {
@@ -118,7 +122,10 @@ namespace TT.Plugins.Export.Command
                {
                   // Pops the level even on abort or a write failure, so the progress stack stays
                   // balanced.
-                  progress.PopLevel();
+                  if (progress != null)
+                  {
+                     progress.PopLevel();
+                  }
                }
             }
 
