@@ -252,11 +252,12 @@ namespace TT.Plugins.Export.Command
             writer.Write(assignAbfg_);
 
             // The header so far is flushed before the clear flag is written; the clear flag is
-            // then sent with the segment data by the next flush.
+            // then flushed on its own before the acknowledgement is awaited.
             writer.Flush();
 
             Diag.Msg(1, "SEND: Clear existing segments {0}\n", clearExisting_);
             writer.Write((short)(clearExisting_ ? 1 : 0));
+            writer.Flush();
 
             if (reader != null)
             {
