@@ -29,7 +29,8 @@ namespace TT.Plugins.Export.Command {
 			writer.Write(localGuid);
 			Diag.Msg(1, "SEND: Name {0}\n", name);
 			writer.Write(name);
-			// Unlike OffsetCommand, no flush is issued before reading the acknowledgement.
+			// As in OffsetCommand, the writer is flushed before reading the acknowledgement.
+			writer.Flush();
 			if (reader != null) {
 				Diag.Msg(1, "REC: ack\n");
 				string ack = reader.ReadString();				
