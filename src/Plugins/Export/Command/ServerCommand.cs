@@ -272,15 +272,16 @@ namespace TT.Plugins.Export.Command
         }
 
         /// <summary>
-        /// Picks the corner that is strictly lower in both inline and xline than the current
-        /// choice. If no corner beats corner 0 on both at once, corner 0 is kept.
+        /// Picks the corner with the lowest inline and, among corners sharing that inline, the
+        /// lowest xline.
         /// </summary>
         private int GetOriginCorner(Point2[] annotCorners)
         {
             int originIndex = 0;
             for (int i = 0; i < 4; i++)
                 if (annotCorners[i].X < annotCorners[originIndex].X
-                    && annotCorners[i].Y < annotCorners[originIndex].Y)
+                    || (annotCorners[i].X == annotCorners[originIndex].X
+                        && annotCorners[i].Y < annotCorners[originIndex].Y))
                     originIndex = i;
 
             return originIndex;
