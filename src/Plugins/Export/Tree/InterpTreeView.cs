@@ -242,10 +242,15 @@ namespace TT.Plugins.Export.Tree
          coll.Changed -= DomainObjectChanged;
          coll.FaultPatchSetCollectionsChanged -= FaultPatchSetCollectionsChanged;
          coll.FaultPatchSetsChanged -= FaultPatchSetsChanged;
-         // Sub-collections nested under this node are cast to FaultPatchSet here, so a nested
-         // FaultPatchSetCollection node would fail the cast.
+         // Sub-collections nested under this node are unpopulated recursively; other children are
+         // fault patch sets.
          foreach (TreeNode childNode in node.Nodes)
-            UnPopulateTree((FaultPatchSet)childNode.Tag, childNode);
+         {
+            if (childNode.Tag.GetType() == typeof(FaultPatchSetCollection))
+               UnPopulateTree((FaultPatchSetCollection)childNode.Tag, childNode);
+            else
+               UnPopulateTree((FaultPatchSet)childNode.Tag, childNode);
+         }
 
          node.Nodes.Clear();
       }
