@@ -226,8 +226,8 @@ namespace TT.Plugins.Export.Tree
       if (sfw.FaultModelCount != 0)
       {
         // This grouping node is tagged with the FaultModels collection. UnPopulateTree for the
-        // framework matches only FaultModel or HorizonModel tags, so it does not descend into this
-        // node, and the FaultModel handlers below it are not detached there.
+        // framework walks the children of each grouping node to detach the FaultModel handlers
+        // below it.
         TreeNode fltsNode = AddNode(sfwNode, "Faults", Resources.fault_model_closed, Resources.fault_model_closed, sfw.FaultModels);
         foreach (FaultModel flt in sfw.FaultModels)
           PopulateTree(flt, fltsNode);
@@ -415,10 +415,13 @@ namespace TT.Plugins.Export.Tree
 
       foreach (TreeNode child in node.Nodes)
       {
-        if (child.Tag.GetType() == typeof(FaultModel))
-          UnPopulateTree((FaultModel)child.Tag, child);
-        else if (child.Tag.GetType() == typeof(HorizonModel))
-          UnPopulateTree((HorizonModel)child.Tag, child);
+        foreach (TreeNode leaf in child.Nodes)
+        {
+          if (leaf.Tag.GetType() == typeof(FaultModel))
+            UnPopulateTree((FaultModel)leaf.Tag, leaf);
+          else if (leaf.Tag.GetType() == typeof(HorizonModel))
+            UnPopulateTree((HorizonModel)leaf.Tag, leaf);
+        }
       }
       node.Nodes.Clear();
     }
@@ -470,6 +473,12 @@ namespace TT.Plugins.Export.Tree
     private void UnPopulateTree(Grid grid, TreeNode node)
     {
       grid.Changed -= DomainObjectChanged;
+      foreach (TreeNode child in node.Nodes)
+      {
+        if (child.Tag.GetType() == typeof (PropertyCollection))
+          UnPopulateTree((PropertyCollection) child.Tag, child);
+      }
+      node.Nodes.Clear();
     }
 
     private void UnPopulateTree(Property prop, TreeNode node)
