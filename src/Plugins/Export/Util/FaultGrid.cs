@@ -47,12 +47,11 @@ namespace TT.Plugins.Export.Util
         }
 
         /// <summary>
-        /// Hash uses object identity of the wrapper, so two equal wrappers usually hash differently
-        /// and do not match as dictionary or hash set keys.
+        /// Hash uses the underlying object, so two equal wrappers hash the same.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return property.GetHashCode();
         }
         #endregion
 
