@@ -65,8 +65,8 @@ namespace TT.Plugins.Import.Command
                 
                 def.CopyTo(uStream);
                 // GetBuffer returns the whole internal buffer, which can be longer than the data
-                // written, so the text may carry trailing zero characters.
-                xmlStr = ascii.GetString(uStream.GetBuffer());
+                // written, so only the written length is decoded.
+                xmlStr = ascii.GetString(uStream.GetBuffer(), 0, (int)uStream.Length);
                 
             }
             else
