@@ -140,6 +140,8 @@ namespace TT.Plugins.Import.Command
         bool neg = udomain == 2;
         for (int i = 0; i < vals.Length; i++)
         {
+          if (vals[i] == minmaxnull[2])
+            continue;
           if (neg)
             vals[i] = -vals[i];
           else if (conv != null)
