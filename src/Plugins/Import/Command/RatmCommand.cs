@@ -95,8 +95,8 @@ namespace TT.Plugins.Import.Command
                 if (writer != null)
                 {
 
-                    Diag.Msg(1, "SEND: OK\n");
-                    writer.Write("OK");
+                    Diag.Msg(1, "SEND: {0}\n", ret);
+                    writer.Write(ret);
                     writer.Flush();
                 }
             }
