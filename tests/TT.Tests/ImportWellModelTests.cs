@@ -118,6 +118,9 @@ namespace TT.Tests
             p.W.Write(2); p.W.Write(new[] { 0.1f, 0.2f });
             p.Cmd("RFZS");
             p.Strings("g1", "Grid", "am1", "Attributes", "sc1", "Scenario"); p.W.Write(Color.Gray);
+            p.Cmd("RFLT");
+            p.Strings("g1", "Grid", "f2", "Fault 2"); p.W.Write((short)0); p.W.Write(Color.Red);
+            p.W.Write(0); p.W.Write(new int[0]);
 
             using (ImportSession s = new ImportSession(p, true))
             {
@@ -128,7 +131,8 @@ namespace TT.Tests
                 s.Run("RATM", new RatmCommand(0));
                 s.Run("ATTRIB", new AttribCommand(0, V));
                 s.Run("RFZS", new RfzsCommand(0));
-                Assert.Equal(Enumerable.Repeat("OK", 11), s.Acks());
+                s.Run("RFLT", new RfltCommand(0, rcpg.Grid, rcpg.TTGrid));
+                Assert.Equal(Enumerable.Repeat("OK", 12).Concat(new[] { "Invalid fault - no faces" }), s.Acks());
             }
 
             Grid grid = (Grid)DroidMapper.Instance.GetFirstDomainObject("g1", typeof(Grid));

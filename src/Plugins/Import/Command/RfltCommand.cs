@@ -148,18 +148,23 @@ namespace TT.Plugins.Import.Command
 
             List<Index2> pillars;
 
-            // With zero faces the else branch indexes unordered[0] and throws.
+            // With zero faces no path is built and an error ack is sent.
             if (unordered.Count > 1) 
             {
                 pillars = GetPillarsForPillarTraces(unordered);
                 if (pillars == null)
                     ack = "Invalid fault - orphaned indices or multi-segment";
             }
-            else // single fault trace
+            else if (unordered.Count == 1) // single fault trace
             {
                 pillars = new List<Index2>();
                 pillars.Add(unordered[0].I1);
                 pillars.Add(unordered[0].I2);
+            }
+            else
+            {
+                pillars = null;
+                ack = "Invalid fault - no faces";
             }
 
             // A null path skips creation but still sends the error ack below.
