@@ -172,6 +172,7 @@ namespace TT.Plugins.Import.Command
             }
 
             IUnitConverter uCon = null;
+            bool cmapRead = false;
             try
             {
                 Domain domain = parent is TrimeshDomainObject ? ((TrimeshDomainObject)parent).Domain : Domain.ELEVATION_DEPTH;
@@ -260,6 +261,7 @@ namespace TT.Plugins.Import.Command
 
                 // The colour map follows in the stream and is read after the values, using the
                 // same converter and flip so its range matches.
+                cmapRead = true;
                 ContinuousColorMapping cs = ContinuousColorMapping.ReadColorMapping(reader, dm.AttribRange, uCon, flip);
 
                 /* Cmap specific part of the art */
@@ -277,6 +279,17 @@ namespace TT.Plugins.Import.Command
             catch (Exception ex)
             {
                 ack = "ERR-W: " + ex.Message;
+                /* Consume the colour map so the stream stays in step with the client */
+                if (!cmapRead)
+                {
+                    try
+                    {
+                        ContinuousColorMapping.ReadColorMapping(reader, new SRange1<float>(0, 0), uCon, false);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
 
             if (ack != "OK")
