@@ -171,6 +171,9 @@ namespace TT.Tests
             p.W.Write("Facies"); p.W.Write(new byte[] { 0, 255, 0, 255 }); p.Strings("t1", "Mesh"); p.W.Write((short)13); p.W.Write((short)GuidPrefixType.Depth); p.Strings("", "Facies");
             p.W.Write(2); p.W.Write(1); p.W.Write(new[] { 0, 1 }); p.W.Write(new byte[8]); p.W.Write((short)0);
             p.W.Write(2); p.W.Write(new byte[] { 255, 255, 0, 255 }); p.W.Write("Sand"); p.W.Write(new byte[] { 0, 0, 255, 255 }); p.W.Write("Shale");
+            p.Cmd("STRI");
+            p.Strings("t2", "Empty"); p.W.Write((short)13); p.W.Write((short)GuidPrefixType.Depth); p.W.Write(Color.Yellow); p.Strings("", "", ""); p.W.Write((short)3);
+            p.W.Write(1); p.W.Write(0); p.W.Write(0); p.W.Write(0); p.W.Write(0); p.W.Write(0);
 
             using (ImportSession s = new ImportSession(p, true))
             {
@@ -181,7 +184,9 @@ namespace TT.Tests
                 s.Run("STRI", new STriCommand(0, V, category, Color.Empty, ""));
                 s.Run("SCDM", new ScdmCommand(0, V));
                 s.Run("SIDM", new SidmCommand(0, V));
-                Assert.Equal(Enumerable.Repeat("OK", 13), s.Acks());
+                // A mesh with no vertices is refused, and no coordinates follow its count.
+                s.Run("STRI", new STriCommand(0, V, category, Color.Empty, ""));
+                Assert.Equal(Enumerable.Repeat("OK", 14).Concat(new[] { "ERR-W: Trimesh has zero points/triangles" }), s.Acks());
             }
 
             PointSet points = (PointSet)DroidMapper.Instance.GetFirstDomainObject("p1", typeof(PointSet));

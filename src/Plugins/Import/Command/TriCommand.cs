@@ -203,7 +203,7 @@ namespace TT.Plugins.Import.Command {
             Diag.Msg(1, "REC: got {0}\n", numVerts);
             List<Point3> verts = new List<Point3>();
 
-            if(numVerts >= 0) {
+            if(numVerts > 0) {
                 Diag.Msg(1, "REC: {0} XY values\n", numVerts * 2);
                 double [] xys = reader.ReadDoubleArray(); 
                 Diag.Msg(1, "REC: got {0} doubles\n", xys.Length);
