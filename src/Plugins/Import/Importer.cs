@@ -85,10 +85,23 @@ namespace TT.Plugins.Import
                 while (!command.Equals("EXIT"))
                 {
                     Diag.Msg(1, "REC: Waiting for sentinel\n");
-                    reader.SkipSentinel();
-                    Diag.Msg(1, "REC: Got sentinel\n");
-                    Diag.Msg(1, "REC: Waiting for command\n");
-                    command = reader.ReadString();
+                    try
+                    {
+                        reader.SkipSentinel();
+                        Diag.Msg(1, "REC: Got sentinel\n");
+                        Diag.Msg(1, "REC: Waiting for command\n");
+                        command = reader.ReadString();
+                    }
+                    catch (TT.Protocol.UserAbortException)
+                    {
+                        if (writer != null)
+                            PetrelLogger.InfoBox("Import aborted.\n\nYou may also need to manually\nstop the T7 Export Tool");
+                        else
+                            PetrelLogger.InfoBox("Import aborted.");
+                        command = "EXIT";
+                        ret = 1;
+                        continue;
+                    }
                     // Only short strings are logged as commands, so a desynchronised stream does
                     // not dump a long payload into the log.
                     if (command.Length < 10)
@@ -103,8 +116,9 @@ namespace TT.Plugins.Import
                         if (rcpgCommand != null && rcpgCommand.TTGrid != null && rcpgCommand.Grid != null)
                             if (!command.Equals("RFLT") && !command.Equals("PROG"))
                             {
-                                rcpgCommand.UpdateGrid(progress);
+                                RcpgCommand pendingRcpg = rcpgCommand;
                                 rcpgCommand = null;
+                                pendingRcpg.UpdateGrid(progress);
                             }
                         if (command.Equals("OFFSET"))
                         {
