@@ -88,19 +88,28 @@ namespace TT.Protocol
                 if (!closed)
                 {
                     Diag.Msg(2, "Received reply from {0}:{1}\n", state.ep.Address, state.ep.Port);
-                    byte[] data = state.client.EndReceive(ar, ref state.ep);
+                    IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] data = state.client.EndReceive(ar, ref sender);
                     MemoryStream inStream = new MemoryStream(data);
                     DataReader reader = new DataReader(inStream);
 
-                    // EndReceive replaces ep with the sender's address, so the host named is the
+                    // EndReceive sets sender to the sender's address, so the host named is the
                     // replying server and not the broadcast address.
-                    IPHostEntry rHost = Dns.GetHostEntry(state.ep.Address);
+                    string rHostName;
+                    try
+                    {
+                        rHostName = Dns.GetHostEntry(sender.Address).HostName;
+                    }
+                    catch (SocketException)
+                    {
+                        rHostName = sender.Address.ToString();
+                    }
                     int rPort = reader.ReadInt();
                     string userName = reader.ReadString();
                     string projName = reader.ReadString();
                     short timeProj = reader.ReadShort();
 
-                    form.Invoke(guiCallback, rHost.HostName, rPort, userName, projName, timeProj);
+                    form.Invoke(guiCallback, rHostName, rPort, userName, projName, timeProj);
 
                     // Re-arms the receive so one socket can report several servers. The chain
                     // stops once closed is set or an exception occurs.
