@@ -149,7 +149,7 @@ namespace TT.Util
 						}
 					}
 				}
-				else if (tokens[0].Equals("}")) {
+				else if (tokens.Length > 0 && tokens[0].Equals("}")) {
 					break;
 				}
 			}
@@ -180,7 +180,7 @@ namespace TT.Util
 					else if (tokens[1].Equals("fixed_colour")) style.FixedColor = ReadColor(ascii, ref idx);
 					else if (tokens[1].Equals("bar_colour")) style.BarColor = ReadColorMapping(ascii, ref idx);
 				}
-				else if (tokens[0].Equals("}") || tokens[0].Equals("},")) {
+				else if (tokens.Length > 0 && (tokens[0].Equals("}") || tokens[0].Equals("},"))) {
 					break;
 				}
 			}
@@ -223,7 +223,7 @@ namespace TT.Util
 						}
 					}
 				}
-				else if (tokens[0].Equals("}") || tokens[0].Equals("},")) {
+				else if (tokens.Length > 0 && (tokens[0].Equals("}") || tokens[0].Equals("},"))) {
 					break;
 				}
 			}
@@ -253,7 +253,7 @@ namespace TT.Util
 						}
 					}
 				}
-				else if (tokens[0].Equals("}") || tokens[0].Equals("},")) {
+				else if (tokens.Length > 0 && (tokens[0].Equals("}") || tokens[0].Equals("},"))) {
 					break;
 				}
 			}

@@ -102,6 +102,8 @@ namespace TT.Tests
             Assert.Equal(new Point3(10, 20, -30), e1.VPoints[0].Point);
             Assert.Equal(2, e1.GetStyle(null).Symbol);
             Assert.Equal(1.5f, e1.GetStyle(null).ScaleValue);
+            // A blank line in the style is passed over.
+            Assert.Equal(1.5f, new EdvfStyleSettings(Style.Replace("struct SeAttr", "\nstruct SeAttr"), 2).MrAttr[2].ScaleValue);
             EdVectorFieldDomainObject strain = inRun.OfType<EdVectorFieldDomainObject>().Single(f => f.refIdx == -1);
             Assert.Equal(new[] { 1f, 5f, 3f }, new[] { strain.VPoints, strain.VPoints2, strain.VPoints3 }.Select(v => v[0].Magnitude));
             Assert.Equal(5f, strain.MagRange.Max);
