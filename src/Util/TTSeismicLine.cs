@@ -129,6 +129,8 @@ namespace TT.Util
 			// The increment is the negated cube sample spacing. The 2D creation path applies
 			// Math.Abs to its increment, so the sign does not reach the created line.
 			zInc = -line.SeismicCube.SampleSpacingIJK.Z;
+			zDomain = line.SeismicCube.Domain;
+			numSampPerTrace = line.SeismicCube.NumSamplesIJK.K;
 			numNodes = line.TraceView.TraceCount;
 			xy = new Point2[numNodes];
 			shots = new float[numNodes];
