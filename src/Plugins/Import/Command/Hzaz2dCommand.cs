@@ -339,9 +339,9 @@ namespace TT.Plugins.Import.Command {
                                            float[] floats, string hzazName, UCProgress progress) {
             string ack = "OK";
             
-            // Triple layout is trace, time, depth: depth horizons take index 1 and time horizons
-            // index 2. For triple (12, 1500, 2100) a depth horizon stores 1500 and a time horizon
-            // stores 2100, after conversion.
+            // Triple layout is trace, depth, time: depth horizons take index 1 and time horizons
+            // index 2. For triple (12, 2100, 1500) a depth horizon stores 2100 and a time horizon
+            // stores 1500, after conversion.
             int offset = hor2d.HorizonInterpretation.Domain == Domain.ELEVATION_DEPTH ? 1 : 2;
 
             TTZConverter zconv = new TTZConverter(hor2d.HorizonInterpretation.Domain, 1);
