@@ -77,11 +77,11 @@ namespace TT.Util
 				Diag.Msg(1, "REC: first Z\n");
 				// Z values are narrowed to float both before and after conversion, so precision
 				// beyond float is lost in both directions.
-				firstZ = (float)reader.ReadFloat();
+				firstZ = reader.ReadFloat();
 				Diag.Msg(1, "REC: got {0}\n", firstZ);
 
 				Diag.Msg(1, "REC: Z inc\n");
-				zInc = (float)reader.ReadFloat();
+				zInc = reader.ReadFloat();
 				Diag.Msg(1, "REC: got {0}\n", zInc);
 				TTZConverter zConv = new TTZConverter(zDomain, 1);
 				firstZ = (float)zConv.Convert(firstZ);

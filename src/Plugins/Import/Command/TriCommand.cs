@@ -89,7 +89,7 @@ namespace TT.Plugins.Import.Command {
         //
         protected IndexedTriangle [] ReadTriangles(DataReader reader) {
             Diag.Msg(1, "REC: Num triangles\n");
-            int numTris = (int) reader.ReadInt();
+            int numTris = reader.ReadInt();
             Diag.Msg(1, "REC: got {0}\n", numTris);
             List<IndexedTriangle> ret = new List<IndexedTriangle>();
 
@@ -115,7 +115,7 @@ namespace TT.Plugins.Import.Command {
         //
         protected Direction3 [] ReadNormals(DataReader reader) {
             Diag.Msg(1, "REC: Num normals\n");
-            int numNorms = (int) reader.ReadInt();
+            int numNorms = reader.ReadInt();
             Diag.Msg(1, "REC: got {0}\n", numNorms);
             List<Direction3> ret = new List<Direction3>();
 
@@ -135,7 +135,7 @@ namespace TT.Plugins.Import.Command {
         //
         protected ST [] ReadSTs(DataReader reader) {
             Diag.Msg(1, "REC: Num STs\n");
-            int numSTs = (int) reader.ReadInt();
+            int numSTs = reader.ReadInt();
             Diag.Msg(1, "REC: got {0}\n", numSTs);
             List<ST> ret = new List<ST>();
 
@@ -163,7 +163,7 @@ namespace TT.Plugins.Import.Command {
             TTZConverter zConverter = new TTZConverter(domain, 1);
                         
             Diag.Msg(1, "REC: Num vertices\n");
-            int numVerts = (int) reader.ReadInt();
+            int numVerts = reader.ReadInt();
             Diag.Msg(1, "REC: got {0}\n", numVerts);
             List<Point3> verts = new List<Point3>();
 
@@ -199,7 +199,7 @@ namespace TT.Plugins.Import.Command {
             TTZConverter zConverter = new TTZConverter(domain, 1);
                         
             Diag.Msg(1, "REC: Num vertices\n");
-            int numVerts = (int) reader.ReadInt();
+            int numVerts = reader.ReadInt();
             Diag.Msg(1, "REC: got {0}\n", numVerts);
             List<Point3> verts = new List<Point3>();
 

@@ -129,15 +129,15 @@ namespace TT.Plugins.Import.Command {
                 Diag.Msg(1, "REC: got {0}\n", color);
 
                 Diag.Msg(1, "REC: Log run no\n");
-                int logRunNo = (int) reader.ReadInt();
+                int logRunNo = reader.ReadInt();
                 Diag.Msg(1, "REC: got {0}\n", logRunNo);
 
                 Diag.Msg(1, "REC: Log version\n");
-                int logVersion = (int) reader.ReadInt();
+                int logVersion = reader.ReadInt();
                 Diag.Msg(1, "REC: got {0}\n", logVersion);
 
                 Diag.Msg(1, "REC: Num samples\n");
-                int numSamples = (int) reader.ReadInt();
+                int numSamples = reader.ReadInt();
                 Diag.Msg(1, "REC: got {0}\n", numSamples);
 
                 // An empty log is acceptable 
@@ -254,15 +254,15 @@ namespace TT.Plugins.Import.Command {
                 Diag.Msg(1, "REC: got {0}\n", adefType);
 
                 Diag.Msg(1, "REC: Log run no\n");
-                int logRunNo = (int) reader.ReadInt();
+                int logRunNo = reader.ReadInt();
                 Diag.Msg(1, "REC: got {0}\n", logRunNo);
 
                 Diag.Msg(1, "REC: Log version\n");
-                int logVersion = (int) reader.ReadInt();
+                int logVersion = reader.ReadInt();
                 Diag.Msg(1, "REC: got {0}\n", logVersion);
 
                 Diag.Msg(1, "REC: Num samples\n");
-                int numSamples = (int) reader.ReadInt();
+                int numSamples = reader.ReadInt();
                 Diag.Msg(1, "REC: got {0}\n", numSamples);
 
                 if(numSamples > 0) {
