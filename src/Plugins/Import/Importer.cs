@@ -357,7 +357,7 @@ namespace TT.Plugins.Import
                             cmd.Handle(reader, writer, progress);
 
                             // record all the strain runs
-                            if (cmd.Edvf.refIdx >= 2 && cmd.Edvf.refIdx <= 4)
+                            if (cmd.Edvf.refIdx >= (int)EdvfAttrStyle.AttrTypes.a1Magnitude && cmd.Edvf.refIdx <= (int)EdvfAttrStyle.AttrTypes.a3Ratio)
                             {
                                 EdRunDomainObject run = cmd.Edvf.GetEdRun();
                                 if (!edRunList.Contains(run))
