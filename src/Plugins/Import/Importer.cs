@@ -94,10 +94,7 @@ namespace TT.Plugins.Import
                     }
                     catch (TT.Protocol.UserAbortException)
                     {
-                        if (writer != null)
-                            PetrelLogger.InfoBox("Import aborted.\n\nYou may also need to manually\nstop the T7 Export Tool");
-                        else
-                            PetrelLogger.InfoBox("Import aborted.");
+                        ShowAborted();
                         command = "EXIT";
                         ret = 1;
                         continue;
@@ -397,10 +394,7 @@ namespace TT.Plugins.Import
                     }
                     catch (TT.Protocol.UserAbortException)
                     {
-                        if (writer != null)
-                            PetrelLogger.InfoBox("Import aborted.\n\nYou may also need to manually\nstop the T7 Export Tool");
-                        else
-                            PetrelLogger.InfoBox("Import aborted.");
+                        ShowAborted();
                         // Setting EXIT ends the loop, but the check-shot and strain steps after it
                         // still run on whatever data has already arrived.
                         command = "EXIT";
@@ -453,6 +447,18 @@ namespace TT.Plugins.Import
                 progress.Dispose();
             }
             return ret;
+        }
+
+        /// <summary>
+        /// Tells the user that the import was aborted; with a connected sender, the sender may
+        /// have to be stopped as well.
+        /// </summary>
+        private void ShowAborted()
+        {
+            if (writer != null)
+                PetrelLogger.InfoBox("Import aborted.\n\nYou may also need to manually\nstop the T7 Export Tool");
+            else
+                PetrelLogger.InfoBox("Import aborted.");
         }
     }
 }
