@@ -26,7 +26,7 @@ namespace TT.Plugins.Export.Wizard
 
         public const short EXPORT_EXISTING_UPDATE_ALL = 0;
         public const short EXPORT_EXISTING_UPDATE_DATA = 1;
-        public const short EXPORT_EXISTING_SKIP = 1;
+        public const short EXPORT_EXISTING_SKIP = 2;
 
         public const short ERROR_EXPORT_CONTINUE = 0;
         public const short ERROR_EXPORT_ABORT = 1;
