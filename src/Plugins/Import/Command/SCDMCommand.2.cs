@@ -163,6 +163,7 @@ namespace TT.Plugins.Import.Command
 
                 // Unit conversion for input data
                 IUnitConverter unitConverter = null;
+                bool cmapRead = false;
 
                 try
                 {
@@ -262,6 +263,7 @@ namespace TT.Plugins.Import.Command
 
                     // display method-specific color table, with unit conversion for color table min/max
                     Diag.Msg(1, "REC: color table scale mode\n");
+                    cmapRead = true;
                     short cmapScaleMode = reader.ReadShort();
                     Diag.Msg(1, "REC: got {0}\n", cmapScaleMode);
 
@@ -309,6 +311,20 @@ namespace TT.Plugins.Import.Command
                 catch (Exception e)
                 {
                     rtnval = "ERR-W: " + e.Message;
+                    /* Consume the colour table so the stream stays in step with the client */
+                    if (!cmapRead)
+                    {
+                        try
+                        {
+                            reader.ReadShort();
+                            reader.ReadByteArray();
+                            reader.ReadFloat();
+                            reader.ReadFloat();
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
                 }
 
                 // Send ack
