@@ -27,13 +27,19 @@ namespace TT.Tests
         /// <summary>Well A ("w1") with a trajectory that is its own check-shot source.</summary>
         internal static void CheckShotWell(PeerStream p)
         {
-            Well(p, "w1", "Well A");
+            CheckShotWell(p, "w1", "Well A", 0, new float[] { 0, 0, 20, 30 });
+        }
+
+        /// <summary>A well whose path runs MD 0, 10, 24.14 at TVD 0, 10, 20 below its KB (25), with check shots in MD (0) or TVD (1).</summary>
+        private static void CheckShotWell(PeerStream p, string guid, string name, short depthMode, float[] samples)
+        {
+            Well(p, guid, name);
             p.Cmd("WTRJ");
-            p.Strings("w1", "Well A");
+            p.Strings(guid, name);
             p.W.Write(3); p.W.Write(0f); p.W.Write(10f);
             p.W.Write(new double[] { 100, 200, 100, 200, 110, 200 });
             p.W.Write(new float[] { 0, -25, 10, -15, 24.14f, -5 });
-            p.W.Write(2); p.W.Write("CS"); p.W.Write((short)0); p.W.Write(new float[] { 0, 0, 20, 30 });
+            p.W.Write(samples.Length / 2); p.W.Write("CS"); p.W.Write(depthMode); p.W.Write(samples);
         }
 
         /// <summary>Well A's log GR (lg1: 80 at MD 5, 95 at 15) and its pick pk1 on Top Reservoir at MD 12.5.</summary>
@@ -55,6 +61,7 @@ namespace TT.Tests
             PeerStream p = new PeerStream();
             CheckShotWell(p);
             LogAndPick(p);
+            CheckShotWell(p, "w2", "Well B", 1, new float[] { 15, 20 });
 
             List<WtrjCommand> checkShotWells = new List<WtrjCommand>();
             Dictionary<string, short> units = new Dictionary<string, short>();
@@ -68,7 +75,9 @@ namespace TT.Tests
                 units.Add(adef.Name, adef.UDomain);
                 s.Run("WATT", new WattCommand(0, V, units));
                 s.Run("WPCKS", new WpcksCommand(0, V, new Dictionary<int, Slb.Ocean.Petrel.DomainObject.Well.Horizon>()));
-                Assert.Equal(Enumerable.Repeat("OK", 8), s.Acks());
+                s.Run("WELL", new WellCommand(0, V));
+                checkShotWells.Add(s.Run("WTRJ", new WtrjCommand(0, V)));
+                Assert.Equal(Enumerable.Repeat("OK", 11), s.Acks());
             }
             WtrjCommand.SetCheckShotsForWells(checkShotWells);
 
@@ -80,6 +89,9 @@ namespace TT.Tests
             Assert.Equal(new Point3(110, 200, 5), path[2].Point);
             Assert.IsType<ExplicitTrajectory>(well.Trajectory.TrajectoryCollection.DefinitiveSurvey);
             Assert.Equal(0.03, well.ActiveCheckShot.Samples[1].Time, 6);
+            // Well B's check shot at TVD 15 lies halfway down the path's second leg.
+            Borehole tvdWell = (Borehole)DroidMapper.Instance.GetFirstDomainObject("w2", typeof(Borehole));
+            Assert.Equal(17.07, tvdWell.ActiveCheckShot.Samples[0].MD, 2);
 
             WellLog log = well.Logs.WellLogs.Single();
             Assert.Equal("GR", log.Name);

@@ -96,16 +96,16 @@ namespace TT.Plugins.Import.Command
 					int numTDPairs = reader.ReadInt();
 					Diag.Msg(1, "REC: got {0}\n", numTDPairs);
 					float[] ckshotSamples = null;
+					short depthMode = CDA_TDCV_DEPTH_MODE_MD;
 					if (numTDPairs > 0) {
 						Diag.Msg(1, "REC: TD name");
 						string csTableName = reader.ReadString();
 						Diag.Msg(1, "REC: got {0}\n", csTableName);
-						// Clients on protocol version 13 or later send a depth mode short here; it
-						// must still be read to keep the stream aligned even though its value is
-						// not used.
+						// Clients on protocol version 13 or later send a depth mode short here: the
+						// samples' depths are MD or TVD.
 						if (clientProtoVer >= 13) {
-							Diag.Msg(1, "REC: Depth mode (ignored)\n");
-							short depthMode = reader.ReadShort();
+							Diag.Msg(1, "REC: Depth mode\n");
+							depthMode = reader.ReadShort();
 							Diag.Msg(1, "REC: got {0}\n", depthMode);
 						}
 						Diag.Msg(1, "REC: {0} TD values\n", numTDPairs*2);
@@ -210,8 +210,12 @@ namespace TT.Plugins.Import.Command
 										double outVal, td;
 
 										// A null converter means the values are already in project
-										// units and are used unchanged.
-										outVal = zConverter != null ? zConverter.Convert(ckshotSamples[i*2]) : ckshotSamples[i*2];
+										// units and are used unchanged; a TVD becomes the MD at that
+										// depth on the path just written.
+										if (depthMode == CDA_TDCV_DEPTH_MODE_TVD)
+											outVal = MDAtTVD(well, tvdConverter != null ? tvdConverter.Convert(ckshotSamples[i*2]) : ckshotSamples[i*2]);
+										else
+											outVal = zConverter != null ? zConverter.Convert(ckshotSamples[i*2]) : ckshotSamples[i*2];
 										td = twConverter != null ? twConverter.Convert(ckshotSamples[i*2+1]) : ckshotSamples[i*2+1];
 
 										samples[i] = new CheckShotSample(outVal, td);
@@ -288,6 +292,23 @@ namespace TT.Plugins.Import.Command
 			get {
 				return samples;
 			}
+		}
+
+		/// <summary>
+		/// The MD at a TVD below the working reference level, linear between the path's points
+		/// (and from the reference level at MD 0 to the first), straight down below the last.
+		/// </summary>
+		private static double MDAtTVD(Borehole well, double tvd)
+		{
+			double md = 0, top = 0;
+			foreach (TrajectoryPolylineRecord point in well.Trajectory.TrajectoryPolylineRecords) {
+				double pointTvd = well.WorkingReferenceLevel.Offset - point.Point.Z;
+				if (pointTvd >= tvd)
+					return pointTvd == top ? point.MD : md + (point.MD - md) * (tvd - top) / (pointTvd - top);
+				md = point.MD;
+				top = pointTvd;
+			}
+			return md + tvd - top;
 		}
 
 		private CheckShotVersion FindTTCheckShotVersion(LogVersionCollection lvc)
