@@ -316,10 +316,7 @@ namespace TT.Plugins.Import.Command
                     {
                         try
                         {
-                            reader.ReadShort();
-                            reader.ReadByteArray();
-                            reader.ReadFloat();
-                            reader.ReadFloat();
+                            ContinuousColorMapping.ReadColorMapping(reader, new SRange1<float>(0, 0), unitConverter, false);
                         }
                         catch (Exception)
                         {
